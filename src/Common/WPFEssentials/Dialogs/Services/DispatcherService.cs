@@ -1,0 +1,41 @@
+using System;
+using System.Windows.Threading;
+
+namespace Alreto.Common.WPFEssentials.Dialogs.Services
+{
+    /// <summary>
+    /// Wrapper for the Dispatcher object that allows for assignment and subscription locally for a window.
+    /// There is zero need for use in other parts of the code but this is the least intrusive way to trigger
+    /// UI operations from a non UI thread.
+    /// 
+    /// <see cref="WindowService"/>
+    /// </summary>
+    internal class DispatcherService : IDispatcherService
+    {
+        /// <summary>
+        /// Must be set through Assign before either invoke method is called.
+        /// </summary>
+        private Dispatcher dispatcher;
+
+        public DispatcherService()
+        {
+        }
+
+        public DispatcherOperation BeginInvokeAsync(DispatcherPriority priority, Action action)
+        {
+            // On the dispatcher's own thread, InvokeAsync queues at Normal priority and ignores
+            // the priority argument. From other threads the given priority applies.
+            return dispatcher.CheckAccess()
+                  ? dispatcher.InvokeAsync(action)
+                  : dispatcher.BeginInvoke(priority, action);
+        }
+
+        public DispatcherOperation BeginInvoke(DispatcherPriority priority, Action action)
+        {
+            var ret = dispatcher.BeginInvoke(priority, action);
+            return ret;
+        }
+
+        public void Assign(Dispatcher dispatcher) => this.dispatcher = dispatcher;
+    }
+}

@@ -1,0 +1,115 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+
+using Alreto.Common.WPFEssentials.Dialogs.Services;
+
+namespace Alreto.Common.WPFEssentials.Services;
+
+
+/// <summary>
+/// Runs async work with optional window minimizing and progress activation, swallowing every
+/// exception.
+/// </summary>
+internal class GenericWorkerService : IWorkerService
+{
+    protected readonly IWindowService? _windowService;
+
+    public GenericWorkerService(IWindowService? windowService)
+    {
+        _windowService = windowService;
+    }
+
+    public GenericWorkerService()
+    {
+    }
+
+    public virtual async Task DoWork(Func<Task> function, bool minimizableWork = false, params IProgressService[] notifiableProgress)
+    {
+        try
+        {
+            if (minimizableWork)
+            {
+                _windowService?.Minimize();
+            }
+
+            // All is used only for its side effects; the lambda always returns true, so every
+            // service is visited.
+            notifiableProgress.All(
+                p =>
+                {
+                    p.Activate();
+                    p.MakeCancellable();
+                    return true;
+                }
+            );
+
+            // If the function throws, the catch skips Deactivate and BringBack, leaving progress
+            // active and the window minimized.
+            await function();
+
+            notifiableProgress.All(
+                p =>
+                {
+                    p.Deactivate();
+                    return true;
+                }
+            );
+
+            if (minimizableWork)
+            {
+                _windowService?.BringBack();
+            }
+        }
+        catch (Exception)
+        {
+        }
+    }
+
+    /// <summary>
+    /// Returns default instead of a value when the function or any callback throws.
+    /// </summary>
+    public virtual async Task<TReturn?> DoWork<TReturn>(Func<Task<TReturn>> function, bool minimizableWork = false, params IProgressService[] notifiableProgress)
+    {
+        TReturn? returnValue;
+
+        try
+        {
+            if (minimizableWork)
+            {
+                _windowService?.Minimize();
+            }
+
+            notifiableProgress.All(
+               p =>
+               {
+                   p.Activate();
+                   p.MakeCancellable();
+                   return true;
+               }
+            );
+
+            returnValue = await function();
+
+            notifiableProgress.All(
+                p =>
+                {
+                    p.Deactivate();
+                    return true;
+                }
+            );
+
+            if (minimizableWork)
+            {
+                _windowService?.BringBack();
+            }
+
+            return returnValue;
+        }
+        catch (Exception)
+        {
+        }
+
+        return default;
+    }
+}

@@ -1,0 +1,11 @@
+using CommunityToolkit.Mvvm.Messaging;
+
+namespace Alreto.Revit.FamilyStudio.AggregatedEvents
+{
+    /// <summary>
+    /// Payload-free message; the message type itself is the signal.
+    /// </summary>
+    internal class DBChangedEvent
+    {
+    }
+}

@@ -1,0 +1,27 @@
+using System;
+using System.Windows;
+
+
+namespace Alreto.Revit.FamilyStudio
+{
+	// Delegate declaration
+	public delegate void FocusOutOmniboxRoutedEventHandler( object sender, FocusOutOmniboxRoutedEventArgs e );
+
+
+	/// <summary>
+	/// Carries the search text as it was when focus left the omnibox.
+	/// </summary>
+	public class FocusOutOmniboxRoutedEventArgs : RoutedEventArgs
+	{
+		public string SearchClause { get; set; }
+
+		/// <summary>
+		/// Keeps the given clause as is, including null or empty.
+		/// </summary>
+		public FocusOutOmniboxRoutedEventArgs( String searchClause )
+		{
+			this.SearchClause = searchClause;
+
+		}
+	}
+}

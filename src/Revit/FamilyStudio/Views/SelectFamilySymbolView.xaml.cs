@@ -1,0 +1,22 @@
+using Alreto.Common.RevitAPI;
+using Alreto.Revit.FamilyStudio.Services.Settings;
+using Alreto.Revit.FamilyStudio.Themes;
+using System.Windows.Controls;
+
+
+namespace Alreto.Revit.FamilyStudio.Views
+{
+    /// <summary>
+    /// Interaction logic for SelectFamilySymbolView.xaml
+    /// </summary>
+    public partial class SelectFamilySymbolView : UserControl
+    {
+        /// <summary>
+        /// Markup-only control with no code-behind logic.
+        /// </summary>
+        public SelectFamilySymbolView()
+        {
+            InitializeComponent();
+        }
+    }
+}
