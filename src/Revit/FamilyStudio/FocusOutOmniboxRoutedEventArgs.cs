@@ -4,10 +4,6 @@ using System.Windows;
 
 namespace Alreto.Revit.FamilyStudio
 {
-	// Delegate declaration
-	public delegate void FocusOutOmniboxRoutedEventHandler( object sender, FocusOutOmniboxRoutedEventArgs e );
-
-
 	/// <summary>
 	/// Carries the search text as it was when focus left the omnibox.
 	/// </summary>

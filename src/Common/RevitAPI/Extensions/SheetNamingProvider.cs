@@ -1,6 +1,5 @@
 using Autodesk.Revit.DB;
 using Alreto.Common.RevitAPI.Extensions;
-using RevitCentral.Repositories;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -10,6 +10,6 @@ namespace Alreto.Revit.FamilyStudio.Services
         /// <summary>
         /// When editableOnly is true, families that cannot be edited are left out.
         /// </summary>
-        List<Family> GetAllFamilies(bool editableOnly = false);
+        List<Autodesk.Revit.DB.Family> GetAllFamilies(bool editableOnly = false);
     }
 }

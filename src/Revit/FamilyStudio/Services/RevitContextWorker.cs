@@ -1,4 +1,4 @@
-using Alreto.Common.RevitAPI.RevitCentral;
+using static Alreto.Common.RevitAPI.RevitCentral;
 using Alreto.Common.RevitExtender.Alreto.Common.RevitAPI.Extensions;
 using Alreto.Common.WPFEssentials.Dialogs.Services;
 using Alreto.Common.WPFEssentials.Services;
