@@ -8,6 +8,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Events;
 using Alreto.Common.RevitAPI;
 using Alreto.Common.RevitAPI.Extensions;
+using Alreto.Common.RevitExtender.Alreto.Common.RevitAPI.Extensions;
 using Alreto.Common.Utilities.Extensions;
 using Alreto.Common.WPFEssentials.Dialogs.Services;
 using Alreto.Common.WPFEssentials.EventAggregation;

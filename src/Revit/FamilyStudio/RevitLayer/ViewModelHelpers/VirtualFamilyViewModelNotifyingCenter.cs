@@ -48,10 +48,12 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.ViewModelHelpers
         {
             // The collection is bound to the UI, so it is only changed on the dispatcher thread,
             // at Send priority so it runs ahead of other queued work.
+            List<long> removedIds = new();
             await _windowService.BeginInvokeFromDispatcher(
                 DispatcherPriority.Send,
                 () =>
                 {
+                    removedIds = NotifiableObject.Where(f => f.Element.Type == RevitEntityType.Virtual).Select(vms => vms.Identifier).ToList();
                     //Remove all virtual families in the Family viewmodels
                     NotifiableObject.All(f =>
                     {
@@ -69,7 +71,7 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.ViewModelHelpers
             RaiseEventInUiThread(new FilteredFamilyViewModelModifiedEvent()
                 {
                     CollectionChangedAction = CollectionChangedAction.Removed,
-                    FamilyViewModelsIds = NotifiableObject.Where(f => f.Element.Type == RevitEntityType.Virtual).Select(vms => vms.Identifier).ToList()
+                    FamilyViewModelsIds = removedIds
                 }
             );
 
