@@ -14,5 +14,7 @@ public enum ParameterDisplayAs
 
     Material,
 
-    Undefined
+    Undefined,
+
+    Switch
 }

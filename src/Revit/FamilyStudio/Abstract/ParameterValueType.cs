@@ -14,5 +14,7 @@ public enum ParameterValueType
 
     Double,
 
-    String
+    String,
+
+    None
 }

@@ -13,5 +13,10 @@ public enum RevitEntityType
 
     Loaded,
 
-    Virtual
+    Virtual,
+
+    /// <summary>
+    /// A view from another project file, not in the open document.
+    /// </summary>
+    Unloaded
 }

@@ -9,6 +9,10 @@ namespace Alreto.Revit.FamilyStudio.ViewModels
 
         NoMatchingFamilies,
 
-        XNumberOfFamiliesFound
+        XNumberOfFamiliesFound,
+
+        EmptyFilters,
+
+        FiltersBatch
     }
 }

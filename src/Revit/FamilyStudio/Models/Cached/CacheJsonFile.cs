@@ -45,7 +45,7 @@ namespace Alreto.Revit.FamilyStudio.Models.Cached
         {
             // The key is recomputed from the container's current state rather than read from its
             // stored HashId.
-            int code = HashGenerator.FromString(documentContainer);
+            int code = HashGenerator.FromString(documentContainer.TitleName + documentContainer.Path);
             if (HashAndDocumentContainers.ContainsKey(code))
             {
                 var documentContainerCach = HashAndDocumentContainers[code];

@@ -33,7 +33,7 @@ namespace Alreto.Revit.FamilyStudio.Models.Documents
         public bool IsActual { get; set; }
 
         /// <summary>
-        /// <see cref="HashGenerator.FromString{T}(T)"/>
+        /// <see cref="HashGenerator.FromString(string)"/> of title plus path
         /// </summary>
         [JsonProperty]
         public int HashId { get; private set; }
@@ -91,9 +91,8 @@ namespace Alreto.Revit.FamilyStudio.Models.Documents
             DatabaseLocation = databaseFullPath;
             TitleName = titleName;
             LastCheckDateStamp = DateTime.Now.ToUniversalTime();
-            // Computed last, because the hash is taken from the object after all its fields are
-            // filled in.
-            HashId = HashGenerator.FromString(this);
+            // Title plus path, the key that lookups by document title and path compute.
+            HashId = HashGenerator.FromString(TitleName + Path);
         }
 
         /// <summary>

@@ -12,5 +12,9 @@ public enum CollectionChangedAction
     Removed,
     Updated,
     Replaced,
-    None
+    None,
+    /// <summary>
+    /// Another name for Added; handlers that test Add must see the Added that notifiers raise.
+    /// </summary>
+    Add = Added
 }

@@ -30,5 +30,8 @@ public enum DetailElementType
     Rendering,
 
     [Description("Legend")]
-    Legend
+    Legend,
+
+    [Description("Sheet")]
+    SheetView
 }

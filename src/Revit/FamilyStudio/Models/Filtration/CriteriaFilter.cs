@@ -56,16 +56,16 @@ namespace Alreto.Revit.FamilyStudio.Models.Filtration
             private set => SetProperty(ref _predicateItemStringFilter, value);
         }
 
-        /// <param name="type">Type of filter</param>
-        /// <param name="visibilityFilter">It is permission for user, that the filer will be visible in the DataSummary.xaml</param>
-        /// <param name="itemStringFilter">Filter criteria predicate</param>
-        public CriteriaFilter(TTypeEnum type, bool visibilityFilter, Predicate<TItem> itemStringFilter)
+        /// <param name="filterType">Type of filter</param>
+        /// <param name="isVisibilityFilter">It is permission for user, that the filer will be visible in the DataSummary.xaml</param>
+        /// <param name="predicateItemStringFilter">Filter criteria predicate</param>
+        public CriteriaFilter(TTypeEnum filterType, bool isVisibilityFilter = false, Predicate<TItem> predicateItemStringFilter = null)
         {
-            PredicateItemStringFilter = itemStringFilter;
-            IsVisibilityFilter = visibilityFilter;
-            FilterType = type;
+            PredicateItemStringFilter = predicateItemStringFilter;
+            IsVisibilityFilter = isVisibilityFilter;
+            FilterType = filterType;
             // Assigned last, after FilterType is set; the name is taken from the enum description.
-            Name = type.GetDescription();
+            Name = filterType.GetDescription();
         }
     }
 }

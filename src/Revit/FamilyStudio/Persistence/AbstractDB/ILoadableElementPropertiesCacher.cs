@@ -43,7 +43,7 @@ public interface ILoadableElementPropertiesCacher
     /// Takes the image path from the delegate, unlike CreateThumbnail, which loads the image
     /// itself.
     /// </summary>
-    GenericDoableOperationResult<Image> CreateCustomThumbnail(string elementName, Func<GenericDoableOperationResult<string>> loadCustomThumbnailFunc, bool updateValue = false);
+    GenericDoableOperationResult<Image> CreateCustomThumbnail(string elementName, Func<GenericDoableOperationResult<string>> loadCustomThumbnailFunc, bool replace = false);
 
     Image GetCustomThumbnail(string elementName);
 
@@ -61,7 +61,7 @@ public interface ILoadableElementPropertiesCacher
     /// <param name="loadTagsFunc">
     /// A delegate function to load the tags
     /// </param>
-    /// <param name="updateValue">
+    /// <param name="replace">
     /// Defines whether the tags should be updated, when they already exist
     /// </param>
     /// <returns>
@@ -70,7 +70,7 @@ public interface ILoadableElementPropertiesCacher
     GenericDoableOperationResult<List<string>> CreateTags(
         string elementName,
         Func<GenericDoableOperationResult<List<string>>> loadTagsFunc,
-        bool updateValue = false);
+        bool replace = false);
 
     /// <summary>
     /// Get custom tags collection

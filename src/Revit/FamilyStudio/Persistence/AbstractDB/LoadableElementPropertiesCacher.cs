@@ -178,12 +178,12 @@ namespace Alreto.Revit.FamilyStudio.Persistence.AbstractDB
             return null;
         }
 
-        public GenericDoableOperationResult<Image> CreateCustomThumbnail(string elementName, Func<GenericDoableOperationResult<string>> loadCustomThumbnailFunc, bool updateValue = false)
+        public GenericDoableOperationResult<Image> CreateCustomThumbnail(string elementName, Func<GenericDoableOperationResult<string>> loadCustomThumbnailFunc, bool replace = false)
         {
             var succeded = true;
             // Same cache rule as CreateThumbnail: a stored path is reused only while its file
-            // exists, unless updateValue forces a reload.
-            if (!updateValue && elementPropertiesDictionary.TryGetValue(elementName, out var result) && !string.IsNullOrEmpty(result.CustomThumbnailPath) && File.Exists(result.CustomThumbnailPath))
+            // exists, unless replace forces a reload.
+            if (!replace && elementPropertiesDictionary.TryGetValue(elementName, out var result) && !string.IsNullOrEmpty(result.CustomThumbnailPath) && File.Exists(result.CustomThumbnailPath))
             {
                 try
                 {
@@ -260,11 +260,11 @@ namespace Alreto.Revit.FamilyStudio.Persistence.AbstractDB
             return null;
         }
 
-        public GenericDoableOperationResult<List<string>> CreateTags(string elementName, Func<GenericDoableOperationResult<List<string>>> loadTagsFunc, bool updateValue = false)
+        public GenericDoableOperationResult<List<string>> CreateTags(string elementName, Func<GenericDoableOperationResult<List<string>>> loadTagsFunc, bool replace = false)
         {
             // A null Tags list means not loaded yet; an empty list counts as cached and is
             // returned without calling the loader.
-            if (!updateValue && elementPropertiesDictionary.TryGetValue(elementName, out var result) && result.Tags != null)
+            if (!replace && elementPropertiesDictionary.TryGetValue(elementName, out var result) && result.Tags != null)
             {
                 try
                 {

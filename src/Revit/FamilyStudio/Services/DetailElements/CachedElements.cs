@@ -43,7 +43,7 @@ namespace Alreto.Revit.FamilyStudio.Services.DetailElements
                 var jsonCacheBasedFiles = ExtractJsonCollectionFromPaths();
                 // The hash is the lookup key for the container in every library file. A change in
                 // HashGenerator would orphan saved containers.
-                var hash = HashGenerator.FromString(documentContainer);
+                var hash = HashGenerator.FromString(documentContainer.TitleName + documentContainer.Path);
                 var selectedJsonBasedFile = jsonCacheBasedFiles
                     .FirstOrDefault(x => x.Value.HashAndDocumentContainers.ContainsKey(hash));
                 var databaseLocation = documentContainer.DatabaseLocation;

@@ -162,6 +162,59 @@ public class ApplicationSettings
         await Save();
     }
 
+    /// <summary>
+    /// Stores the value in the setting of that type, then writes it to the file under the same key
+    /// that Load reads: a list as JSON, any other value as its text.
+    /// </summary>
+    public async Task UpdateProperty(SettingType settingType, object value)
+    {
+        switch (settingType)
+        {
+            case SettingType.IsErrorHandle:
+                IsErrorHandle = (bool)value;
+                break;
+            case SettingType.AutomaticThumbnails:
+                AutomaticThumbnails = (bool)value;
+                break;
+            case SettingType.EnableParameterEditing:
+                EnableParameterEditing = (bool)value;
+                break;
+            case SettingType.MinimizeDisplay:
+                MinimizeDisplay = (bool)value;
+                break;
+            case SettingType.HideEmptyParameters:
+                HideEmptyParameters = (bool)value;
+                break;
+            case SettingType.IsDetailedView:
+                IsDetailedView = (bool)value;
+                break;
+            case SettingType.IsInclude2dFamilies:
+                IsInclude2dFamilies = (bool)value;
+                break;
+            case SettingType.ExcludedProjectsForScanViews:
+                ExcludedProjectsForScanViews = (List<string>)value;
+                break;
+            case SettingType.ColumnOrder:
+                ColumnOrder = (List<string>)value;
+                break;
+            case SettingType.ColumnOrderViews:
+                ColumnOrderViews = (List<string>)value;
+                break;
+            case SettingType.IsDuplicateCreationMessage:
+                IsDuplicateCreationMessage = (bool)value;
+                break;
+        }
+
+        if (value is List<string> list)
+        {
+            await SetListValue(DefaultSection, settingType.ToString(), list);
+        }
+        else
+        {
+            await SetValue(DefaultSection, settingType.ToString(), value.ToString());
+        }
+    }
+
     public void Load()
     {
         // First run with no file: writes whatever sections are in memory (possibly none) and keeps
