@@ -1,0 +1,37 @@
+using Alreto.Revit.FamilyStudio.Models.Enum;
+using Alreto.Revit.FamilyStudio.Persistence;
+using Alreto.Revit.FamilyStudio.ViewModels;
+using Serilog.Core;
+
+namespace FamilyStudio.Tests;
+
+public class LibraryFolderTests
+{
+    [Fact]
+    public void StoredFolderHashesMatchUntilAFamilyFileChanges()
+    {
+        var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()));
+        try
+        {
+            File.WriteAllText(Path.Combine(folder.FullName, "Door.rfa"), "");
+            var chair = Path.Combine(folder.CreateSubdirectory("Seating").FullName, "Chair.rfa");
+            File.WriteAllText(chair, "");
+            var path = new DirectoryPath(ItemModeTypeEnum.Family) { Directory = folder.FullName, Location = "Office" };
+
+            var row = new DirectoryPathViewModel(path, Logger.None);
+            Assert.Equal(DatabaseRelevantStatus.OutOfDate, row.DatabaseRelevantStatus);
+
+            // What ActiveDirectoriesViewModel stores once the folder is scanned into the library.
+            path.FamilyNamesAndDateHashes = row.ActualFamilyNamesAndDateHashes;
+            Assert.Equal(DatabaseRelevantStatus.UpToDate, new DirectoryPathViewModel(path, Logger.None).DatabaseRelevantStatus);
+
+            File.SetLastWriteTimeUtc(chair, File.GetLastWriteTimeUtc(chair).AddMinutes(1));
+            row.RefreshDatabaseRelevantStatus();
+            Assert.Equal(DatabaseRelevantStatus.OutOfDate, row.DatabaseRelevantStatus);
+        }
+        finally
+        {
+            folder.Delete(true);
+        }
+    }
+}
