@@ -9,7 +9,7 @@ using Alreto.Common.RevitExtender;
 using Alreto.Common.RevitExtender.Operations;
 using Alreto.Common.RevitExtender.OperationsResults;
 
-using RevitSheetManager.Alreto.Common.RevitAPI.Extensions.OperationsResults;
+using Alreto.Common.RevitExtender.OperationsResults;
 
 namespace Alreto.Common.RevitAPI.Extensions;
 
@@ -40,18 +40,18 @@ internal static class XViewSheet
         });
     }
 
-    public static Task<AdditionToSheetResult> AddViews(this ViewSheet sheet, IEnumerable<View> views)
+    public static Task<AddToSheetResult> AddViews(this ViewSheet sheet, IEnumerable<View> views)
     {
         // RunContinuationsAsynchronously keeps awaiting code from resuming inline on the Revit
         // thread when SetResult is called inside the event handler.
-        var source = new TaskCompletionSource<AdditionToSheetResult>(TaskCreationOptions.RunContinuationsAsynchronously);
+        var source = new TaskCompletionSource<AddToSheetResult>(TaskCreationOptions.RunContinuationsAsynchronously);
 
         // Queued as an action for the external event handler, since this method may be called
         // outside Revit's API context.
         Action action = () =>
         {
             var exceptions = new List<Exception>();
-            var result = new AdditionToSheetResult
+            var result = new AddToSheetResult
             {
                 AddedSchedules = new List<(View, ScheduleSheetInstance)>(),
                 AddedViews = new List<(View, Viewport)>(),
@@ -125,10 +125,10 @@ internal static class XViewSheet
                 {
                     // SetResult sits in finally so the awaiting task always completes, even when
                     // the transaction itself fails.
-                    result.Exceptions = new AggregateException(exceptions);
-                    // AllAdded counts only recorded failures, so it can be true while Exceptions
+                    result.Exception = new AggregateException(exceptions);
+                    // OperationSucceeded counts only recorded failures, so it can be true while Exception
                     // holds a commit error.
-                    result.AllAdded = result.FailedViews.Count + result.FailedSchedules.Count == 0;
+                    result.OperationSucceeded = result.FailedViews.Count + result.FailedSchedules.Count == 0;
                     source.SetResult(result);
                 }
             }
@@ -140,14 +140,14 @@ internal static class XViewSheet
         return source.Task;
     }
 
-    public static Task<AdditionToSheetResult> AddGroups(this ViewSheet sheet, IEnumerable<GroupType> groupTypes)
+    public static Task<AddToSheetResult> AddGroups(this ViewSheet sheet, IEnumerable<GroupType> groupTypes)
     {
-        var source = new TaskCompletionSource<AdditionToSheetResult>(TaskCreationOptions.RunContinuationsAsynchronously);
+        var source = new TaskCompletionSource<AddToSheetResult>(TaskCreationOptions.RunContinuationsAsynchronously);
 
         Action action = () =>
         {
             var exceptions = new List<Exception>();
-            var result = new AdditionToSheetResult
+            var result = new AddToSheetResult
             {
                 AddedSchedules = new List<(View, ScheduleSheetInstance)>(),
                 AddedViews = new List<(View, Viewport)>(),
@@ -190,10 +190,10 @@ internal static class XViewSheet
                 }
                 finally
                 {
-                    result.Exceptions = new AggregateException(exceptions);
+                    result.Exception = new AggregateException(exceptions);
                     // The view and schedule lists stay empty here and add nothing; they are filled
                     // only so the result type is complete.
-                    result.AllAdded = result.FailedViews.Count + result.FailedSchedules.Count + result.FailedGroupTypes.Count == 0;
+                    result.OperationSucceeded = result.FailedViews.Count + result.FailedSchedules.Count + result.FailedGroupTypes.Count == 0;
                     source.SetResult(result);
                 }
             }

@@ -1,7 +1,5 @@
 using System.Windows;
 using System.Windows.Input;
-using Alreto.WPF.Controls;
-using Alreto.WPF.Controls.ExtraArgs;
 using Microsoft.Xaml.Behaviors;
 
 namespace Alreto.Revit.FamilyStudio.Behaviors

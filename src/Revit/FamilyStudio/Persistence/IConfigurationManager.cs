@@ -50,7 +50,7 @@ public interface IConfigurationManager
     /// <returns>
     /// Return two collections, one for comparing old paths by using new paths and one for marked all collections as removed
     /// </returns>
-    (List<SharedDatabaseItemModel> oldConfiguration, List<SharedDatabaseItemModel> newConfiguration) CompareSharedPaths(Configuration oldConfig, Configuration newConfig);
+    (List<SharedDatabaseItemModel> Deleted, List<SharedDatabaseItemModel> Added) CompareSharedPaths(Configuration oldConfig, Configuration newConfig);
 
     /// <summary>
     /// Compare the old directory path with the new directory path
@@ -64,6 +64,6 @@ public interface IConfigurationManager
     /// <returns>
     /// A collection of paths in comparison mode and a collection where all old items are marked as added
     /// </returns>
-    (List<DirectoryPath> oldConfiguration, List<DirectoryPath> newConfiguration, List<DirectoryPath> unmutableSearchPaths)
+    (List<DirectoryPath> Deleted, List<DirectoryPath> Added, List<DirectoryPath> Edited)
         CompareDirectoryPaths(Configuration oldConfig, Configuration newConfig);
 }

@@ -4,6 +4,7 @@ using Autodesk.Revit.DB;
 using Alreto.Common.RevitExtender;
 using Alreto.Common.RevitAPI;
 using Alreto.Common.RevitAPI.Extensions;
+using Alreto.Common.RevitExtender.Alreto.Common.RevitAPI.Extensions;
 using Alreto.Revit.FamilyStudio.Abstract;
 using Alreto.Common.RevitAPI.Extensions.OperationsResults;
 using Alreto.Revit.FamilyStudio.Services;

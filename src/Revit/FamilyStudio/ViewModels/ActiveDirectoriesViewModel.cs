@@ -1,4 +1,3 @@
-using Alreto.Common.Converters.Settings;
 using Alreto.Common.RevitAPI;
 using Alreto.Common.RevitExtender;
 using Alreto.Common.RevitExtender.Discards;

@@ -14,7 +14,6 @@ using Alreto.Revit.FamilyStudio.Models.Enum;
 using Alreto.Revit.FamilyStudio.Persistence;
 using Alreto.Revit.FamilyStudio.Persistence.DB;
 using Alreto.Revit.FamilyStudio.RevitLayer.ViewModelHelpers;
-using Alreto.Revit.FamilyStudio.RevitLayer.ViewModelHelpers.ViewModelFactories;
 using Alreto.Revit.FamilyStudio.Services.SharedSettingsFile;
 using Alreto.Revit.FamilyStudio.Services.StorageManager;
 using Alreto.Revit.FamilyStudio.ViewModels.DetailElements;

@@ -12,7 +12,6 @@ using Alreto.Common.RevitAPI;
 using Alreto.Revit.FamilyStudio.Services.Settings;
 using Alreto.Revit.FamilyStudio.Views.Controls;
 using Alreto.Revit.FamilyStudio.Views.Pages;
-using Alreto.Revit.FamilyStudio.Services.ActionManagers;
 
 namespace Alreto.Revit.FamilyStudio.Views
 {

@@ -1,6 +1,5 @@
 using Alreto.Common.RevitAPI;
 using Alreto.Revit.FamilyStudio.Services.Settings;
-using Alreto.Revit.FamilyStudio.ViewModels.Media;
 using Microsoft.Extensions.DependencyInjection;
 using MaterialDesignColors;
 using MaterialDesignThemes.Wpf;

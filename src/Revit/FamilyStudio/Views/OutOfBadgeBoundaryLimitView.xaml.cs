@@ -1,6 +1,5 @@
 using Alreto.Common.RevitAPI;
 using Alreto.Revit.FamilyStudio.Services.Settings;
-using Alreto.Revit.FamilyStudio.Themes;
 using System.Windows.Controls;
 
 

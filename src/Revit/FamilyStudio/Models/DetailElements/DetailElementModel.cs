@@ -1,3 +1,4 @@
+using Alreto.Common.RevitAPI;
 using Alreto.Revit.FamilyStudio.Abstract;
 using Alreto.Revit.FamilyStudio.Helpers;
 using Alreto.Revit.FamilyStudio.Models.Base;

@@ -5,7 +5,6 @@ using Alreto.Common.RevitExtender.Alreto.Common.RevitAPI.Extensions;
 using Alreto.Common.WPFEssentials.Services;
 using Alreto.Revit.FamilyStudio.Abstract;
 using Alreto.Revit.FamilyStudio.Persistence.AbstractDB;
-using Alreto.Revit.FamilyStudio.UserControls;
 using Alreto.Revit.PluginsInfo;
 using Newtonsoft.Json;
 using System.Collections.Generic;

@@ -21,7 +21,7 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.ViewModelHelpers
     /// collections and raises them through NotifiableObjectChanged; document switches go out as a
     /// DocumentChangedEvent on the UI thread.
     /// </summary>
-    internal sealed class DetailItemsNotifyingService : NotifyingCenter<DetailElementCollectionChangedArgument>
+    public sealed class DetailItemsNotifyingService : NotifyingCenter<DetailElementCollectionChangedArgument>
     {
         private readonly RevitDetailElementCollector _detailElementCollector;
         private readonly ILogger _logger;

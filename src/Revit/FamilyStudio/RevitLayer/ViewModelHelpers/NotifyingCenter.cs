@@ -10,7 +10,7 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.ViewModelHelpers
     /// Base for services that expose one notifiable object and can stop and resume their change
     /// events.
     /// </summary>
-    internal abstract class NotifyingCenter<T> : ObservableObject, IPropertyNotifyingService<T>
+    public abstract class NotifyingCenter<T> : ObservableObject, IPropertyNotifyingService<T>
     {
         IWindowService _windowService;
         IEventAggregator _eventAggregator;

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
 using Autodesk.Revit.DB;
-using Alreto.Common.MultiThreadding;
 using Alreto.Common.RevitAPI;
 using Alreto.Common.RevitExtender;
 using Alreto.Common.WPFEssentials.Dialogs.Services;
@@ -226,9 +225,9 @@ namespace Alreto.Revit.FamilyStudio.Services.DetailElements
                 if (HashGenerator.FromString(RevitCentral.Data.Doc.Title + pathName) == detailViewModel.DocumentOwnerId)
                 {
                     // Try to retrieve view by viewId
-                    if (document.GetElement(viewId) ?? new FilteredElementCollector(document).OfClass(typeof(View))
+                    if ((document.GetElement(viewId) ?? new FilteredElementCollector(document).OfClass(typeof(View))
                         .WhereElementIsNotElementType().ToElements()
-                        .FirstOrDefault(e => e.Name == detailEntity.Name) is View newView)
+                        .FirstOrDefault(e => e.Name == detailEntity.Name)) is View newView)
                         view = newView;
                     else
                     {
@@ -238,9 +237,9 @@ namespace Alreto.Revit.FamilyStudio.Services.DetailElements
                 else if (pathName == "Never Saved Before" && detailEntity.DocumentOwnerName == RevitCentral.Data.Doc.Title)
                 {
                     // Try to retrieve view by viewId
-                    if (document.GetElement(viewId) ?? new FilteredElementCollector(document).OfClass(typeof(View))
+                    if ((document.GetElement(viewId) ?? new FilteredElementCollector(document).OfClass(typeof(View))
                         .WhereElementIsNotElementType().ToElements()
-                        .FirstOrDefault(e => e.Name == detailEntity.Name) is View newView)
+                        .FirstOrDefault(e => e.Name == detailEntity.Name)) is View newView)
                         view = newView;
                     else
                     {

@@ -10,7 +10,7 @@ namespace Alreto.Revit.FamilyStudio.Services.DetailElements;
 /// <summary>
 ///     Provides methods for retrieving and updating information related to detail views.
 /// </summary>
-public abstract class DetailViewService
+public static class DetailViewService
 {
     /// <summary>
     /// Stands in for parameters that have a value but format to an empty string, so every kept
@@ -23,7 +23,7 @@ public abstract class DetailViewService
     /// </summary>
     /// <param name="view">An instance of the <see cref="View"/>.</param>
     /// <returns>The dictionary in which the key is a parameter name, and the value is a parameter value.</returns>
-    public static ReadOnlyDictionary<string, string> GetViewParameters(View view)
+    public static ReadOnlyDictionary<string, string> GetViewParameters(this View view)
     {
         Dictionary<string, string> requiredParameters = new();
         try

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Autodesk.Revit.DB;
-using Alreto.Common.MultiThreadding;
 using Alreto.Common.RevitAPI;
 using Alreto.Revit.FamilyStudio.Helpers;
 using Alreto.Revit.FamilyStudio.Models.Cached;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using Autodesk.Revit.DB;
 using Alreto.Revit.FamilyStudio.Views.Controls;
-using Alreto.WPF.Controls;
 using MaterialDesignThemes.Wpf;
 using Serilog;
 

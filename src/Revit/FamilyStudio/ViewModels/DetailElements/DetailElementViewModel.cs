@@ -7,26 +7,24 @@ using Alreto.Common.WPFEssentials.Cancellation;
 using Alreto.Common.WPFEssentials.Dialogs.Services;
 using Alreto.Common.WPFEssentials.EventAggregation;
 using Alreto.Common.WPFEssentials.Extendables;
-using Alreto.Common.WPFEssentials.NotifiableObject;
 using Alreto.Common.WPFEssentials.Services;
 using Alreto.Revit.FamilyStudio.AggregatedEvents;
 using Alreto.Revit.FamilyStudio.Arguments;
 using Alreto.Revit.FamilyStudio.Helpers;
-using Alreto.Revit.FamilyStudio.Helpers.Filters;
 using Alreto.Revit.FamilyStudio.Models.Cached;
 using Alreto.Revit.FamilyStudio.Models.DetailElements;
 using Alreto.Revit.FamilyStudio.Models.DetailElements.Contractors;
 using Alreto.Revit.FamilyStudio.Models.Enum;
-using Alreto.Revit.FamilyStudio.Models.Internal;
 using Alreto.Revit.FamilyStudio.Persistence;
 using Alreto.Revit.FamilyStudio.RevitLayer.Collectors;
 using Alreto.Revit.FamilyStudio.RevitLayer.RevitEvents;
 using Alreto.Revit.FamilyStudio.Services;
 using Alreto.Revit.FamilyStudio.Services.DetailElements;
 using Alreto.Revit.FamilyStudio.Services.Filtration;
+using Alreto.Revit.FamilyStudio.Services.Filtration.Contractors;
+using Alreto.Revit.FamilyStudio.RevitLayer.ViewModelHelpers;
 using Alreto.Revit.FamilyStudio.Services.Filtration.DetailElements;
 using Alreto.Revit.FamilyStudio.Services.Settings;
-using Alreto.Revit.FamilyStudio.ViewModels.PathTranslation;
 using Alreto.Revit.FamilyStudio.Views.Controls;
 using GongSolutions.Wpf.DragDrop;
 using Microsoft.Extensions.DependencyInjection;
@@ -313,6 +311,36 @@ namespace Alreto.Revit.FamilyStudio.ViewModels.DetailElements
 
         private readonly IRevitWorkerService _revitWorkerService;
         private readonly IConfigurationManager _configurationManager;
+
+        public DetailElementViewModel(IEventAggregator eventAggregator,
+            IWindowService windowService,
+            IDispatcherService dispatcherService,
+            IProgressServiceLocator progressServiceLocator,
+            DetailElementPlacement detailElementPlacement,
+            DocumentScanner documentScanner,
+            RevitDetailElementCollector revitDetailElementCollector,
+            IStringFilter stringFilter,
+            ILogger logger,
+            IRevitWorkerService revitWorkerService,
+            IConfigurationManager configurationManager,
+            IDialogService dialogService,
+            IFiltrationService<IDetailEntity, FilterViewGuideEnum> filtrationService,
+            DetailItemsNotifyingService detailItemsNotifyingService)
+            : base(eventAggregator, windowService, dispatcherService, progressServiceLocator)
+        {
+            _detailElementPlacement = detailElementPlacement;
+            _documentScanner = documentScanner;
+            _revitDetailElementCollector = revitDetailElementCollector;
+            _stringFilter = stringFilter;
+            _logger = logger;
+            _revitWorkerService = revitWorkerService;
+            _configurationManager = configurationManager;
+            DialogService = dialogService;
+            FiltrationService = (FiltrationServiceView)filtrationService;
+            FiltrationService.FilterCriteriaChanged += OnFilterCriteriaChanged;
+            detailItemsNotifyingService.NotifiableObjectChanged += DetailItemsNotifyingServiceOnNotifiableObjectChanged;
+            SubscribeToEventSystem();
+        }
         private bool _createViewState;
         private bool _showDuplicates;
         public bool ShowDuplicates
@@ -945,7 +973,7 @@ namespace Alreto.Revit.FamilyStudio.ViewModels.DetailElements
             var copiedElements = new List<DetailElementModel>();
             try
             {
-                var viewFromGenericDoableOperation = await RevitEvents.SheetViewportPlacementEvent.GetCurrentView();
+                var viewFromGenericDoableOperation = await SheetViewportPlacementEvent.GetCurrentView();
 
                 View view = viewFromGenericDoableOperation.Return;
                 // Suppresses the external change handler until the finally block, so the copies
@@ -1050,7 +1078,7 @@ namespace Alreto.Revit.FamilyStudio.ViewModels.DetailElements
                 cancellationService.Reset();
 
                 // Returns to the view that was active before the copies were made.
-                await RevitEvents.SheetViewportPlacementEvent.AttemptToChangeView(view);
+                await SheetViewportPlacementEvent.AttemptToChangeView(view);
             }
             catch (Autodesk.Revit.Exceptions.ArgumentException ae)
             {

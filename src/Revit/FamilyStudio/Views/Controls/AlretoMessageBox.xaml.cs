@@ -1,6 +1,5 @@
 using Alreto.Common.WPFEssentials.Dialogs.Services;
 using Alreto.Common.WPFEssentials.Extendables;
-using Alreto.Revit.FamilyStudio.Models.Enums;
 
 using Microsoft.Extensions.DependencyInjection;
 

@@ -1,4 +1,3 @@
-using Alreto.Revit.FamilyStudio.Models.Enums;
 
 using System;
 using System.Globalization;
