@@ -1,0 +1,39 @@
+using Alreto.Common.RevitExtender;
+using Alreto.Revit.PluginsInfo;
+using Autodesk.Revit.DB;
+
+namespace FamilyStudio.Tests;
+
+public class RevitContextTests
+{
+    [Fact]
+    public async Task WorkQueuedForRevitRunsInATransactionThatRollsBackOnFailure()
+    {
+        var session = new RevitSession();
+        var family = session.Document.AddFamily("Desk", BuiltInCategory.OST_Furniture);
+        var symbol = family.AddSymbol("120x60");
+
+        var renamed = await RevitContextUtilities.DoInRevitContextWithTransactionAsync(() =>
+        {
+            symbol.Name = "140x70";
+            return new GenericDoableOperationResult<bool> { OperationSucceeded = true };
+        }, session.Document, "Rename");
+        var refused = await RevitContextUtilities.DoInRevitContextWithTransactionAsync(() =>
+        {
+            symbol.Name = "160x80";
+            return new GenericDoableOperationResult<bool> { OperationSucceeded = false };
+        }, session.Document, "Rename");
+        var thrown = await RevitContextUtilities.DoInRevitContextWithTransactionAsync<GenericDoableOperationResult<bool>>(() =>
+        {
+            symbol.Name = "180x90";
+            throw new InvalidOperationException("boom");
+        }, session.Document, "Rename");
+
+        Assert.True(renamed.OperationSucceeded);
+        Assert.False(refused.OperationSucceeded);
+        Assert.False(thrown.OperationSucceeded);
+        Assert.IsType<InvalidOperationException>(thrown.Exception.InnerException);
+        Assert.Equal("140x70", symbol.Name);
+        Assert.StartsWith(RevitSession.Root, PluginsInfo.GetAlretoFamilyAppDataFolderPath("2024"));
+    }
+}
