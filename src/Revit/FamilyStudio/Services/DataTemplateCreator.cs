@@ -32,6 +32,7 @@ namespace Alreto.Revit.FamilyStudio.Services
                 manager.CreateDataTemplate<FamilySymbolPlacement, SelectFamilySymbolView>(),
                 manager.CreateDataTemplate<FamilyBatchLoadingViewModel, FamilyBatchLoadView>(),
                 manager.CreateDataTemplate<NoLoadedFamiliesForBatchLoadingVM, NoUnloadedFamiliesView>(),
+                manager.CreateDataTemplate<AboutViewModel, AboutView>(),
             };
         }
 
