@@ -61,6 +61,7 @@ namespace Alreto.Revit.FamilyStudio.Views.Pages
         private void DetailElementsPage_Loaded(object sender, RoutedEventArgs e)
         {
             this.ViewModel.SetHintMessage();
+            this.ViewModel.WindowLoadedCommand.Execute(null);
         }
 
         private async void UIElement_OnIsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
