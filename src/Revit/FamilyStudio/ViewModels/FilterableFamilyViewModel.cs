@@ -22,6 +22,9 @@ namespace Alreto.Revit.FamilyStudio.ViewModels
             Tags = familyViewModel.Tags;
             Property = familyViewModel.Property;
             Metadata = familyViewModel.Metadata;
+            // The wrapped view model handles the family's events on the shared types; the
+            // filtration view model rebuilds the wrappers when it raises the filtered ones.
+            UnSubscribeFromEventSystem();
         }
 
         public List<CriteriaFilter<FilterableFamilyViewModel, FilterFamilyGuideEnum>> CriteriaFilters { get; set; } = new();
