@@ -337,6 +337,8 @@ namespace Alreto.Revit.FamilyStudio.ViewModels.DetailElements
             _configurationManager = configurationManager;
             DialogService = dialogService;
             FiltrationService = (FiltrationServiceView)filtrationService;
+            // The first refresh and the notifying service merge into this list.
+            UnfilteredDetailElements = new ObservableCollection<IDetailEntity>();
             FiltrationService.FilterCriteriaChanged += OnFilterCriteriaChanged;
             detailItemsNotifyingService.NotifiableObjectChanged += DetailItemsNotifyingServiceOnNotifiableObjectChanged;
             SubscribeToEventSystem();
