@@ -1,0 +1,82 @@
+using Alreto.Revit.FamilyStudio.Abstract;
+using Alreto.Revit.FamilyStudio.Models.Enum;
+using Alreto.Revit.FamilyStudio.Persistence;
+using Alreto.Revit.FamilyStudio.Persistence.AbstractDB;
+using Alreto.Revit.FamilyStudio.Persistence.DB;
+using Alreto.Revit.FamilyStudio.ViewModels;
+using Autodesk.Revit.DB;
+using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json.Linq;
+using Serilog.Core;
+using FamilyLists = System.ValueTuple<System.Collections.Generic.List<Alreto.Revit.FamilyStudio.Abstract.IFamily>, System.Collections.Generic.List<Alreto.Revit.FamilyStudio.Abstract.IFamily>, System.Collections.Generic.List<Alreto.Revit.FamilyStudio.Abstract.IFamily>>;
+
+namespace FamilyStudio.Tests;
+
+/// <summary>
+/// Folders to Search and shared libraries below their dialogs. ConfigurationManager's reader names
+/// a message box (WPF) in a catch, so Mono cannot run a read of an existing configuration: only a
+/// first save, and the library side of adding and removing a shared library, run here.
+/// </summary>
+public class ConfigurationTests
+{
+    private static string SaveFamily(RevitSession session, string name, string type)
+    {
+        var folder = AddInServices.NewLibraryFolder();
+        var family = session.Application.CreateFamilyDocument(name, BuiltInCategory.OST_Furniture);
+        family.FamilyManager.NewType(type);
+        family.SaveAs(Path.Combine(folder, name + ".rfa"));
+        family.Close(false);
+        return folder;
+    }
+
+    [Fact]
+    public void FoldersToSearchAndSharedLibrariesAreSavedInTheirTwoFiles()
+    {
+        var session = new RevitSession(version: "2033");
+        var families = SaveFamily(session, "Sofa", "Two Seat");
+        var views = RevitSession.NewFolder("views");
+        var configuration = AddInServices.Build().GetRequiredService<IConfigurationManager>();
+        // A folder the library has taken in keeps the hashes its row shows as up to date.
+        var row = new DirectoryPathViewModel(new DirectoryPath(ItemModeTypeEnum.Family) { Directory = families, Location = "Office" }, Logger.None);
+        row.DirectoryPath.FamilyNamesAndDateHashes = row.ActualFamilyNamesAndDateHashes;
+
+        configuration.SaveToCentralConfiguration(new Configuration
+        {
+            DirectoryPaths = { row.DirectoryPath, new DirectoryPath(ItemModeTypeEnum.View) { Directory = views, Location = "Office" } },
+            SharedDatabasePaths = { new SharedDatabaseItemModel { Path = "Families_Shared.JSON", Type = ItemModeTypeEnum.Family } }
+        });
+
+        Assert.Equal(new[] { $"{families}$Office$Family${string.Join(",", row.ActualFamilyNamesAndDateHashes)}", $"{views}$Office$View$" },
+            File.ReadAllLines(configuration.FilePathForDirectories));
+        // The shared settings file exports these lines as they are and imports them back here.
+        var shared = Assert.Single(JArray.Parse(File.ReadAllText(configuration.FilePathDatabase)));
+        Assert.Equal("Families_Shared.JSON", (string)shared["Path"]);
+        Assert.Equal((int)ItemModeTypeEnum.Family, (int)shared["Type"]);
+    }
+
+    [Fact]
+    public void ASharedLibraryJoinsTheLibraryReadOnlyAndLeavesIt()
+    {
+        var session = new RevitSession(version: "2034");
+        var colleague = AddInServices.Build();
+        AddInServices.AddLibraryFolder(colleague, SaveFamily(session, "Sofa", "Two Seat"));
+        var catalogue = Directory.GetFiles(colleague.GetRequiredService<IConfigurationManager>().SettingFileDirectoryPath, "Families_*.JSON").Single();
+
+        var services = AddInServices.Build();
+        var library = services.GetRequiredService<IRepository<IFamily, int>>();
+        var database = services.GetRequiredService<IDatabaseManager<FamilyLists, object>>();
+        // The family list refreshes on this event by awaiting the main window's dispatcher (WPF).
+        var updates = 0;
+        database.DatabaseUpdatedEvent += (_, _) => updates++;
+        var withShared = new Configuration { SharedDatabasePaths = { new SharedDatabaseItemModel { Path = catalogue, Type = ItemModeTypeEnum.Family } } };
+
+        // What DatabaseSharedViewModel.Apply hands on after saving the configuration.
+        database.UpdateFileDatabase(new Configuration(), withShared);
+        var sofa = Assert.Single(library.GetAll());
+        Assert.Equal(("Sofa", true), (sofa.Name, sofa.SharedSource));
+
+        database.UpdateFileDatabase(withShared, new Configuration());
+        Assert.Empty(library.GetAll());
+        Assert.Equal(2, updates);
+    }
+}
