@@ -212,8 +212,9 @@ public sealed class FiltrationServiceFamily: FiltrationServices<FilterableFamily
 			    // counts the same families.
 			    if (predicate?.Invoke(family) ?? filter.PredicateItemStringFilter(family))
 			    {
-				    // CountElements is incremented from several threads without a lock.
-				    filter.CountElements++;
+				    // Families are matched on several threads, so the shared count is locked.
+				    lock (_lockObject)
+					    filter.CountElements++;
 				    
 				    if (filter.IsVisibilityFilter)
 						visibilityFilters.Add(filter);
