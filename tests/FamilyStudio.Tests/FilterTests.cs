@@ -43,7 +43,7 @@ public class FilterTests
 
         _services = AddInServices.Build();
         AddInServices.AddLibraryFolder(_services, library);
-        // The start fills the family list, then the search takes it.
+        // The search takes the family list as it is when the search is built, so it is filled first.
         _services.GetRequiredService<IPropertyNotifyingService<ObservableCollection<FamilyViewModel>>>().InitializeNotifiableObject();
         _filtration = _services.GetRequiredService<SearchViewModel>().FiltrationViewModel;
     }
@@ -70,6 +70,21 @@ public class FilterTests
         Assert.Equal(new[] { "Chair:Virtual", "Desk:Virtual" }, Search("fire rating"));
         Assert.Equal(new[] { "Desk:Loaded" }, Search("1.2"));
         Assert.Equal(4, Search("*").Length);
+        // A clause nothing matches leaves every family shown and says the filters found none.
+        Assert.Equal(4, Search("zzz").Length);
+        Assert.Equal(FilterationInfoModes.EmptyFilters, _filtration.FilterInfoMode);
+    }
+
+    [Fact]
+    public void ABlankSearchReturnsToTheStartScreen()
+    {
+        var main = _services.GetRequiredService<MainViewModel>();
+        main.State = MainViewModelState.Active;
+        main.SearchViewModel.SearchClause = "  ";
+        main.SearchViewModel.SearchOnEnterCommand.Execute(null);
+
+        Assert.Equal(MainViewModelState.Intro, main.State);
+        Assert.Equal(string.Empty, main.SearchViewModel.SearchClause);
     }
 
     [Fact]
