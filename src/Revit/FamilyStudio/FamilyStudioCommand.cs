@@ -111,13 +111,16 @@ namespace Alreto.Revit.FamilyStudio
             var view = Host.Instance.GetService<FamilyStudioView>();
             Host.Instance.GetService<IWindowService>().Assign(view);
             Host.Instance.GetService<IDispatcherService>().Assign(view.Dispatcher);
-            var mainViewModel = Host.Instance.GetService<MainViewModel>();
-            view.DataContext = mainViewModel;
 
+            // The family list is filled before the main view model, whose search copies it when
+            // it is built.
             (Host.Instance.GetService<IRepository<IFamily, int>>() as JSONContext)?.InitializeCollection();
             Host.Instance.GetService<IPropertyNotifyingService<RevitState>>().InitializeNotifiableObject();
             Host.Instance.GetService<IPropertyNotifyingService<ObservableCollection<MaterialViewModel>>>().InitializeNotifiableObject();
             Host.Instance.GetService<IPropertyNotifyingService<ObservableCollection<FamilyViewModel>>>().InitializeNotifiableObject();
+
+            var mainViewModel = Host.Instance.GetService<MainViewModel>();
+            view.DataContext = mainViewModel;
 
             mainViewModel.PropertyChanged += (_, e) =>
             {

@@ -88,6 +88,7 @@ namespace Alreto.Revit.FamilyStudio.ViewModels
             BatchLoadCommand = new RelayCommand(BatchLoad);
             ShowSharedLibrariesCommand = new RelayCommand(ShowSharedLibraries);
             AboutCommand = new RelayCommand(ShowAbout);
+            ColumnsReorderedCommand = new RelayCommand<string[]>(ColumnsReordered);
 
             SubscribeToEventSystem();
         }
@@ -153,6 +154,7 @@ namespace Alreto.Revit.FamilyStudio.ViewModels
         public ICommand BatchLoadCommand { get; }
         public ICommand ShowSharedLibrariesCommand { get; }
         public ICommand AboutCommand { get; }
+        public ICommand ColumnsReorderedCommand { get; }
 
         public void Handle(SearchAppliedEvent @event)
         {
@@ -179,7 +181,9 @@ namespace Alreto.Revit.FamilyStudio.ViewModels
 
         public void Handle(CountNotifiedEvent @event)
         {
-            var count = SearchViewModel.FiltrationViewModel?.FilteredFamilyModels?.Count ?? 0;
+            // When no criterion matches, the filtration shows every family in its empty-filter mode.
+            var filtration = SearchViewModel.FiltrationViewModel;
+            var count = filtration?.FilterInfoMode == FilterationInfoModes.EmptyFilters ? 0 : filtration?.FilteredFamilyModels?.Count ?? 0;
             InfoMode = SearchViewModel.InvalidSearchClause()
                 ? FilterationInfoModes.NoSearchClause
                 : count == 0 ? FilterationInfoModes.NoMatchingFamilies : FilterationInfoModes.XNumberOfFamiliesFound;
@@ -227,6 +231,11 @@ namespace Alreto.Revit.FamilyStudio.ViewModels
             {
                 _windowService?.Close();
             }
+        }
+
+        private void ColumnsReordered(string[] columnOrder)
+        {
+            _ = ApplicationSettings.Current.UpdateProperty(SettingType.ColumnOrder, columnOrder.ToList());
         }
 
         private void BrowseAll()
