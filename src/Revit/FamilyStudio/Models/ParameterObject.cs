@@ -140,7 +140,7 @@ namespace Alreto.Revit.FamilyStudio.Models
 
             // The cached value changes only when the operation reports success, so after a failed
             // write the snapshot still matches the model.
-            if (!result.Return) return;
+            if (!result.OperationSucceeded) return;
             Value.StringValue = value;
         }
 
@@ -158,7 +158,7 @@ namespace Alreto.Revit.FamilyStudio.Models
             {
                 OperationSucceeded = parameter.Set(new ElementId(id))
             }, RevitCentral.Data.Doc, "paramSet");
-            if (!result.Return) return;
+            if (!result.OperationSucceeded) return;
             Value.ElementID = id;
         }
 
@@ -179,7 +179,7 @@ namespace Alreto.Revit.FamilyStudio.Models
                 var isSet = parameter.SetValueString(value.ToString());
                 return new GenericDoableOperationResult<bool> { OperationSucceeded = isSet };
             }, RevitCentral.Data.Doc, "paramSet");
-            if (!result.Return) return;
+            if (!result.OperationSucceeded) return;
             Value.DoubleValue = value;
         }
 
@@ -197,7 +197,7 @@ namespace Alreto.Revit.FamilyStudio.Models
             {
                 OperationSucceeded = parameter.Set(value)
             }, RevitCentral.Data.Doc, "paramSet");
-            if (!result.Return) return;
+            if (!result.OperationSucceeded) return;
             Value.IntegerValue = value;
         }
 

@@ -145,10 +145,8 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer
 
         public Task<GenericDoableOperationResult<IFamilySymbol>> Duplicate(IFamilySymbol familySymbol, string name)
         {
-            // This task is created unstarted; the caller must start it or awaiting it never
-            // completes.
             if (familySymbol.Type == RevitEntityType.Virtual)
-                return new Task<GenericDoableOperationResult<IFamilySymbol>>(() => new GenericDoableOperationResult<IFamilySymbol>
+                return Task.Run(() => new GenericDoableOperationResult<IFamilySymbol>
                 {
                     OperationSucceeded = true,
                     Return = familySymbol,
@@ -209,7 +207,7 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer
                             Return = elements
                         };
                     }, RevitCentral.Data.Doc, $"Select Instance {symbol.Name}")
-                    : new Task<GenericDoableOperationResult<List<ElementId>>>(() =>
+                    : Task.Run(() =>
                     {
                         return new GenericDoableOperationResult<List<ElementId>>() { OperationSucceeded = true };
                     });
@@ -230,7 +228,7 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer
                         OperationSucceeded = true
                     };
                 })
-                : new Task<GenericDoableOperationResult<List<Autodesk.Revit.DB.Element>>>(() => new GenericDoableOperationResult<List<Autodesk.Revit.DB.Element>>()
+                : Task.Run(() => new GenericDoableOperationResult<List<Autodesk.Revit.DB.Element>>()
                 {
                     OperationSucceeded = true,
                 });

@@ -312,7 +312,7 @@ namespace Alreto.Revit.FamilyStudio.ViewModels
 			progressService.CanCancel = false;
 			progressService.GetReporter().Report(new UpdatableProgress { StatusMessage = string.Empty });
 
-			if ((await RevitWorkerService.DoWorkInRevitContext(() => _familyManagementService.SelectInstancesOfFamily(Element.Family, false), false, progressService))
+			if ((await RevitWorkerService.DoWorkInRevitContext(() => _familyManagementService.SelectInstancesOfFamily(Element.Family, true), false, progressService))
 				.Return.Count == 0)
 			{
 				WarnAboutNoInstance(Element.Family.Name ?? "", false, true);

@@ -423,22 +423,22 @@ namespace Alreto.Revit.FamilyStudio.Models.DetailElements
                     // Each type maps to a file name prefix: section and detail views share the
                     // Detail View prefix, while detail items and unknown types use the Drafting
                     // View prefix.
-                    thumbnailPath = Path.Combine(defaultImageLibraryPath, $"Root - Drafting View - {name}.jpg");
+                    thumbnailPath = Path.Combine(defaultImageLibraryPath, $"Root - Drafting View - {name}.png");
                     break;
                 case DetailElementType.SectionView:
-                    thumbnailPath = Path.Combine(defaultImageLibraryPath, $"Root - Detail View - {name}.jpg");
+                    thumbnailPath = Path.Combine(defaultImageLibraryPath, $"Root - Detail View - {name}.png");
                     break;
                 case DetailElementType.DetailView:
-                    thumbnailPath = Path.Combine(defaultImageLibraryPath, $"Root - Detail View - {name}.jpg");
+                    thumbnailPath = Path.Combine(defaultImageLibraryPath, $"Root - Detail View - {name}.png");
                     break;
                 case DetailElementType.DetailItem:
-                    thumbnailPath = Path.Combine(defaultImageLibraryPath, $"Root - Drafting View - {name}.jpg");
+                    thumbnailPath = Path.Combine(defaultImageLibraryPath, $"Root - Drafting View - {name}.png");
                     break;
                 case DetailElementType.Legend:
-                    thumbnailPath = Path.Combine(defaultImageLibraryPath, $"Root - Legend - {name}.jpg");
+                    thumbnailPath = Path.Combine(defaultImageLibraryPath, $"Root - Legend - {name}.png");
                     break;
                 default:
-                    thumbnailPath = Path.Combine(defaultImageLibraryPath, $"Root - Drafting View - {name}.jpg");
+                    thumbnailPath = Path.Combine(defaultImageLibraryPath, $"Root - Drafting View - {name}.png");
                     break;
             }
             return thumbnailPath;

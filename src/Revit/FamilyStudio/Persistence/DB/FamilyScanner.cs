@@ -60,8 +60,8 @@ namespace Alreto.Revit.FamilyStudio.Persistence.DB
                 try
                 {
                     // Takes the file name without its extension by dropping every ".rfa" from the
-                    // path and keeping the part after the last backslash.
-                    var famName = rfa.Replace(".rfa", "").Split('\\').Last();
+                    // path and keeping the part after the last directory separator.
+                    var famName = rfa.Replace(".rfa", "").Split(Path.DirectorySeparatorChar).Last();
                     // Reads the file's saved format from its header without opening the family in
                     // Revit.
                     var version = BasicFileInfo.Extract(rfa).Format;

@@ -256,7 +256,7 @@ namespace Alreto.Revit.FamilyStudio.Persistence.DB
         public static string GetJsonFamilyCacheFileName(string familySearchDirectoryPath)
         {
             // Example: "C:\Fam\Doors" becomes "Families_C_-Fam-Doors.JSON".
-            return Path.Combine(FamiliesJsonLibraryPrefix + familySearchDirectoryPath.Replace('\\', '-').Replace(':', '_') + ".JSON");
+            return Path.Combine(FamiliesJsonLibraryPrefix + familySearchDirectoryPath.Replace(Path.DirectorySeparatorChar, '-').Replace(':', '_') + ".JSON");
         }
     }
 }
