@@ -1,0 +1,107 @@
+using System.Collections.ObjectModel;
+using Alreto.Common.RevitExtender;
+using Alreto.Revit.FamilyStudio.Abstract;
+using Alreto.Revit.FamilyStudio.Models;
+using Alreto.Revit.FamilyStudio.Models.Enum;
+using Alreto.Revit.FamilyStudio.Persistence;
+using Alreto.Revit.FamilyStudio.Persistence.AbstractDB;
+using Alreto.Revit.FamilyStudio.Persistence.DB;
+using Alreto.Revit.FamilyStudio.RevitLayer.ViewModelHelpers;
+using Alreto.Revit.FamilyStudio.ViewModels;
+using Autodesk.Revit.ApplicationServices;
+using Database = Alreto.Revit.FamilyStudio.Persistence.DB.IDatabaseManager<(System.Collections.Generic.List<Alreto.Revit.FamilyStudio.Abstract.IFamily>,
+    System.Collections.Generic.List<Alreto.Revit.FamilyStudio.Abstract.IFamily>, System.Collections.Generic.List<Alreto.Revit.FamilyStudio.Abstract.IFamily>), object>;
+
+namespace FamilyStudio.Tests;
+
+public class LibraryScanTests
+{
+    /// <summary>What "Folders to Search" does for a family folder: save the folder list, scan it, update the library.</summary>
+    private static (GenericDoableMappedOperation<string> Scan, (List<IFamily> Added, List<IFamily> Removed, List<IFamily> Replaced) Changes,
+        DBChangedEventArgs Event) Update(DirectoryPath library)
+    {
+        var configuration = AddIn.Get<IConfigurationManager>();
+        var old = configuration.ReadFromCentralConfiguration();
+        configuration.SaveToCentralConfiguration(new Configuration { DirectoryPaths = { library } });
+        DBChangedEventArgs updated = null;
+        // In the add-in the library families' notifying center listens here.
+        AddIn.Get<Database>().DatabaseUpdatedEvent += (_, e) => updated = e;
+        var scan = AddIn.Get<IFamilyScanner>().Scan(new[] { library.Directory });
+        var result = AddIn.Get<Database>().UpdateSearchDirectoryDatabase(old, configuration.ReadFromCentralConfiguration());
+        Assert.True(result.OperationSucceeded);
+        return (scan, result.Return, updated);
+    }
+
+    private static string[] Names(IEnumerable<IFamily> families) => families.Select(f => f.Name).OrderBy(n => n).ToArray();
+
+    [Fact]
+    public void AFolderOfFamilyFilesBecomesTheJsonLibraryAndComesBackWithThisVersionOrOlder()
+    {
+        var session = new RevitSession();
+        var library = new DirectoryPath(ItemModeTypeEnum.Family) { Directory = RevitSession.NewFolder("families"), Location = RevitSession.NewFolder("catalogues") };
+        AddIn.SaveFamilyFile(session.Application, library.Directory, "Chair", "Small", "Large");
+        AddIn.SaveFamilyFile(new Application("2025"), library.Directory, "Sofa", "Wide");
+        AddIn.Start();
+
+        var (_, changes, updated) = Update(library);
+
+        Assert.Equal(new[] { "Chair" }, Names(changes.Added));
+        Assert.Equal(new[] { "Chair" }, Names(updated.AddedFamilies));
+        Assert.Contains("\"Large\"", File.ReadAllText(Assert.Single(Directory.GetFiles(library.Location, "Families_*.JSON"))));
+
+        // The next start reads the library back, with a shared catalogue made by colleagues on other versions.
+        var shared = Path.Combine(library.Location, "Shared.JSON");
+        new JSONCollection(shared).Create(new List<IFamily> { new FamilyObject { Name = "Stool", Version = "2023" }, new FamilyObject { Name = "Bench", Version = "2025" } });
+        AddIn.Start();
+        AddIn.Get<IConfigurationManager>().SaveToCentralConfiguration(new Configuration
+        {
+            DirectoryPaths = { library }, SharedDatabasePaths = { new SharedDatabaseItemModel { Path = shared, Type = ItemModeTypeEnum.Family } }
+        });
+        (AddIn.Get<IRepository<IFamily, int>>() as JSONContext)!.InitializeCollection();
+        var families = AddIn.Get<IPropertyNotifyingService<ObservableCollection<FamilyViewModel>>>();
+        families.InitializeNotifiableObject();
+
+        Assert.Equal(new[] { "Chair", "Stool" }, families.NotifiableObject.Select(f => f.Name).OrderBy(n => n));
+        var chair = families.NotifiableObject.Single(f => f.Name == "Chair");
+        Assert.False(chair.Property.LoadedContent);
+        Assert.Equal(new[] { "Small", "Large" }, chair.Property.FamilyTypes.Select(t => t.Name));
+    }
+
+    [Fact]
+    public void ARescanAddsNewFilesReplacesChangedOnesAndDropsRemovedOnes()
+    {
+        var session = new RevitSession();
+        var library = new DirectoryPath(ItemModeTypeEnum.Family) { Directory = RevitSession.NewFolder("families"), Location = RevitSession.NewFolder("catalogues") };
+        var chair = AddIn.SaveFamilyFile(session.Application, library.Directory, "Chair", "Small");
+        var desk = AddIn.SaveFamilyFile(session.Application, library.Directory, "Desk", "120x60");
+        AddIn.Start();
+        Update(library);
+
+        File.Delete(chair);
+        AddIn.SaveFamilyFile(session.Application, library.Directory, "Chair", "Small", "Tall");
+        File.SetLastWriteTime(chair, DateTime.Now.AddMinutes(1));
+        File.Delete(desk);
+        AddIn.SaveFamilyFile(session.Application, library.Directory, "Lamp", "Floor");
+        var broken = Path.Combine(library.Directory, "Broken.rfa");
+        File.WriteAllText(broken, "not a family");
+
+        var (scan, changes, updated) = Update(library);
+
+        Assert.Equal(new[] { "Lamp" }, Names(changes.Added));
+        Assert.Equal(new[] { "Chair" }, Names(changes.Replaced));
+        Assert.Equal(new[] { "Desk" }, Names(changes.Removed));
+        Assert.Equal(new[] { "Desk" }, Names(updated.RemovedFamilies));
+        var catalogue = new JSONCollection(Path.Combine(library.Location, JSONContext.GetJsonFamilyCacheFileName(library.Directory)));
+        Assert.True(catalogue.Load());
+        Assert.Equal(new[] { "Chair", "Lamp" }, Names(catalogue.Families));
+        Assert.Equal(new[] { "Small", "Tall" }, catalogue.Families.Single(f => f.Name == "Chair").FamilyTypes.Select(t => t.Name));
+        // A file that cannot be read is reported by its path while the others are scanned.
+        Assert.False(scan.OperationSucceeded);
+        Assert.Equal(broken, scan.MappedException.GetMappedExceptions().Single().Key);
+
+        // With nothing changed since, the library is left as it is.
+        (_, changes, updated) = Update(library);
+        Assert.Empty(changes.Added.Concat(changes.Replaced).Concat(changes.Removed));
+        Assert.Null(updated);
+    }
+}
