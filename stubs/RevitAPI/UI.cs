@@ -190,15 +190,17 @@ namespace Autodesk.Revit.UI
     }
 
     /// <summary>
-    /// Raise runs the handler at once, on the caller's thread, with the last UIApplication built. A Raise made while a handler
-    /// is running (from inside it or from another thread) is queued and run by the running thread right after it, as Revit
-    /// would run it at its next idle moment; such a Raise returns at once. Raise returns when the queue is empty.
+    /// Raise runs the handler at once, on the caller's thread, with the last UIApplication built. A Raise made from inside a
+    /// running handler is queued and run by the running thread right after it, as Revit would run it at its next idle moment;
+    /// such a Raise returns at once. A Raise from another thread waits for the running handlers to end (Revit runs one at a
+    /// time), then runs. Raise returns when the queue is empty.
     /// </summary>
     public class ExternalEvent : IDisposable
     {
         private static readonly object Gate = new object();
         private static readonly Queue<ExternalEvent> Pending = new Queue<ExternalEvent>();
         private static bool _running;
+        private static System.Threading.Thread _runner;
         private readonly IExternalEventHandler _handler;
         private bool _disposed;
 
@@ -215,12 +217,14 @@ namespace Autodesk.Revit.UI
             if (UIApplication._current == null) throw new RevitInvalidOperationException("There is no UIApplication.");
             lock (Gate)
             {
-                if (_running)
+                if (_running && _runner == System.Threading.Thread.CurrentThread)
                 {
                     if (!Pending.Contains(this)) Pending.Enqueue(this);
                     return ExternalEventRequest.Accepted;
                 }
+                while (_running) System.Threading.Monitor.Wait(Gate);
                 _running = true;
+                _runner = System.Threading.Thread.CurrentThread;
             }
             for (var next = this; next != null;)
             {
@@ -228,7 +232,10 @@ namespace Autodesk.Revit.UI
                 lock (Gate)
                 {
                     next = Pending.Count > 0 ? Pending.Dequeue() : null;
-                    if (next == null) _running = false;
+                    if (next != null) continue;
+                    _running = false;
+                    _runner = null;
+                    System.Threading.Monitor.PulseAll(Gate);
                 }
             }
             return ExternalEventRequest.Accepted;
