@@ -203,6 +203,7 @@ public class RevitLayerTests
         var smallHere = session.Document.AddFamilyInstance(small, here).Id;
         var smallThere = session.Document.AddFamilyInstance(small, there).Id;
         var largeHere = session.Document.AddFamilyInstance(family.AddSymbol("Large"), here).Id;
+        session.Document.AddFamilyInstance(session.Document.AddFamily("Arrow", BuiltInCategory.OST_DetailComponents).AddSymbol("Small"), here);
         session.UiApp.ActivateDocument(session.Document, here);
         AddIn.Start();
         var types = AddIn.Get<IFamilySymbolManagementService>();

@@ -59,11 +59,10 @@ namespace Alreto.Common.RevitExtender.Alreto.Common.RevitAPI.Extensions
                     };
                 }
 
-                // Filters on type name only, so instances of another family's type with the same
-                // name also match here.
                 var collector = new FilteredElementCollector(RevitCentral.Data.Doc, RevitCentral.Data.UiApp.ActiveUIDocument.ActiveView.Id)
                     .WhereElementIsNotElementType()
                     .OfClass(typeof(FamilyInstance))
+                    .WhereParameterAsStringEquals(BuiltInParameter.ELEM_FAMILY_PARAM, symbol.FamilyName)
                     .WhereParameterAsStringEquals(BuiltInParameter.ELEM_TYPE_PARAM, symbol.Name);
 
                 return new GenericDoableOperationResult<List<Element>>
