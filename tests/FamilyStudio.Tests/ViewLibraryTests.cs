@@ -81,6 +81,8 @@ public class ViewLibraryTests
         session.UiDoc.ActiveView = sheet;
         Assert.Equal(string.Empty, await placement.CanCreateNewDetailElement(own));
         Assert.Equal("Can create after copying", await placement.CanCreateNewDetailElement(other));
+        // A copy takes the view from the project file the library names as its owner.
+        Assert.Same(library, await RevitDocumentReceiver.GetDocumentByTitle(other));
         Assert.Empty(new FilteredElementCollector(session.Document).OfClass(typeof(Viewport)));
         Assert.Single(new FilteredElementCollector(session.Document).OfClass(typeof(ViewDrafting)));
     }
