@@ -59,6 +59,9 @@ namespace Autodesk.Revit.UI
         /// <summary>Stand-in builder: raises Idling.</summary>
         public void RaiseIdling() => Idling?.Invoke(this, new IdlingEventArgs());
 
+        /// <summary>Starts a drag into Revit; the stand-in drops at once on the active document.</summary>
+        public static void DoDragDrop(object data, IDropHandler handler) => handler.Execute(_current?.ActiveUIDocument, data);
+
         internal UIDocument GetUIDocument(Document document)
         {
             if (!_uiDocuments.TryGetValue(document, out var ui)) _uiDocuments[document] = ui = new UIDocument(document, this);
