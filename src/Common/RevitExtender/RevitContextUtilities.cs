@@ -63,7 +63,10 @@ namespace Alreto.Common.RevitExtender
         private static Task<T> Enqueue<T>(Func<T> work)
         {
             var completion = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
-            RevitCentral.Data.RequestHandler.FunctionPipe.Add(() => completion.TrySetResult(work()));
+            // Added under the lock the handler swaps its pipe under, so no work lands in a pipe
+            // that has already been taken.
+            lock (RevitRequestHandler.objLock)
+                RevitCentral.Data.RequestHandler.FunctionPipe.Add(() => completion.TrySetResult(work()));
             RevitCentral.Data.ExternalEvent.Raise();
             return completion.Task;
         }
