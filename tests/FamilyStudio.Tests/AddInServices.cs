@@ -1,27 +1,34 @@
 using System.Collections.ObjectModel;
+using System.Reflection;
 using Alreto.Common.Utilities.CommonServices;
 using Alreto.Common.Utilities.CommonServices.License;
 using Alreto.Common.WPFEssentials.Dialogs.Services;
 using Alreto.Common.WPFEssentials.EventAggregation;
 using Alreto.Common.WPFEssentials.Services;
+using Alreto.Revit.FamilyStudio;
 using Alreto.Revit.FamilyStudio.Abstract;
+using Alreto.Revit.FamilyStudio.Models;
 using Alreto.Revit.FamilyStudio.Models.Enum;
 using Alreto.Revit.FamilyStudio.Persistence;
 using Alreto.Revit.FamilyStudio.Persistence.AbstractDB;
 using Alreto.Revit.FamilyStudio.Persistence.DB;
 using Alreto.Revit.FamilyStudio.RevitLayer;
 using Alreto.Revit.FamilyStudio.RevitLayer.Collectors;
+using Alreto.Revit.FamilyStudio.RevitLayer.RevitEvents;
 using Alreto.Revit.FamilyStudio.RevitLayer.ViewModelHelpers;
 using Alreto.Revit.FamilyStudio.Services;
+using Alreto.Revit.FamilyStudio.Services.DetailElements;
 using Alreto.Revit.FamilyStudio.Services.Filtration.Contractors;
 using Alreto.Revit.FamilyStudio.Services.Filtration.Families;
 using Alreto.Revit.FamilyStudio.Services.SharedSettingsFile;
 using Alreto.Revit.FamilyStudio.ViewModels;
 using Alreto.Revit.FamilyStudio.ViewModels.CriteriaViewModels;
+using Autodesk.Revit.DB;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Microsoft.Extensions.DependencyInjection;
 using Serilog;
 using Serilog.Core;
+using FamilyManager = Alreto.Revit.FamilyStudio.RevitLayer.FamilyManager;
 using FamilyLists = System.ValueTuple<System.Collections.Generic.List<Alreto.Revit.FamilyStudio.Abstract.IFamily>, System.Collections.Generic.List<Alreto.Revit.FamilyStudio.Abstract.IFamily>, System.Collections.Generic.List<Alreto.Revit.FamilyStudio.Abstract.IFamily>>;
 
 namespace FamilyStudio.Tests;
@@ -39,24 +46,28 @@ internal sealed class RecordedDialogs : IDialogService
 }
 
 /// <summary>
-/// The view-model half of Host.AddCoreServices, registered as Host registers it. Host itself names
-/// the WPF pages and windows, which Mono cannot load; so does every IWindowService implementation
-/// (its members take a Window), so the window service is null as before the main window exists,
-/// the dialog service records, and the logger writes nowhere (the file logger is the logging job's).
+/// The add-in's services registered as Host.AddCoreServices registers them, less what Mono cannot load: Host names the
+/// WPF pages and windows, and so does every IWindowService implementation (its members take a Window), so the window
+/// service is null as before the main window exists; FamilyStudioDialogService opens a WPF window, so the dialogs are
+/// recorded; AddLogger's Serilog.Exceptions needs a type Mono lacks, so the logger writes nowhere (the file logger is
+/// the logging job's). The provider is handed to Host, so code that asks Host.Instance.GetService gets these services.
 /// </summary>
 internal static class AddInServices
 {
-    public static ServiceProvider Build()
+    /// <param name="configurationInMemory">ConfigurationManager reads existing files in a method that names a WPF
+    /// message box, so tests that read back a saved configuration keep it in memory; its comparisons are the real ones.</param>
+    public static ServiceProvider Build(bool configurationInMemory = false)
     {
         var services = new ServiceCollection();
         services.AddSingleton<ILogger>(Logger.None);
-        services.AddSingleton<IWindowService>(_ => null);
-        services.AddSingleton<RecordedDialogs>();
-        services.AddSingleton<IDialogService>(s => s.GetRequiredService<RecordedDialogs>());
+        services.AddSingleton<DocumentScanner>();
+        services.AddSingleton<DetailElementPlacement>();
+        services.AddSingleton<RevitDetailElementCollector>();
+        services.AddSingleton<SheetViewportPlacementEvent>();
 
         services.AddSingleton<IStringFilter, CaseInsensitiveStringFilter>();
         services.AddSingleton<IProgressServiceLocator, GenericProgressServiceLocator>();
-        services.AddSingleton<IRevitWorkerService>(_ => new RevitContextWorker(null));
+        services.AddSingleton<IRevitWorkerService, RevitContextWorker>();
         services.AddSingleton<IDispatcherService, DispatcherService>();
         services.AddSingleton<IRevitDataProvidingService, RevitDocumentDataProvider>();
         services.AddSingleton<ILoadableElementPropertiesCacher, LoadableElementPropertiesCacher>();
@@ -67,8 +78,10 @@ internal static class AddInServices
         services.AddSingleton<IEventAggregator, EventAggregator>();
         services.AddSingleton<IMaterialCollector, RevitMaterialCollector>();
         services.AddSingleton<IPropertyNotifyingService<RevitState>, RevitStateNotifyingService>();
-        services.AddSingleton<IConfigurationManager, ConfigurationManager>();
+        if (configurationInMemory) services.AddSingleton<IConfigurationManager, ConfigurationInMemory>();
+        else services.AddSingleton<IConfigurationManager, ConfigurationManager>();
         services.AddSingleton<IFamilyVMConverter, FamilyViewModelFactory>();
+        services.AddSingleton<IWindowService>(_ => null);
         services.AddSingleton<IFamilyManagementService, FamilyManager>();
         services.AddSingleton<ISelectionService<FamilyViewModel>, SelectionService>();
         services.AddSingleton(_ => (ILicenseService)new QLMFamilyStudioLicenseService(new QLMLicenseService()));
@@ -98,11 +111,15 @@ internal static class AddInServices
             s.GetRequiredService<IFamilyCollectionService>(), s.GetRequiredService<IFamilySymbolManagementService>(),
             s.GetRequiredService<IPropertyNotifyingService<ObservableCollection<MaterialViewModel>>>(), s.GetRequiredService<IFamilyManagementService>(),
             s.GetRequiredService<IFamilyVMConverter>(), s.GetRequiredService<IDialogService>(), s.GetService<IWindowService>()));
+        services.AddSingleton<RecordedDialogs>();
+        services.AddSingleton<IDialogService>(s => s.GetRequiredService<RecordedDialogs>());
         services.AddSingleton<IFamilyScanner>(s => new FamilyScanner(s.GetRequiredService<IRepository<IFamily, int>>()));
         services.AddSingleton<IDatabaseManager<FamilyLists, object>>(s => new FamilyDatabaseManager(s.GetRequiredService<IFamilyScanner>(),
             s.GetRequiredService<IFamilyFileLoader>(), s.GetRequiredService<IConfigurationManager>(), s.GetRequiredService<ILogger>(),
             s.GetRequiredService<IRepository<IFamily, int>>()));
-        return services.BuildServiceProvider();
+        var provider = services.BuildServiceProvider();
+        typeof(Host).GetField("_serviceProvider", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(Host.Instance, provider);
+        return provider;
     }
 
     /// <summary>
@@ -132,5 +149,40 @@ internal static class AddInServices
         var families = services.GetRequiredService<IFamilyFileLoader>().GetFamilies(scanner.ScannedFamilies.Where(f => f.ToBeIncluded));
         services.GetRequiredService<IRepository<IFamily, int>>().Insert(families.Return, path);
         return path;
+    }
+
+    /// <summary>A library family file saved by <paramref name="app"/>: one type a name, each with a Width.</summary>
+    public static string SaveFamilyFile(Autodesk.Revit.ApplicationServices.Application app, string folder, string name, params string[] types)
+    {
+        var document = app.CreateFamilyDocument(name, BuiltInCategory.OST_Furniture);
+        var width = document.FamilyManager.AddParameter("Width", StorageType.Double);
+        for (var i = 0; i < types.Length; i++)
+        {
+            document.FamilyManager.NewType(types[i]);
+            document.FamilyManager.Set(width, i + 1.5);
+        }
+        var path = Path.Combine(folder, name + ".rfa");
+        document.SaveAs(path);
+        document.Close(false);
+        return path;
+    }
+
+    /// <summary>The library family of a file, as the library scan reads it.</summary>
+    public static IFamily ReadFamilyFile(string path) =>
+        new VirtualFamilyLoader().GetFamilies(new[] { new ScannedFamily { FamilyPath = path, RootPath = Path.GetDirectoryName(path), Version = "2024" } }).Return.Single();
+
+    private sealed class ConfigurationInMemory : IConfigurationManager
+    {
+        private readonly ConfigurationManager _files = new(new RevitDocumentDataProvider());
+        public Configuration Saved { get; private set; } = new();
+        public string SettingFileDirectoryPath { get => _files.SettingFileDirectoryPath; set { } }
+        public string FilePathForDirectories { get => _files.FilePathForDirectories; set { } }
+        public string FilePathDatabase { get => _files.FilePathDatabase; set { } }
+        public Configuration ReadFromCentralConfiguration(bool sharedPathsHandled = false) => Saved;
+        public void SaveToCentralConfiguration(Configuration config) => Saved = config;
+        public (List<SharedDatabaseItemModel> Deleted, List<SharedDatabaseItemModel> Added) CompareSharedPaths(Configuration oldConfig, Configuration newConfig) =>
+            _files.CompareSharedPaths(oldConfig, newConfig);
+        public (List<DirectoryPath> Deleted, List<DirectoryPath> Added, List<DirectoryPath> Edited) CompareDirectoryPaths(Configuration oldConfig, Configuration newConfig) =>
+            _files.CompareDirectoryPaths(oldConfig, newConfig);
     }
 }

@@ -4,7 +4,6 @@ using Alreto.Revit.FamilyStudio.Persistence;
 using Alreto.Revit.FamilyStudio.Persistence.AbstractDB;
 using Alreto.Revit.FamilyStudio.Persistence.DB;
 using Alreto.Revit.FamilyStudio.ViewModels;
-using Autodesk.Revit.DB;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using Serilog.Core;
@@ -19,13 +18,10 @@ namespace FamilyStudio.Tests;
 /// </summary>
 public class ConfigurationTests
 {
-    private static string SaveFamily(RevitSession session, string name, string type)
+    private static string SaveSofa(RevitSession session)
     {
         var folder = AddInServices.NewLibraryFolder();
-        var family = session.Application.CreateFamilyDocument(name, BuiltInCategory.OST_Furniture);
-        family.FamilyManager.NewType(type);
-        family.SaveAs(Path.Combine(folder, name + ".rfa"));
-        family.Close(false);
+        AddInServices.SaveFamilyFile(session.Application, folder, "Sofa", "Two Seat");
         return folder;
     }
 
@@ -33,7 +29,7 @@ public class ConfigurationTests
     public void FoldersToSearchAndSharedLibrariesAreSavedInTheirTwoFiles()
     {
         var session = new RevitSession(version: "2033");
-        var families = SaveFamily(session, "Sofa", "Two Seat");
+        var families = SaveSofa(session);
         var views = RevitSession.NewFolder("views");
         var configuration = AddInServices.Build().GetRequiredService<IConfigurationManager>();
         // A folder the library has taken in keeps the hashes its row shows as up to date.
@@ -59,7 +55,7 @@ public class ConfigurationTests
     {
         var session = new RevitSession(version: "2034");
         var colleague = AddInServices.Build();
-        AddInServices.AddLibraryFolder(colleague, SaveFamily(session, "Sofa", "Two Seat"));
+        AddInServices.AddLibraryFolder(colleague, SaveSofa(session));
         var catalogue = Directory.GetFiles(colleague.GetRequiredService<IConfigurationManager>().SettingFileDirectoryPath, "Families_*.JSON").Single();
 
         var services = AddInServices.Build();

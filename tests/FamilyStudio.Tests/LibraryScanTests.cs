@@ -9,6 +9,7 @@ using Alreto.Revit.FamilyStudio.Persistence.DB;
 using Alreto.Revit.FamilyStudio.RevitLayer.ViewModelHelpers;
 using Alreto.Revit.FamilyStudio.ViewModels;
 using Autodesk.Revit.ApplicationServices;
+using Microsoft.Extensions.DependencyInjection;
 using Database = Alreto.Revit.FamilyStudio.Persistence.DB.IDatabaseManager<(System.Collections.Generic.List<Alreto.Revit.FamilyStudio.Abstract.IFamily>,
     System.Collections.Generic.List<Alreto.Revit.FamilyStudio.Abstract.IFamily>, System.Collections.Generic.List<Alreto.Revit.FamilyStudio.Abstract.IFamily>), object>;
 
@@ -18,16 +19,16 @@ public class LibraryScanTests
 {
     /// <summary>What "Folders to Search" does for a family folder: save the folder list, scan it, update the library.</summary>
     private static (GenericDoableMappedOperation<string> Scan, (List<IFamily> Added, List<IFamily> Removed, List<IFamily> Replaced) Changes,
-        DBChangedEventArgs Event) Update(DirectoryPath library)
+        DBChangedEventArgs Event) Update(IServiceProvider services, DirectoryPath library)
     {
-        var configuration = AddIn.Get<IConfigurationManager>();
+        var configuration = services.GetRequiredService<IConfigurationManager>();
         var old = configuration.ReadFromCentralConfiguration();
         configuration.SaveToCentralConfiguration(new Configuration { DirectoryPaths = { library } });
         DBChangedEventArgs updated = null;
         // In the add-in the library families' notifying center listens here.
-        AddIn.Get<Database>().DatabaseUpdatedEvent += (_, e) => updated = e;
-        var scan = AddIn.Get<IFamilyScanner>().Scan(new[] { library.Directory });
-        var result = AddIn.Get<Database>().UpdateSearchDirectoryDatabase(old, configuration.ReadFromCentralConfiguration());
+        services.GetRequiredService<Database>().DatabaseUpdatedEvent += (_, e) => updated = e;
+        var scan = services.GetRequiredService<IFamilyScanner>().Scan(new[] { library.Directory });
+        var result = services.GetRequiredService<Database>().UpdateSearchDirectoryDatabase(old, configuration.ReadFromCentralConfiguration());
         Assert.True(result.OperationSucceeded);
         return (scan, result.Return, updated);
     }
@@ -39,11 +40,10 @@ public class LibraryScanTests
     {
         var session = new RevitSession();
         var library = new DirectoryPath(ItemModeTypeEnum.Family) { Directory = RevitSession.NewFolder("families"), Location = RevitSession.NewFolder("catalogues") };
-        AddIn.SaveFamilyFile(session.Application, library.Directory, "Chair", "Small", "Large");
-        AddIn.SaveFamilyFile(new Application("2025"), library.Directory, "Sofa", "Wide");
-        AddIn.Start();
+        AddInServices.SaveFamilyFile(session.Application, library.Directory, "Chair", "Small", "Large");
+        AddInServices.SaveFamilyFile(new Application("2025"), library.Directory, "Sofa", "Wide");
 
-        var (_, changes, updated) = Update(library);
+        var (_, changes, updated) = Update(AddInServices.Build(configurationInMemory: true), library);
 
         Assert.Equal(new[] { "Chair" }, Names(changes.Added));
         Assert.Equal(new[] { "Chair" }, Names(updated.AddedFamilies));
@@ -52,13 +52,13 @@ public class LibraryScanTests
         // The next start reads the library back, with a shared catalogue made by colleagues on other versions.
         var shared = Path.Combine(library.Location, "Shared.JSON");
         new JSONCollection(shared).Create(new List<IFamily> { new FamilyObject { Name = "Stool", Version = "2023" }, new FamilyObject { Name = "Bench", Version = "2025" } });
-        AddIn.Start();
-        AddIn.Get<IConfigurationManager>().SaveToCentralConfiguration(new Configuration
+        var services = AddInServices.Build(configurationInMemory: true);
+        services.GetRequiredService<IConfigurationManager>().SaveToCentralConfiguration(new Configuration
         {
             DirectoryPaths = { library }, SharedDatabasePaths = { new SharedDatabaseItemModel { Path = shared, Type = ItemModeTypeEnum.Family } }
         });
-        (AddIn.Get<IRepository<IFamily, int>>() as JSONContext)!.InitializeCollection();
-        var families = AddIn.Get<IPropertyNotifyingService<ObservableCollection<FamilyViewModel>>>();
+        (services.GetRequiredService<IRepository<IFamily, int>>() as JSONContext)!.InitializeCollection();
+        var families = services.GetRequiredService<IPropertyNotifyingService<ObservableCollection<FamilyViewModel>>>();
         families.InitializeNotifiableObject();
 
         Assert.Equal(new[] { "Chair", "Stool" }, families.NotifiableObject.Select(f => f.Name).OrderBy(n => n));
@@ -72,20 +72,20 @@ public class LibraryScanTests
     {
         var session = new RevitSession();
         var library = new DirectoryPath(ItemModeTypeEnum.Family) { Directory = RevitSession.NewFolder("families"), Location = RevitSession.NewFolder("catalogues") };
-        var chair = AddIn.SaveFamilyFile(session.Application, library.Directory, "Chair", "Small");
-        var desk = AddIn.SaveFamilyFile(session.Application, library.Directory, "Desk", "120x60");
-        AddIn.Start();
-        Update(library);
+        var chair = AddInServices.SaveFamilyFile(session.Application, library.Directory, "Chair", "Small");
+        var desk = AddInServices.SaveFamilyFile(session.Application, library.Directory, "Desk", "120x60");
+        var services = AddInServices.Build(configurationInMemory: true);
+        Update(services, library);
 
         File.Delete(chair);
-        AddIn.SaveFamilyFile(session.Application, library.Directory, "Chair", "Small", "Tall");
+        AddInServices.SaveFamilyFile(session.Application, library.Directory, "Chair", "Small", "Tall");
         File.SetLastWriteTime(chair, DateTime.Now.AddMinutes(1));
         File.Delete(desk);
-        AddIn.SaveFamilyFile(session.Application, library.Directory, "Lamp", "Floor");
+        AddInServices.SaveFamilyFile(session.Application, library.Directory, "Lamp", "Floor");
         var broken = Path.Combine(library.Directory, "Broken.rfa");
         File.WriteAllText(broken, "not a family");
 
-        var (scan, changes, updated) = Update(library);
+        var (scan, changes, updated) = Update(services, library);
 
         Assert.Equal(new[] { "Lamp" }, Names(changes.Added));
         Assert.Equal(new[] { "Chair" }, Names(changes.Replaced));
@@ -100,7 +100,7 @@ public class LibraryScanTests
         Assert.Equal(broken, scan.MappedException.GetMappedExceptions().Single().Key);
 
         // With nothing changed since, the library is left as it is.
-        (_, changes, updated) = Update(library);
+        (_, changes, updated) = Update(services, library);
         Assert.Empty(changes.Added.Concat(changes.Replaced).Concat(changes.Removed));
         Assert.Null(updated);
     }

@@ -1,59 +1,26 @@
-using System.Collections.ObjectModel;
-using Alreto.Common.Utilities.CommonServices;
-using Alreto.Common.Utilities.CommonServices.License;
-using Alreto.Common.WPFEssentials.Dialogs.Services;
 using Alreto.Common.WPFEssentials.EventAggregation;
-using Alreto.Common.WPFEssentials.Extendables;
 using Alreto.Common.WPFEssentials.Services;
 using Alreto.Revit.FamilyStudio.AggregatedEvents;
-using Alreto.Revit.FamilyStudio.RevitLayer.ViewModelHelpers;
-using Alreto.Revit.FamilyStudio.Services.Filtration.Families;
 using Alreto.Revit.FamilyStudio.Services.Settings;
 using Alreto.Revit.FamilyStudio.ViewModels;
-using Alreto.Revit.FamilyStudio.ViewModels.CriteriaViewModels;
-using CommunityToolkit.Mvvm.ComponentModel;
-using Serilog;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace FamilyStudio.Tests;
 
 public class MainViewModelTests
 {
-    private sealed class RecordingDialogService : IDialogService
-    {
-        public readonly List<ObservableObject> Opened = new();
-        public event EventHandler Closed;
-        public Task<DialogResults> OpenDialogAsync(ObservableObject viewModel)
-        {
-            Opened.Add(viewModel);
-            return Task.FromResult(DialogResults.Cancel);
-        }
-    }
-
-    private sealed class NoFamilies : IPropertyNotifyingService<ObservableCollection<FamilyViewModel>>
-    {
-        public ObservableCollection<FamilyViewModel> NotifiableObject { get; set; } = new();
-        public event EventHandler<ObservableCollection<FamilyViewModel>> NotifiableObjectChanged;
-        public void InitializeNotifiableObject() { }
-        public void Pause() { }
-        public void Unpause() { }
-    }
-
-    private readonly GenericProgressServiceLocator _locator = new();
-    private readonly EventAggregator _aggregator = new();
-    private readonly RecordingDialogService _dialogs = new();
+    private readonly ServiceProvider _services;
+    private readonly IProgressServiceLocator _locator;
+    private readonly IEventAggregator _aggregator;
     private readonly MainViewModel _main;
 
     public MainViewModelTests()
     {
         new RevitSession();
-        var families = new NoFamilies();
-        var selection = new SelectionService();
-        var license = new QLMFamilyStudioLicenseService(new QLMLicenseService());
-        var stringFilter = new CaseInsensitiveStringFilter();
-        var search = new SearchViewModel(_aggregator, stringFilter, license,
-            new FiltrationViewModel(_aggregator, new FiltrationServiceFamily(stringFilter), selection, families));
-        _main = new MainViewModel(null, null, null, _locator, null, new LoggerConfiguration().CreateLogger(), license, _aggregator,
-            _dialogs, null, families, selection, new RevitStateNotifyingService(), null, null, null, search);
+        _services = AddInServices.Build();
+        _locator = _services.GetRequiredService<IProgressServiceLocator>();
+        _aggregator = _services.GetRequiredService<IEventAggregator>();
+        _main = _services.GetRequiredService<MainViewModel>();
     }
 
     [Fact]
@@ -84,7 +51,7 @@ public class MainViewModelTests
         Assert.Equal(FilterationInfoModes.NoSearchClause, _main.InfoMode);
 
         _aggregator.RaiseEvent(new RequestDemoScreenEvent { SearchViewModel = _main.SearchViewModel, OutOfDemoMode = OutOfDemoMode.AllOutOfDemo });
-        Assert.IsType<OutOfLicenseViewModel>(Assert.Single(_dialogs.Opened));
+        Assert.IsType<OutOfLicenseViewModel>(Assert.Single(_services.GetRequiredService<RecordedDialogs>().Opened));
     }
 
     [Fact]

@@ -6,6 +6,7 @@ using Alreto.Revit.FamilyStudio.RevitLayer.Collectors;
 using Alreto.Revit.FamilyStudio.Services.DetailElements;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace FamilyStudio.Tests;
 
@@ -17,9 +18,9 @@ namespace FamilyStudio.Tests;
 public class ViewLibraryTests
 {
     /// <summary>The views GetDetailElements collects from a document, with the preview images it exports.</summary>
-    private static List<DetailViewModel> Collect(Document document, string path)
+    private static List<DetailViewModel> Collect(IServiceProvider services, Document document, string path)
     {
-        var collector = AddIn.Get<RevitDetailElementCollector>();
+        var collector = services.GetRequiredService<RevitDetailElementCollector>();
         var views = collector.GetViewsFromElements(new FilteredElementCollector(document).OfCategory(BuiltInCategory.OST_Views).ToElements());
         var container = new DocumentContainer(document.Title, path, ImageStorageAccess.GetDefaultLibraryJsonFullName());
         return collector.GetDetailViewModels(views, container, document).OrderBy(v => v.Name).ToList();
@@ -39,14 +40,14 @@ public class ViewLibraryTests
         details.SaveAs(Path.Combine(folder, "Details.rvt"));
         details.Close(false);
         new Application("2025").CreateProjectDocument("Later").SaveAs(Path.Combine(folder, "Later.rvt"));
-        AddIn.Start();
+        var services = AddInServices.Build();
         // The scanner reads the view folders only once the folder list file exists.
-        var folderList = AddIn.Get<IConfigurationManager>().FilePathForDirectories;
+        var folderList = services.GetRequiredService<IConfigurationManager>().FilePathForDirectories;
         File.WriteAllText(folderList, "");
         List<string> paths;
         try
         {
-            paths = await AddIn.Get<DocumentScanner>().ScanPathsFromConfigurationFolderFile(new DirectoryPath(ItemModeTypeEnum.View) { Directory = folder });
+            paths = await services.GetRequiredService<DocumentScanner>().ScanPathsFromConfigurationFolderFile(new DirectoryPath(ItemModeTypeEnum.View) { Directory = folder });
         }
         finally
         {
@@ -54,7 +55,7 @@ public class ViewLibraryTests
         }
 
         var path = Assert.Single(paths);
-        var views = Collect(session.Application.OpenDocumentFile(path), path);
+        var views = Collect(services, session.Application.OpenDocumentFile(path), path);
 
         Assert.Equal(new[] { "Door Legend", "Sill 1.2", "Wall Detail" }, views.Select(v => v.Name));
         Assert.Equal(new List<DetailElementType> { DetailElementType.Legend, DetailElementType.DetailView, DetailElementType.DraftingView }, views.Select(v => v.DetailElementType));
@@ -72,10 +73,10 @@ public class ViewLibraryTests
         var library = session.Application.CreateProjectDocument("Library");
         library.AddView(ViewType.DraftingView, "Roof Detail");
         library.SaveAs(Path.Combine(RevitSession.NewFolder("projects"), "Library.rvt"));
-        AddIn.Start();
-        var own = Assert.Single(Collect(session.Document, session.Document.PathName));
-        var other = Assert.Single(Collect(library, library.PathName));
-        var placement = AddIn.Get<DetailElementPlacement>();
+        var services = AddInServices.Build(configurationInMemory: true);
+        var own = Assert.Single(Collect(services, session.Document, session.Document.PathName));
+        var other = Assert.Single(Collect(services, library, library.PathName));
+        var placement = services.GetRequiredService<DetailElementPlacement>();
 
         Assert.Equal("Cannot create this view because of a wrong placement view", await placement.CanCreateNewDetailElement(own));
         session.UiDoc.ActiveView = sheet;
