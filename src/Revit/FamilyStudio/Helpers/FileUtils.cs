@@ -31,8 +31,8 @@ namespace Alreto.Revit.FamilyStudio.Helpers
         }
 
         /// <summary>
-        /// Replaces each character that is invalid in a file name with a dash, as
-        /// ImageStorageAccess does for library file names.
+        /// Replaces each character that is invalid in a file name with a dash; ImageStorageAccess
+        /// builds its library file names on it.
         /// </summary>
         public static string ToCorrectPathName(this string name)
         {

@@ -4,6 +4,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Linq;
 using Alreto.Common.RevitAPI;
+using Alreto.Revit.FamilyStudio.Helpers;
 using Alreto.Revit.FamilyStudio.Persistence;
 using Alreto.Revit.FamilyStudio.Properties;
 
@@ -57,9 +58,7 @@ public static class ImageStorageAccess
 
         // Every character that is invalid in a file name becomes a dash; the surrounding
         // whitespace is then trimmed, and an input left empty is rejected.
-        input = Path.GetInvalidFileNameChars()
-            .Aggregate(input, (current, invalidChar) => current.Replace(invalidChar, '-'))
-            .Replace(@"/", "");
+        input = input.ToCorrectPathName().Replace(@"/", "");
         input = input.Trim();
 
         if (string.IsNullOrWhiteSpace(input))
