@@ -1,4 +1,6 @@
+using System.Threading;
 using Alreto.Common.WPFEssentials.EventAggregation;
+using Alreto.Common.WPFEssentials.Extendables;
 using Alreto.Common.WPFEssentials.Services;
 using Alreto.Revit.FamilyStudio.AggregatedEvents;
 using Alreto.Revit.FamilyStudio.Services.Settings;
@@ -37,6 +39,22 @@ public class MainViewModelTests
     }
 
     [Fact]
+    public void ACountedReportAfterAnUncountedOneShowsTheCount()
+    {
+        // The reporter posts to the context it is made on, as to the UI thread; this one runs each post at once.
+        SynchronizationContext.SetSynchronizationContext(new InlineContext());
+        var reporter = _locator.GetProgressService(typeof(MainViewModel)).GetReporter();
+        SynchronizationContext.SetSynchronizationContext(null);
+
+        reporter.Report(new UpdatableProgress { StatusMessage = "Reading families" });
+        Assert.True(_main.ProgressVM.IsIndeterminate);
+        reporter.Report(new UpdatableProgress { UpdatableName = "families", UpdatablesDone = 1, UpdatableTotalCount = 4 });
+
+        Assert.False(_main.ProgressVM.IsIndeterminate);
+        Assert.Equal("1 of 4 families", _main.ProgressVM.StringValue);
+    }
+
+    [Fact]
     public void SearchEventsSetTheStateAndADemoRequestOpensTheOutOfLicenceDialog()
     {
         _aggregator.RaiseEvent(new SearchAppliedEvent { SearchViewModel = _main.SearchViewModel, State = MainViewModelState.Active });
@@ -65,4 +83,9 @@ public class MainViewModelTests
         Assert.Equal(chosen, ApplicationSettings.Current.IsDetailedView);
         Assert.Equal(chosen, MainViewModel.IsDetailViewMode);
     }
+}
+
+internal sealed class InlineContext : SynchronizationContext
+{
+    public override void Post(SendOrPostCallback callback, object state) => callback(state);
 }

@@ -1,3 +1,4 @@
+using Alreto.Common.RevitAPI;
 using Alreto.Common.RevitExtender;
 using Alreto.Revit.PluginsInfo;
 using Autodesk.Revit.DB;
@@ -35,5 +36,29 @@ public class RevitContextTests
         Assert.IsType<InvalidOperationException>(thrown.Exception.InnerException);
         Assert.Equal("140x70", symbol.Name);
         Assert.StartsWith(RevitSession.Root, PluginsInfo.GetAlretoFamilyAppDataFolderPath("2024"));
+    }
+
+    [Fact]
+    public async Task AfterTheWindowClosesClosingTheLastDocumentNoLongerReachesTheAddIn()
+    {
+        var session = new RevitSession();
+        var house = session.UiApp.ActivateDocument(session.Document, session.Document.AddView(ViewType.FloorPlan, "Level 1"));
+        var office = session.Application.CreateProjectDocument("Office");
+        session.UiApp.ActivateDocument(office, office.AddView(ViewType.FloorPlan, "Level 1"));
+        session.UiApp.ActivateDocument(session.Document);
+        session.UiApp.ActivateDocument(office);
+        var reached = 0;
+        session.Central.UIAppStatusChanged += (_, _) => reached++;
+
+        // As FamilyStudioView_Closing releases Revit.
+        await RevitContextUtilities.DoInRevitContextAsync(() =>
+        {
+            RevitCentral.Data.Dispose();
+            return new GenericDoableOperationResult<bool> { OperationSucceeded = true };
+        });
+        session.UiApp.ActiveUIDocument.SaveAndClose();
+        house.SaveAndClose();
+
+        Assert.Equal(0, reached);
     }
 }

@@ -205,8 +205,8 @@ namespace Alreto.Common.RevitAPI
                     return;
                 }
 
-                // Subscribed again on each switch, so returning to a document adds a further
-                // handler.
+                // Removed first, so returning to a document does not add a further handler.
+                e.Document.DocumentClosing -= Doc_DocumentClosing;
                 e.Document.DocumentClosing += Doc_DocumentClosing;
 
                 Doc = e.Document;
@@ -235,6 +235,8 @@ namespace Alreto.Common.RevitAPI
         public void Dispose()
         {
             DeAttachDocumentChangedListeners();
+            foreach (var document in App.GetCurrentDocuments())
+                document.DocumentClosing -= Doc_DocumentClosing;
         }
     }
 }

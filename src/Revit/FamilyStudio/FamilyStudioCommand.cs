@@ -8,6 +8,7 @@ using Alreto.Revit.FamilyStudio.Abstract;
 using Alreto.Revit.FamilyStudio.Persistence.AbstractDB;
 using Alreto.Revit.FamilyStudio.Persistence.DB;
 using Alreto.Revit.FamilyStudio.RevitLayer.ViewModelHelpers;
+using Alreto.Revit.FamilyStudio.Services.DetailElements;
 using Alreto.Revit.FamilyStudio.ViewModels;
 using Alreto.Revit.FamilyStudio.Views;
 using Autodesk.Revit.Attributes;
@@ -108,6 +109,8 @@ namespace Alreto.Revit.FamilyStudio
             splash.Show();
 
             Host.Instance.GetService<IEventAggregator>();
+            // Its constructor sets the catalogue paths that the shared-library checks compare against.
+            Host.Instance.GetService<DocumentScanner>();
             var view = Host.Instance.GetService<FamilyStudioView>();
             Host.Instance.GetService<IWindowService>().Assign(view);
             Host.Instance.GetService<IDispatcherService>().Assign(view.Dispatcher);
@@ -116,7 +119,10 @@ namespace Alreto.Revit.FamilyStudio
             // it is built.
             (Host.Instance.GetService<IRepository<IFamily, int>>() as JSONContext)?.InitializeCollection();
             Host.Instance.GetService<IPropertyNotifyingService<RevitState>>().InitializeNotifiableObject();
-            Host.Instance.GetService<IPropertyNotifyingService<ObservableCollection<MaterialViewModel>>>().InitializeNotifiableObject();
+            // The material list waits on work queued on the external event, which Revit runs only
+            // after this command returns, so it is filled off Revit's thread.
+            var materialCenter = Host.Instance.GetService<IPropertyNotifyingService<ObservableCollection<MaterialViewModel>>>();
+            Task.Run(materialCenter.InitializeNotifiableObject);
             Host.Instance.GetService<IPropertyNotifyingService<ObservableCollection<FamilyViewModel>>>().InitializeNotifiableObject();
 
             var mainViewModel = Host.Instance.GetService<MainViewModel>();

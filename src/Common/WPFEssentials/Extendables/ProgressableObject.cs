@@ -115,6 +115,7 @@ namespace Alreto.Common.WPFEssentials.Extendables
             if (e.UpdatableTotalCount > 0)
             {
                 // if a count is available then use it
+                this.ProgressVM.IsIndeterminate = false;
                 this.ProgressVM.StringValue = string.Format("{0} of {1} {2}",
                     e.UpdatablesDone, e.UpdatableTotalCount, e.UpdatableName);
 
