@@ -1,3 +1,4 @@
+using Alreto.Revit.FamilyStudio.Models.Cached;
 using Alreto.Revit.FamilyStudio.Models.DetailElements;
 using Alreto.Revit.FamilyStudio.Models.Documents;
 using Alreto.Revit.FamilyStudio.Models.Enum;
@@ -7,6 +8,7 @@ using Alreto.Revit.FamilyStudio.Services.DetailElements;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json;
 
 namespace FamilyStudio.Tests;
 
@@ -86,5 +88,53 @@ public class ViewLibraryTests
         Assert.Same(library, await RevitDocumentReceiver.GetDocumentByTitle(other));
         Assert.Empty(new FilteredElementCollector(session.Document).OfClass(typeof(Viewport)));
         Assert.Single(new FilteredElementCollector(session.Document).OfClass(typeof(ViewDrafting)));
+    }
+
+    [Fact]
+    public void AnEditedViewKeepsItsOwnTagsAndARescanKeepsTheSavedOnes()
+    {
+        var session = new RevitSession();
+        session.Document.AddView(ViewType.DraftingView, "Wall Detail");
+        session.Document.SaveAs(Path.Combine(RevitSession.NewFolder("projects"), "Tower.rvt"));
+        var services = AddInServices.Build();
+        var file = JsonConvert.SerializeObject(new CacheJsonFile());
+        // Each save of CachedElements reads the library file, adds the view's container to it and writes it back.
+        CacheJsonFile Save(DetailViewModel view)
+        {
+            var library = JsonConvert.DeserializeObject<CacheJsonFile>(file);
+            library.AddDocumentContainer(new DocumentContainer(session.Document.Title, session.Document.PathName, "") { DetailViewModels = { view } });
+            file = JsonConvert.SerializeObject(library);
+            return library;
+        }
+        var wall = Assert.Single(Collect(services, session.Document, session.Document.PathName));
+
+        wall.Tags.Add("fire rated");
+        Save(wall);
+        wall.Tags.Add("Parapet-2h");
+        Save(wall);
+        var rescanned = Save(Assert.Single(Collect(services, session.Document, session.Document.PathName)));
+
+        Assert.Equal(new[] { "fire rated", "Parapet-2h" }, wall.Tags);
+        Assert.Equal(new[] { "fire rated", "Parapet-2h" }, rescanned.HashAndDocumentContainers.Values.Single().DetailViewModels.Single().Tags);
+    }
+
+    [Fact]
+    public void RebuildingOneProjectKeepsThePreviewOfAnotherProjectsViewOfTheSameName()
+    {
+        var session = new RevitSession("Tower");
+        session.Document.AddView(ViewType.Legend, "Door Legend");
+        session.Document.SaveAs(Path.Combine(RevitSession.NewFolder("projects"), "Tower.rvt"));
+        var other = session.Application.CreateProjectDocument("Annex");
+        other.AddView(ViewType.Legend, "Door Legend");
+        other.SaveAs(Path.Combine(RevitSession.NewFolder("projects"), "Annex.rvt"));
+        var services = AddInServices.Build();
+        var tower = Assert.Single(Collect(services, session.Document, session.Document.PathName));
+        var annex = Assert.Single(Collect(services, other, other.PathName));
+
+        // A rebuild removes the project's old previews before it exports them again.
+        CachedElements.RemoveImageFiles(new DocumentContainer(other.Title, other.PathName, "") { DetailViewModels = { annex } });
+
+        Assert.True(File.Exists(tower.Image), tower.Image);
+        Assert.False(File.Exists(annex.Image), annex.Image);
     }
 }

@@ -54,11 +54,11 @@ namespace Alreto.Revit.FamilyStudio.Models.Cached
                 var viewNameAndDetailViewModels = documentContainerCach.DetailViewModels
                                         .Where(x => x.Tags.Count != 0)
                                         .ToDictionary(x => x.Name, y => y);
-                // Tags are carried over by view name from the old entry to the incoming container,
-                // so a rescan does not lose them.
+                // Tags are carried over by view name from the old entry to incoming views that have
+                // none, so a rescan does not lose them while an edited view keeps its own.
                 documentContainer.DetailViewModels.ForEach(x => 
                 {
-                    if (viewNameAndDetailViewModels.TryGetValue(x.Name, out var detailViewModel))
+                    if (x.Tags.Count == 0 && viewNameAndDetailViewModels.TryGetValue(x.Name, out var detailViewModel))
                     {
                         x.Tags = detailViewModel.Tags;
                     }

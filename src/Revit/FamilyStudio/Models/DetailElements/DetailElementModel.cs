@@ -408,12 +408,13 @@ namespace Alreto.Revit.FamilyStudio.Models.DetailElements
 
         public void SetPathForImage(string name)
         {
-            Image = GetImagePath(name, DetailElementType);
+            Image = GetImagePath(name, DetailElementType, DocumentOwnerId);
         }
 
-        public static string GetImagePath(string name, DetailElementType detailElementType)
+        public static string GetImagePath(string name, DetailElementType detailElementType, int documentOwnerId)
         {
-            // Dots are turned into dashes in the file name; for example, "A.1" becomes "A-1".
+            // Dots are turned into dashes in the file name; for example, "A.1" becomes "A-1". The
+            // owning project's hash keeps apart the previews of two projects' views of one name.
             name = name.ToCorrectPathName().Replace('.', '-');
             string defaultImageLibraryPath = ImageStorageAccess.GetDefaultImageLibraryPath();
             string thumbnailPath;
@@ -423,22 +424,22 @@ namespace Alreto.Revit.FamilyStudio.Models.DetailElements
                     // Each type maps to a file name prefix: section and detail views share the
                     // Detail View prefix, while detail items and unknown types use the Drafting
                     // View prefix.
-                    thumbnailPath = Path.Combine(defaultImageLibraryPath, $"Root - Drafting View - {name}.png");
+                    thumbnailPath = Path.Combine(defaultImageLibraryPath, $"Root {documentOwnerId} - Drafting View - {name}.png");
                     break;
                 case DetailElementType.SectionView:
-                    thumbnailPath = Path.Combine(defaultImageLibraryPath, $"Root - Detail View - {name}.png");
+                    thumbnailPath = Path.Combine(defaultImageLibraryPath, $"Root {documentOwnerId} - Detail View - {name}.png");
                     break;
                 case DetailElementType.DetailView:
-                    thumbnailPath = Path.Combine(defaultImageLibraryPath, $"Root - Detail View - {name}.png");
+                    thumbnailPath = Path.Combine(defaultImageLibraryPath, $"Root {documentOwnerId} - Detail View - {name}.png");
                     break;
                 case DetailElementType.DetailItem:
-                    thumbnailPath = Path.Combine(defaultImageLibraryPath, $"Root - Drafting View - {name}.png");
+                    thumbnailPath = Path.Combine(defaultImageLibraryPath, $"Root {documentOwnerId} - Drafting View - {name}.png");
                     break;
                 case DetailElementType.Legend:
-                    thumbnailPath = Path.Combine(defaultImageLibraryPath, $"Root - Legend - {name}.png");
+                    thumbnailPath = Path.Combine(defaultImageLibraryPath, $"Root {documentOwnerId} - Legend - {name}.png");
                     break;
                 default:
-                    thumbnailPath = Path.Combine(defaultImageLibraryPath, $"Root - Drafting View - {name}.png");
+                    thumbnailPath = Path.Combine(defaultImageLibraryPath, $"Root {documentOwnerId} - Drafting View - {name}.png");
                     break;
             }
             return thumbnailPath;

@@ -480,7 +480,7 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.Collectors
         /// Exports a single view to the same folder and with the same settings as the batch export
         /// below.
         /// </summary>
-        private void UpdateImageForElement(Autodesk.Revit.DB.Document document, Element element)
+        private void UpdateImageForElement(Autodesk.Revit.DB.Document document, Element element, int documentOwnerId)
         {
             var imagesPath = Path.Combine(ImageStorageAccess.GetDefaultImageLibraryPath(), "Root");
 
@@ -492,7 +492,7 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.Collectors
             // Images are 512 px wide PNG files at 72 dpi, fitted horizontally to the page.
             ImageExportOptions imgOptions = new ImageExportOptions
             {
-                FilePath = imagesPath,
+                FilePath = $"{imagesPath} {documentOwnerId}",
                 FitDirection = FitDirectionType.Horizontal,
                 HLRandWFViewsFileType = ImageFileType.PNG,
                 ExportRange = ExportRange.SetOfViews,
@@ -537,7 +537,7 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.Collectors
 
                 ImageExportOptions imgOptions = new ImageExportOptions
                 {
-                    FilePath = imagesPath,
+                    FilePath = $"{imagesPath} {documentContainer.HashId}",
                     FitDirection = FitDirectionType.Horizontal,
                     HLRandWFViewsFileType = ImageFileType.PNG,
                     ExportRange = ExportRange.SetOfViews,
@@ -738,7 +738,7 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.Collectors
                     // Callers in this class never pass one.
                     if (document is not null)
                     {
-                        this.UpdateImageForElement(document, element);
+                        this.UpdateImageForElement(document, element, documentContainer.HashId);
                     }
 
                     try

@@ -622,6 +622,7 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.RevitEvents
                     // A match on any sheet sends the flow to the duplicate path.
                     if (AlreadyPlacedElement(view) is null)
                     {
+                        _createdViewId = null;
                         currentDocument.Application.DocumentChanged += Application_DocumentChanged;
                         try
                         {
@@ -790,6 +791,7 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.RevitEvents
             // The duplicate is committed before the prompt, so the view already exists when the
             // user places it.
             transaction.Commit();
+            _createdViewId = null;
             currentDocument.Application.DocumentChanged += Application_DocumentChanged;
             RevitCentral.Data.UiDoc.PromptToPlaceViewOnSheet(duplicatedView, false);
             currentDocument.Application.DocumentChanged -= Application_DocumentChanged;

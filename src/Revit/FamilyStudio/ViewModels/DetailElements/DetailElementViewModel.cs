@@ -147,6 +147,7 @@ namespace Alreto.Revit.FamilyStudio.ViewModels.DetailElements
                                 _sharedViews.All(x => x.HashId != value.HashId);
 
                 SetProperty(ref _selectedDetailItem, value);
+                OnPropertyChanged(nameof(CanLoadViews));
             }
         }
 
@@ -201,6 +202,7 @@ namespace Alreto.Revit.FamilyStudio.ViewModels.DetailElements
                 if (value == true)
                     IsDetailPaneShown = false;
                 IsShowMoreOptionsEnabled = value == false;
+                OnPropertyChanged(nameof(CanLoadViews));
             }
         }
 
@@ -339,6 +341,7 @@ namespace Alreto.Revit.FamilyStudio.ViewModels.DetailElements
             FiltrationService = (FiltrationServiceView)filtrationService;
             // The first refresh and the notifying service merge into this list.
             UnfilteredDetailElements = new ObservableCollection<IDetailEntity>();
+            _selectedDetailItems = new ObservableCollection<DetailElementModel>();
             FiltrationService.FilterCriteriaChanged += OnFilterCriteriaChanged;
             detailItemsNotifyingService.NotifiableObjectChanged += DetailItemsNotifyingServiceOnNotifiableObjectChanged;
             SubscribeToEventSystem();
@@ -1043,12 +1046,12 @@ namespace Alreto.Revit.FamilyStudio.ViewModels.DetailElements
 
                         var detailEntities = UnfilteredDetailElements.ToList();
 
-                        var elem = detailEntities.FirstOrDefault(e => e.Id == copiedElement.Id);
+                        var elem = detailEntities.FirstOrDefault(e => e.Id == copiedElement.Id && e.DocumentOwnerId == copiedElement.DocumentOwnerId);
 
                         var index = detailEntities.IndexOf(SelectedDetailItem);
-                        // A copy replaces the element with the same Id at the selection's index.
-                        // When the selection is not in the list, the copy is appended even if an
-                        // element with that Id exists.
+                        // A copy replaces the element with the same Id and owner at the selection's
+                        // index. When the selection is not in the list, the copy is appended even if
+                        // such an element exists.
                         if (index < 0 || index > detailEntities.Count - 1)
                         {
                             detailEntities.Add(copiedElement);
@@ -1552,7 +1555,7 @@ namespace Alreto.Revit.FamilyStudio.ViewModels.DetailElements
             IsDroppedCreationEnabled = false;
         }
 
-        private bool IsDroppedCreationEnabled { get; set; }
+        private bool IsDroppedCreationEnabled { get; set; } = true;
 
         /// <summary>
         /// A view is created only when the flag is set. A finished drag that finds the flag cleared

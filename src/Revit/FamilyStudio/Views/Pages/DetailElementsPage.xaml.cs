@@ -5,6 +5,7 @@ using Autodesk.Revit.UI;
 using Alreto.Common.WPFEssentials.Helpers;
 using Alreto.Revit.FamilyStudio.Models.DetailElements;
 using Alreto.Revit.FamilyStudio.Services;
+using Alreto.Revit.FamilyStudio.Services.Settings;
 using Serilog;
 using System;
 using System.Collections.ObjectModel;
@@ -124,6 +125,20 @@ namespace Alreto.Revit.FamilyStudio.Views.Pages
         {
             this.SliderSizeViewElements.Value = Math.Max(this.SliderSizeViewElements.Minimum,
                 this.SliderSizeViewElements.Value - (this.SliderSizeViewElements.Maximum - this.SliderSizeViewElements.Minimum) * 0.1);
+        }
+
+        private void DetailItemGrid_OnLoaded(object sender, RoutedEventArgs e)
+        {
+            // The saved order is a list of SortMemberPath strings, and each one's position becomes
+            // that column's DisplayIndex, as the families grid restores its own.
+            var columns = ApplicationSettings.Current.ColumnOrderViews;
+            if (columns == null || columns.Any() != true) return;
+            for (var i = 0; i < columns.Count; i++)
+            {
+                var column = DetailItemGrid.ColumnElements.FirstOrDefault(c => c.SortMemberPath.ToString() == columns[i]);
+                if (column != null)
+                    column.DisplayIndex = i;
+            }
         }
 
         private void MenuItem_Click(object sender, RoutedEventArgs e)
