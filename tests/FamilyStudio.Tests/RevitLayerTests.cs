@@ -1,7 +1,10 @@
 using System.Collections.ObjectModel;
 using Alreto.Common.WPFEssentials.Dialogs.Services;
+using Alreto.Common.WPFEssentials.EventAggregation;
 using Alreto.Revit.FamilyStudio.Abstract;
+using Alreto.Revit.FamilyStudio.AggregatedEvents;
 using Alreto.Revit.FamilyStudio.Models;
+using Alreto.Revit.FamilyStudio.Models.Enum;
 using Alreto.Revit.FamilyStudio.RevitLayer.ViewModelHelpers;
 using Alreto.Revit.FamilyStudio.Services;
 using Alreto.Revit.FamilyStudio.ViewModels;
@@ -55,6 +58,19 @@ public class RevitLayerTests
         var requests = session.UiDoc.PostedPlacementRequests.Cast<FamilySymbol>();
         Assert.Equal(new[] { "Desk 120x60", "Chair Large" }, requests.Select(t => t.FamilyName + " " + t.Name));
         Assert.Equal(2.5, requests.Last().LookupParameter("Width").AsDouble());
+    }
+
+    [Fact]
+    public async Task ALibraryTypeMissingFromItsLoadedFamilyIsLoadedAndPlaced()
+    {
+        var session = new RevitSession();
+        session.Document.AddFamily("Chair", BuiltInCategory.OST_Furniture).AddSymbol("Small");
+        var chair = LibraryChair(session, "Small", "Large");
+
+        Assert.True((await AddInServices.Build().GetRequiredService<IFamilySymbolManagementService>().PlaceFamilyTypeAsync(chair.FamilyTypes[1])).OperationSucceeded);
+
+        var placed = Assert.IsType<FamilySymbol>(Assert.Single(session.UiDoc.PostedPlacementRequests));
+        Assert.Equal(("Chair", "Large"), (placed.FamilyName, placed.Name));
     }
 
     [Fact]
@@ -183,6 +199,59 @@ public class RevitLayerTests
         Assert.Equal(new[] { "Concrete", "Oak" }, materials.NotifiableObject.Select(m => m.Name));
         Assert.Equal(oak.Id, symbol.LookupParameter("Top").AsElementId());
         Assert.Equal(oak.Id.IntegerValue, top.RevitParameter.Value.ElementID);
+    }
+
+    [Fact]
+    public void AYesParameterShowsChecked()
+    {
+        var session = new RevitSession();
+        var symbol = session.Document.AddFamily("Lamp", BuiltInCategory.OST_Furniture).AddSymbol("Floor");
+        symbol.AddParameter("Dimmable", StorageType.Integer, 1, SpecTypeId.Boolean.YesNo);
+
+        var dimmable = Assert.Single(AddInServices.Build().GetRequiredService<IFamilyVMConverter>().ToFamilyTypeViewModel(Loaded(symbol.Family).FamilyTypes[0]).Parameters);
+
+        Assert.True(dimmable.ValueAsBool);
+    }
+
+    [Fact]
+    public void ShowingATypeOrReselectingItsMaterialWritesNothing()
+    {
+        var session = new RevitSession();
+        var oak = session.Document.AddMaterial("Oak");
+        var symbol = session.Document.AddFamily("Desk", BuiltInCategory.OST_Furniture).AddSymbol("120x60");
+        symbol.AddParameter("Top", StorageType.ElementId, oak.Id, SpecTypeId.Reference.Material);
+        var services = AddInServices.Build();
+        var materials = services.GetRequiredService<IPropertyNotifyingService<ObservableCollection<MaterialViewModel>>>();
+        materials.InitializeNotifiableObject();
+        var commits = new List<string>();
+        session.Application.DocumentChanged += (_, e) => commits.AddRange(e.GetTransactionNames());
+
+        var top = Assert.Single(services.GetRequiredService<IFamilyVMConverter>().ToFamilyTypeViewModel(Loaded(symbol.Family).FamilyTypes[0]).Parameters);
+        top.ValueAsMaterial = materials.NotifiableObject.Single(m => m.Name == "Oak");
+
+        Assert.Empty(commits);
+        Assert.Equal("Oak", top.ValueAsMaterial.Name);
+    }
+
+    [Fact]
+    public void HiddenEmptyParametersStayHiddenAndTheOthersShownAfterTheTypeRefreshes()
+    {
+        var session = new RevitSession();
+        var symbol = session.Document.AddFamily("Desk", BuiltInCategory.OST_Furniture).AddSymbol("120x60");
+        symbol.AddParameter("Finish", StorageType.String, "Oak");
+        symbol.AddParameter("Note", StorageType.String, "");
+        var services = AddInServices.Build();
+        var type = services.GetRequiredService<IFamilyVMConverter>().ToFamilyTypeViewModel(Loaded(symbol.Family).FamilyTypes[0]);
+
+        type.HideEmptyParameters = true;
+        // The event the families list raises when the type changes (it raises it through the main window's dispatcher, absent here).
+        services.GetRequiredService<IEventAggregator>().RaiseEvent(new FamilySymbolModifiedEvent
+        {
+            CollectionChangedAction = CollectionChangedAction.Updated,
+            FamilyIdToFamilySymbolsId = new() { [symbol.Family.Id.IntegerValue] = new() { symbol.Id.IntegerValue } }
+        });
+
+        Assert.Equal(new[] { ("Finish", true), ("Note", false) }, type.Parameters.Select(p => (p.RevitParameter.Name, p.IsVisible)));
     }
 
     [Fact]

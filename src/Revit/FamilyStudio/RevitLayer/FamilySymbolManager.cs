@@ -33,12 +33,12 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer
                     if (File.Exists(familyType.Family.Path))
                     {
                         var loadingOptions = new FamilyStudioLoadingOptions(Host.Instance.GetService<IDialogService>(), Host.Instance.GetService<IWindowService>(), new FamilyLoadingViewModel("Family Already Exists") { FamilyName = familyType.Family.Name });
-                        // Reuse the family if it is already in the document, so the file is only
-                        // loaded when absent.
+                        // Reuse the type if it is already in the document, so the file is only
+                        // loaded when the family or the type is absent.
                         var family = Host.Instance.GetService<IFamilyManagementService>().RetrieveRevitFamily(familyType.Family);
                         FamilySymbol familySymbol = null;
 
-                        if (family == null)
+                        if (family == null || ((Family)family).GetFamilySymbols().All(fs => fs.Name != familyType.Name))
                         {
                             var fs = await XDocumentLoading.LoadFamilySymbol(RevitCentral.Data.Doc, familyType.Family.Path, familyType.Name, loadingOptions);
                             familySymbol = fs.Return;

@@ -13,6 +13,7 @@ using Alreto.Revit.FamilyStudio.AggregatedEvents;
 using Alreto.Revit.FamilyStudio.Models.Enum;
 using Alreto.Revit.FamilyStudio.RevitLayer.ViewModelHelpers;
 using Alreto.Revit.FamilyStudio.Services;
+using Alreto.Revit.FamilyStudio.Services.Settings;
 using Alreto.Revit.FamilyStudio.Views.Controls;
 using MessageBoxButton = System.Windows.MessageBoxButton;
 using MessageBoxImage = System.Windows.MessageBoxImage;
@@ -132,6 +133,9 @@ namespace Alreto.Revit.FamilyStudio.ViewModels
 			_familySymbolManager  = familySymbolManager;
 			_familyManagementService = familyService;
 			_materialService      = materialService;
+			// Placing and hiding empty parameters start from the application settings.
+			minimizeDisplay       = ApplicationSettings.Current.MinimizeDisplay;
+			hideEmptyParameters   = ApplicationSettings.Current.HideEmptyParameters;
 
             #region Commands initialization 
 
@@ -401,9 +405,7 @@ namespace Alreto.Revit.FamilyStudio.ViewModels
         private string GetFamilyTypeInquiryString(int countOfToBeDeletedInstance)
         {
             string inquiryString;
-            // Name fills the family type slot and Element.Name fills the family slot, as the code
-            // stands.
-            string baseString = $"of the family type \"{Name}\" (family \"{Element.Name}\") in your active project";
+            string baseString = $"of the family type \"{Name}\" (family \"{Element.Family.Name}\") in your active project";
             
             // Zero and one get their own wording. Any other count uses the plural text.
             if (countOfToBeDeletedInstance == 0)

@@ -66,7 +66,7 @@ namespace Alreto.Revit.FamilyStudio.ViewModels
                 // Ignored unless this is a material parameter and the chosen material differs from
                 // the current one, so reselecting the same material writes nothing.
                 if (RevitParameter.Value.DisplayType != ParameterDisplayAs.Material ||
-                    value.Material is null || value.Material.Id.Equals(RevitParameter.Value.ElementID)) return;
+                    value.Material is null || value.Material.Id.IntegerValue == RevitParameter.Value.ElementID) return;
                 SetProperty(ref valueAsMaterial, value);
                 RevitParameter.SetElementId(value.Material.Id.IntegerValue);
                 // The backing field is set directly, so no change notification is raised for
@@ -119,15 +119,14 @@ namespace Alreto.Revit.FamilyStudio.ViewModels
         public ParameterViewModel(IParameter parameter, IPropertyNotifyingService<ObservableCollection<MaterialViewModel>> materialService)
         {
             this.RevitParameter = parameter;
-            // Set through the field so the constructor does not write the initial value back to
+            // Set through the fields so the constructor does not write the initial values back to
             // the parameter.
             this.valueAsString = RevitParameter.Value.StringValue;
-            // RevitParameter must be set before these setters run, because they read it.
-            ValueAsBool = this.RevitParameter.Value.DisplayType == ParameterDisplayAs.Bool && this.RevitParameter.Value.IntegerValue == 1;
+            this.valueAsBool = this.RevitParameter.Value.DisplayType == ParameterDisplayAs.Bool && this.RevitParameter.Value.IntegerValue == 1;
             if(RevitParameter.Value.DisplayType == ParameterDisplayAs.Material)
             {
                 // The material is looked up in the active document by the stored element id.
-                ValueAsMaterial = new()
+                this.valueAsMaterial = new()
                 {
                     Material = RevitCentral.Data.Doc.GetElement(new ElementId(RevitParameter.Value.ElementID)),
                     Name = valueAsString,

@@ -84,7 +84,10 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.ViewModelHelpers
                 if (parameter.Name == "Type IfcGUID" || parameter.Name == "Family Name" || parameter.Name == "Type Name" || parameter.Name == "Category")
                     continue;
 
-                parameterViewModels.Add(ToParameterViewModel(parameter));
+                ParameterViewModel parameterViewModel = ToParameterViewModel(parameter);
+                // A row is shown unless the type hides empty parameters and this one is empty.
+                parameterViewModel.IsVisible = !familySymbol.HideEmptyParameters || !parameter.HasEmptyValue;
+                parameterViewModels.Add(parameterViewModel);
             }
             return parameterViewModels;
         }
