@@ -128,4 +128,39 @@ public class FilterTests
         var shown = _filtration.FilteredFamilyModels.Single(f => f.Element.Type == RevitEntityType.Loaded);
         Assert.Equal(new[] { "120x60", "140x70" }, shown.Property.FamilyTypes.Select(t => t.Name).ToArray());
     }
+
+    [Fact]
+    public void TypesReportedAgainAsAddedAreListedOnce()
+    {
+        Search("desk");
+        // A newly loaded family's view model is built with its types, which are then reported as added.
+        _services.GetRequiredService<IEventAggregator>().RaiseEvent(new FamilySymbolModifiedEvent
+        {
+            CollectionChangedAction = CollectionChangedAction.Added,
+            FamilyIdToFamilySymbolsId = new() { [_desk.Id.IntegerValue] = _desk.GetFamilySymbolIds().Select(id => (long)id.IntegerValue).ToList() }
+        });
+
+        var shown = _filtration.FilteredFamilyModels.Single(f => f.Element.Type == RevitEntityType.Loaded);
+        Assert.Equal(new[] { "120x60" }, shown.Property.FamilyTypes.Select(t => t.Name).ToArray());
+    }
+
+    [Fact]
+    public void SwitchingDuplicatesOffHidesTheLibraryCopyOfAProjectFamily()
+    {
+        Search("desk");
+        Chip(FilterFamilyGuideEnum.DuplicatesVisibilityFilter).IsActive = false;
+        Assert.Equal(new[] { "Desk:Loaded" }, Shown());
+    }
+
+    [Fact]
+    public void TheSelectionIsTheRebuiltListsItemOfTheSameFamily()
+    {
+        Search("desk");
+        _services.GetRequiredService<IEventAggregator>().RaiseEvent(new FamilyViewModelModifiedEvent
+            { CollectionChangedAction = CollectionChangedAction.Updated, FamilyViewModelsIds = new() { _desk.Id.IntegerValue } });
+
+        var selected = _services.GetRequiredService<ISelectionService<FamilyViewModel>>().SelectedViewModel;
+        Assert.Equal("Desk", selected.Name);
+        Assert.Contains(_filtration.FilteredFamilyModels, f => ReferenceEquals(f, selected));
+    }
 }

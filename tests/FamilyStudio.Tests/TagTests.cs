@@ -1,4 +1,7 @@
 using System.Collections.ObjectModel;
+using Alreto.Common.WPFEssentials.EventAggregation;
+using Alreto.Revit.FamilyStudio.AggregatedEvents;
+using Alreto.Revit.FamilyStudio.Models.Enum;
 using Alreto.Revit.FamilyStudio.Persistence.AbstractDB;
 using Alreto.Revit.FamilyStudio.RevitLayer.ViewModelHelpers;
 using Alreto.Revit.FamilyStudio.ViewModels;
@@ -17,12 +20,15 @@ public class TagTests
 {
     private readonly ServiceProvider _services;
     private readonly FiltrationViewModel _search;
+    private readonly Family _kiosk;
 
     public TagTests()
     {
         var session = new RevitSession(version: "2032");
         session.Document.AddFamily("Desk", BuiltInCategory.OST_Furniture).AddSymbol("120x60");
         session.Document.AddFamily("Chair", BuiltInCategory.OST_Furniture).AddSymbol("Armless");
+        _kiosk = session.Document.AddFamily("Kiosk", BuiltInCategory.OST_GenericModel);
+        _kiosk.AddSymbol("Small");
         _services = AddInServices.Build();
         _services.GetRequiredService<IPropertyNotifyingService<ObservableCollection<FamilyViewModel>>>().InitializeNotifiableObject();
         _search = _services.GetRequiredService<MainViewModel>().SearchViewModel.FiltrationViewModel;
@@ -63,5 +69,19 @@ public class TagTests
         Assert.Equal(20, chair.Tags.Count);
         Assert.IsType<OutOfBadgeBoundaryLimitViewModel>(Assert.Single(_services.GetRequiredService<RecordedDialogs>().Opened));
         Assert.Empty(new LoadableElementPropertiesCacher().GetTags("Chair"));
+    }
+
+    [Fact]
+    public void ANewTagIsStillFoundAfterARevitChangeRebuildsTheList()
+    {
+        var kiosk = Search("kiosk").Single();
+        kiosk.Tags.Add("snacks");
+        kiosk.TagChangedCommand.Execute(null);
+        Search("chair");
+        // A Revit change to the family (the tag's storage write is one) rebuilds the list.
+        _services.GetRequiredService<IEventAggregator>().RaiseEvent(new FamilyViewModelModifiedEvent
+            { CollectionChangedAction = CollectionChangedAction.Updated, FamilyViewModelsIds = new() { _kiosk.Id.IntegerValue } });
+
+        Assert.Equal(new[] { "Kiosk" }, Search("snacks").Select(f => f.Name).ToArray());
     }
 }

@@ -212,9 +212,9 @@ namespace Alreto.Revit.FamilyStudio
 		private void TuningButtonClick( object sender, RoutedEventArgs e )
 		{
 			previousResultsGrid.Visibility = Visibility.Hidden;
-			// Toggles only between Collapsed and Visible. A grid left Hidden by another handler is
-			// not Collapsed, so the next click collapses it instead of showing it.
-			settingGrid.Visibility = settingGrid.Visibility == Visibility.Collapsed ? Visibility.Visible : Visibility.Collapsed;
+			// Toggles between Visible and Collapsed. A grid left Hidden by another handler is not
+			// Visible, so the next click shows it.
+			settingGrid.Visibility = settingGrid.Visibility == Visibility.Visible ? Visibility.Collapsed : Visibility.Visible;
 		}
 
 		private void HomeSearchButtonClick( object sender, RoutedEventArgs e )

@@ -209,6 +209,8 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer
                     Return = tags.ToList()
                 }, replace: true);
 
+                // The family that every view model of it shares holds the tags the search reads.
+                family.Tags = tags.ToList();
                 await family.GetLoadedElement<Family>().AddSchemaArrayField("Tags", tags.ToList());
             }
             else

@@ -720,10 +720,10 @@ namespace Alreto.Revit.FamilyStudio.ViewModels
             {
                 try
                 {
-                    // The Contains check means a view model equal to one already in the list is
+                    // A view model whose Identifier is already in the list is
                     // not added again. The catch discards any exception so that one bad id does
                     // not stop the rest from being added.
-                    if (!Property!.FamilyTypes!.Contains(familySymbolViewModel))
+                    if (!Property!.FamilyTypes!.Any(ft => ft.Identifier == familySymbolViewModel.Identifier))
                     {
                         Property!.FamilyTypes.Add(familySymbolViewModel);
                     }

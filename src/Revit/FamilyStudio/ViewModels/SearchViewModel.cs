@@ -169,7 +169,7 @@ namespace Alreto.Revit.FamilyStudio.ViewModels
                 if(_detailElementViewModel is not null)
                 {
 
-                    DetailElementViewModel.SearchClause = SearchClause;
+                    DetailElementViewModel.SearchClause = AdjustStringIfDemoVersion();
                     // Not awaited, so its errors do not reach the catch below.
                     DetailElementViewModel.SearchOnEnter().ConfigureAwait(false);
                 }
@@ -203,12 +203,12 @@ namespace Alreto.Revit.FamilyStudio.ViewModels
         }
 
         /// <summary>
-        /// Drops the oldest entry once more than four are held, then adds the clause only if new,
-        /// so at most five remain; a repeated clause still removes the oldest entry.
+        /// Drops the oldest entry once more than four are held and the clause is new, then adds the
+        /// clause only if new, so at most five remain.
         /// </summary>
         private void AdjustPreviousSearchPane()
         {
-            if (PreviousSearchResults.Count > 4)
+            if (PreviousSearchResults.Count > 4 && !PreviousSearchResults.Contains(SearchClause))
             {
                 PreviousSearchResults.RemoveAt(0);
             }

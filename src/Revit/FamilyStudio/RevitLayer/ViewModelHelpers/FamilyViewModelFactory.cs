@@ -94,8 +94,8 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.ViewModelHelpers
             var FamilyObject = new FamilyObject(family, RevitEntityType.Loaded);
 
             // Tags are filled in on a background task that is not awaited, so the view model built
-            // below copies family.Tags before the lookup has finished and does not pick up the
-            // tags fetched later.
+            // below copies family.Tags before the lookup has finished; the tag search reads the
+            // family's own Tags, which the lookup sets.
             Task.Run(async () =>
             {
                 FamilyObject.Tags = (await _familyManagementService.GetTags(FamilyObject)).Return;

@@ -180,8 +180,8 @@ namespace Alreto.Revit.FamilyStudio.ViewModels.CriteriaViewModels
         }
 
         /// <summary>
-        /// When something was selected before, it is kept only if a family with the same name and
-        /// element type survives; failing that, the first one with the same name; failing that, the
+        /// When something was selected before, the list's item with the same name and element type
+        /// becomes selected; failing that, the first one with the same name; failing that, the
         /// first in the list.
         /// </summary>
         private void CheckFamilySelectionAfterFiltration(FamilyViewModel previouslySelectedFamily)
@@ -200,10 +200,10 @@ namespace Alreto.Revit.FamilyStudio.ViewModels.CriteriaViewModels
             }
 
             if (previouslySelectedFamily != null &&
-                _filterationService.FilteredCollection.Any(fvm => fvm.Name == previouslySelectedFamily.Name &&
-                                                                  fvm.Element.Type == previouslySelectedFamily.Element.Type))
+                _filterationService.FilteredCollection.FirstOrDefault(fvm => fvm.Name == previouslySelectedFamily.Name &&
+                                                                      fvm.Element.Type == previouslySelectedFamily.Element.Type) is { } sameFamily)
             {
-                SelectionService.SelectedViewModel = previouslySelectedFamily;
+                SelectionService.SelectedViewModel = sameFamily;
             }
             else
             {

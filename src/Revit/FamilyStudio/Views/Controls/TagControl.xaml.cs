@@ -111,8 +111,13 @@ namespace Alreto.Revit.FamilyStudio.Views.Controls
 
         private void ClearAllButton_Click(object sender, RoutedEventArgs e)
         {
-            // Clears the list by replacing the instance; TagChangedCommand is not invoked here.
+            // Clears the list by replacing the instance, then runs TagChangedCommand as adding and
+            // removing a tag do.
             Tags = new ObservableCollection<string>();
+            if (TagChangedCommand != null && TagChangedCommand.CanExecute(Tags))
+            {
+                TagChangedCommand?.Execute(TagChangedCommandParameter);
+            }
         }
     }
 }

@@ -25,14 +25,13 @@ public sealed class FiltrationServiceFamily: FiltrationServices<FilterableFamily
 		CriteriaFilter<FilterableFamilyViewModel, FilterFamilyGuideEnum> nonLoadedVisibilityFilter = f.VisibilityFilters.FirstOrDefault(filter => filter.FilterType == FilterFamilyGuideEnum.NonLoadedVisibilityFilter);
 		CriteriaFilter<FilterableFamilyViewModel, FilterFamilyGuideEnum> duplicateVisibilityFilter = f.VisibilityFilters.FirstOrDefault(filter => filter.FilterType == FilterFamilyGuideEnum.DuplicatesVisibilityFilter);
 		
-		// When the family matched NonLoaded and also matched an active Duplicates filter,
-		// NonLoaded must be active too; otherwise any active visibility filter the family matched
-		// is enough.
+		// When the family matched NonLoaded and also matched Duplicates, both must be active;
+		// otherwise any active visibility filter the family matched is enough.
 		if ( nonLoadedVisibilityFilter != null)
 		{
 			return
-				duplicateVisibilityFilter?.IsActive == true
-					? nonLoadedVisibilityFilter?.IsActive == true && f.VisibilityFilters.Any(filter => filter.IsActive)
+				duplicateVisibilityFilter != null
+					? duplicateVisibilityFilter.IsActive && nonLoadedVisibilityFilter.IsActive
 					: f.VisibilityFilters.Any(filter => filter.IsActive);
 		}
 		
@@ -139,7 +138,7 @@ public sealed class FiltrationServiceFamily: FiltrationServices<FilterableFamily
 				filterType: FilterFamilyGuideEnum.ParameterValueFilter),
 			new CriteriaFilter<FilterableFamilyViewModel, FilterFamilyGuideEnum>(
 				predicateItemStringFilter: fam =>
-					fam.Tags != null && fam.Tags.Any(t => _stringFilter.Passes(t, SearchClause)),
+					fam.Element.Tags != null && fam.Element.Tags.Any(t => _stringFilter.Passes(t, SearchClause)),
 				filterType: FilterFamilyGuideEnum.TagsFilter),
 			new CriteriaFilter<FilterableFamilyViewModel, FilterFamilyGuideEnum>(
 				predicateItemStringFilter: fam =>
