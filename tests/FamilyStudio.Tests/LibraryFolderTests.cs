@@ -34,4 +34,21 @@ public class LibraryFolderTests
             folder.Delete(true);
         }
     }
+
+    [Fact]
+    public void AnUpdatedViewFolderIsUpToDateUntilAProjectFileChanges()
+    {
+        var house = Path.Combine(RevitSession.NewFolder("views"), "House.rvt");
+        File.WriteAllText(house, "");
+        var path = new DirectoryPath(ItemModeTypeEnum.View) { Directory = Path.GetDirectoryName(house), Location = "Office" };
+
+        // What ActiveDirectoriesViewModel stores once the row's Update has read the folder's views.
+        path.FamilyNamesAndDateHashes = new DirectoryPathViewModel(path, Logger.None).ActualFamilyNamesAndDateHashes;
+        var row = new DirectoryPathViewModel(path, Logger.None);
+        Assert.Equal(DatabaseRelevantStatus.UpToDate, row.DatabaseRelevantStatus);
+
+        File.SetLastWriteTimeUtc(house, File.GetLastWriteTimeUtc(house).AddMinutes(1));
+        row.RefreshDatabaseRelevantStatus();
+        Assert.Equal(DatabaseRelevantStatus.OutOfDate, row.DatabaseRelevantStatus);
+    }
 }

@@ -6,12 +6,13 @@ namespace Alreto.Revit.FamilyStudio.Helpers
     public static class DirectoryUtils
     {
         /// <summary>
-        /// One hash per .rfa file in the folder and its subfolders, of the family name and the
-        /// file's last write time, so adding, removing or saving a family changes the set.
+        /// One hash per .rfa file (or per file matching searchPattern, e.g. "*.rvt") in the folder
+        /// and its subfolders, of the file name and the file's last write time, so adding,
+        /// removing or saving a file changes the set.
         /// </summary>
-        public static int[] GetRfaDirectoriesHash(DirectoryInfo directory)
+        public static int[] GetRfaDirectoriesHash(DirectoryInfo directory, string searchPattern = "*.rfa")
         {
-            return directory.GetFiles("*.rfa", SearchOption.AllDirectories)
+            return directory.GetFiles(searchPattern, SearchOption.AllDirectories)
                 .Select(file => HashGenerator.FromString(
                     Path.GetFileNameWithoutExtension(file.Name) + file.LastWriteTimeUtc.Ticks))
                 .ToArray();

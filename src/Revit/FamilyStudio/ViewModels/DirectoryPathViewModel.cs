@@ -94,7 +94,8 @@ namespace Alreto.Revit.FamilyStudio.ViewModels
 
                 int[] availableHash = DirectoryPath.FamilyNamesAndDateHashes;
                 var directoryInfo = new DirectoryInfo(DirectoryPath.Directory);
-                ActualFamilyNamesAndDateHashes = DirectoryUtils.GetRfaDirectoriesHash(directoryInfo);
+                // A family row hashes its .rfa files and a view row its .rvt files.
+                ActualFamilyNamesAndDateHashes = DirectoryUtils.GetRfaDirectoriesHash(directoryInfo, "*" + (DirectoryPath.ItemModeType == ItemModeTypeEnum.Family ? ".rfa" : ".rvt"));
 
                 //ActualFamilyNamesAndDateHashes.Except(availableHash) retrieves the elements that are present in ActualFamilyNamesAndDateHashes but not in availableHash.
                 //availableHash.Except(ActualFamilyNamesAndDateHashes) retrieves the elements that are present in availableHash but not in ActualFamilyNamesAndDateHashes.

@@ -6,6 +6,7 @@ using Alreto.Common.WPFEssentials.Dialogs.Services;
 using Alreto.Common.WPFEssentials.EventAggregation;
 using Alreto.Common.WPFEssentials.Extendables;
 using Alreto.Common.WPFEssentials.Services;
+using Alreto.Revit.FamilyStudio.AggregatedEvents;
 using Alreto.Revit.FamilyStudio.Models.Filtration;
 using Alreto.Revit.FamilyStudio.RevitLayer;
 using Alreto.Revit.FamilyStudio.RevitLayer.ViewModelHelpers;
@@ -181,8 +182,8 @@ namespace Alreto.Revit.FamilyStudio.ViewModels
                 currentViewProgressService.CanCancel = true;
                 
                 // Notifications from the family view model service are paused so that each
-                // LoadFamily call does not rebuild the family collections. They resume only after
-                // the loop ends and the first agent is re-initialized.
+                // LoadFamily call does not rebuild the family collections. They resume on every way
+                // out of the load, after the first agent is re-initialized when the loop ends.
                 RevitFamilyViewModelNotifyingCenter notifyingCenter = FamilyViewModelBuildingService as RevitFamilyViewModelNotifyingCenter;
                 notifyingCenter.Pause();
 
@@ -206,14 +207,14 @@ namespace Alreto.Revit.FamilyStudio.ViewModels
                     {
                         // Some important helper vars
                         List<NonLoadedFamilyMetaDataVM> toLoadList = NonLoadedFamiliesViewModel.Where(fvm => fvm.IsAnyChecked).ToList();
-                        // UpdatablesDone starts at 1 so that the first report already counts the
-                        // family in progress. With 3 families, the reports read 1 of 3, 2 of 3,
-                        // then 3 of 3.
+                        // UpdatablesDone counts the families done: each family is reported, then
+                        // counted. With 3 families, the reports read 0 of 3, 1 of 3, 2 of 3, and
+                        // the closing "Updating search.." report reads 3 of 3.
                         UpdatableProgress updatableProgress = new UpdatableProgress
                         {
                             UpdatableTotalCount = toLoadList.Count,
                             StatusMessage = "Loading Families",
-                            UpdatablesDone = 1
+                            UpdatablesDone = 0
                         };
                         bool success = true;
                         List<(string, List<string>, bool)> loadedFamilies = new List<(string, List<string>, bool)>();
@@ -306,7 +307,7 @@ namespace Alreto.Revit.FamilyStudio.ViewModels
                         updatableProgress.StatusMessage = "Updating search..";
                         reporter.Report(updatableProgress);
                         // One last cancellation check comes before the search data is rebuilt. If
-                        // it triggers, notifications stay paused and no result lists are written.
+                        // it triggers, no result lists are written.
                         if (cancellationService.IsCancellationRequested())
                         {
                             logInfo.AppendLine("Batch loading process was interrupted..");
@@ -316,7 +317,6 @@ namespace Alreto.Revit.FamilyStudio.ViewModels
                         // The first agent is re-initialized so the family collection includes the
                         // newly loaded families before notifications resume.
                         notifyingCenter.NotifyingAgents.First().InitializeNotifiableObject();
-                        notifyingCenter.Unpause();
                         if (loadedFamilies.Count > 0)
                         {
                             logInfo.AppendLine("Successfully loaded families:\n");
@@ -358,18 +358,24 @@ namespace Alreto.Revit.FamilyStudio.ViewModels
                         RevitCentral.Data.AttachDocumentChangedListeners();
                         return new GenericDoableOperationResult { OperationSucceeded = false };
                     }
+                    finally
+                    {
+                        // Cancelled and failed loads resume the notifications too.
+                        notifyingCenter.Unpause();
+                    }
 
                 }, RevitCentral.Data.Doc, "Family loading");
                 }, false, currentViewProgressService, mainViewProgressService)
                     .ConfigureAwait(true);
                 // The summary is shown only after the transaction finishes. The dialog is then
-                // closed and the main search filtered again, so the loaded families drop out of
-                // the non-loaded view.
+                // closed, the page's filtration takes the rebuilt family list and the main search
+                // is filtered again, so the loaded families drop out of the non-loaded view.
                 await MessageBoxDisplay.ShowAsync(logInfo.ToString(), "Batch Loading",
                     MessageBoxButton.OK, MessageBoxImage.None, MessageBoxResult.None,
                     MessageBoxOptions.DefaultDesktopOnly, MessageBoxType.Information,
                     AlretoMessageBoxOptions.OkCancel);
                 Close(window, DialogResults.Yes);
+                EventAggregator.RaiseEvent(new DocumentChangedEvent());
                 _searchViewModel.FiltrationViewModel.FilterFamilies();
                 await RevitContextUtilities.DoInRevitContextAsync(() =>
                 {

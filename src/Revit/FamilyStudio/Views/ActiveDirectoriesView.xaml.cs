@@ -20,6 +20,15 @@ namespace Alreto.Revit.FamilyStudio.Views
 			this.Unloaded += ActiveDirectoriesView_Unloaded;
 		}
 
+		/// <summary>
+		/// A button press does not select its row, and the Update command works on the grid's
+		/// selected row. Click runs before the button's command, so the pressed row is selected by then.
+		/// </summary>
+		private void UpdateButton_Click( object sender, RoutedEventArgs e )
+		{
+			DataGridRow.GetRowContainingElement( (FrameworkElement)sender ).IsSelected = true;
+		}
+
 		private void ActiveDirectoriesView_Unloaded( object sender, RoutedEventArgs e )
 		{
 			SystemEvents.PowerModeChanged -= this.SystemEvents_PowerModeChanged;
