@@ -174,6 +174,24 @@ public sealed partial class DataGridItems
     }
 
     /// <summary>
+    /// The saved order is a list of SortMemberPath strings, and each one's position becomes
+    /// that column's DisplayIndex.
+    /// </summary>
+    public void RestoreColumnOrder(List<string> columns)
+    {
+        // With no saved order, the grid keeps its declared column order.
+        if (columns == null || columns.Any() != true) return;
+        for (var i = 0; i < columns.Count; i++)
+        {
+            // Names that match no column are skipped, but their index is still used up. With a
+            // saved order of A, X, B where X is unknown, B gets index 2.
+            var column =ColumnElements.FirstOrDefault(c =>c.SortMemberPath.ToString() == columns[i]);
+            if (column != null)
+                column.DisplayIndex = i;
+        }
+    }
+
+    /// <summary>
     ///     DataGrid
     /// </summary>
     public Style DataGridRowStyle

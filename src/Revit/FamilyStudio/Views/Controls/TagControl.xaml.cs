@@ -66,10 +66,7 @@ namespace Alreto.Revit.FamilyStudio.Views.Controls
             // Assigning a new instance changes the dependency property itself, so a two-way
             // binding to Tags passes the result back to its source.
             Tags = new ObservableCollection<string>(Tags);
-            if (TagChangedCommand != null && TagChangedCommand.CanExecute(Tags))
-            {
-                TagChangedCommand?.Execute(TagChangedCommandParameter);
-            }
+            RunTagChangedCommand();
         }
 
         /// <summary>
@@ -90,10 +87,7 @@ namespace Alreto.Revit.FamilyStudio.Views.Controls
             }
 
             Tags = new ObservableCollection<string>(Tags);
-            if (TagChangedCommand != null && TagChangedCommand.CanExecute(Tags))
-            {
-                TagChangedCommand?.Execute(TagChangedCommandParameter);
-            }
+            RunTagChangedCommand();
 
             TagNameTextBox.Clear();
         }
@@ -109,15 +103,20 @@ namespace Alreto.Revit.FamilyStudio.Views.Controls
             AddToTags();
         }
 
+        private void RunTagChangedCommand()
+        {
+            if (TagChangedCommand != null && TagChangedCommand.CanExecute(Tags))
+            {
+                TagChangedCommand?.Execute(TagChangedCommandParameter);
+            }
+        }
+
         private void ClearAllButton_Click(object sender, RoutedEventArgs e)
         {
             // Clears the list by replacing the instance, then runs TagChangedCommand as adding and
             // removing a tag do.
             Tags = new ObservableCollection<string>();
-            if (TagChangedCommand != null && TagChangedCommand.CanExecute(Tags))
-            {
-                TagChangedCommand?.Execute(TagChangedCommandParameter);
-            }
+            RunTagChangedCommand();
         }
     }
 }

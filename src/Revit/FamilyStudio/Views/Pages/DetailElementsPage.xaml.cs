@@ -129,16 +129,7 @@ namespace Alreto.Revit.FamilyStudio.Views.Pages
 
         private void DetailItemGrid_OnLoaded(object sender, RoutedEventArgs e)
         {
-            // The saved order is a list of SortMemberPath strings, and each one's position becomes
-            // that column's DisplayIndex, as the families grid restores its own.
-            var columns = ApplicationSettings.Current.ColumnOrderViews;
-            if (columns == null || columns.Any() != true) return;
-            for (var i = 0; i < columns.Count; i++)
-            {
-                var column = DetailItemGrid.ColumnElements.FirstOrDefault(c => c.SortMemberPath.ToString() == columns[i]);
-                if (column != null)
-                    column.DisplayIndex = i;
-            }
+            DetailItemGrid.RestoreColumnOrder(ApplicationSettings.Current.ColumnOrderViews);
         }
 
         private void MenuItem_Click(object sender, RoutedEventArgs e)

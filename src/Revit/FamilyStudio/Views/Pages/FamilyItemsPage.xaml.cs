@@ -57,19 +57,7 @@ namespace Alreto.Revit.FamilyStudio.Views.Pages
 
         private void Vic2_OnLoaded(object sender, RoutedEventArgs e)
         {
-            // The saved order is a list of SortMemberPath strings, and each one's position becomes
-            // that column's DisplayIndex.
-            var columns = ApplicationSettings.Current.ColumnOrder;
-            // With no saved order, the grid keeps its declared column order.
-            if (columns == null || columns.Any() != true) return;
-            for (var i = 0; i < columns.Count; i++)
-            {
-                // Names that match no column are skipped, but their index is still used up. With a
-                // saved order of A, X, B where X is unknown, B gets index 2.
-                var column =vic2.ColumnElements.FirstOrDefault(c =>c.SortMemberPath.ToString() == columns[i]);
-                if (column != null)
-                    column.DisplayIndex = i;
-            }
+            vic2.RestoreColumnOrder(ApplicationSettings.Current.ColumnOrder);
         }
     }
 }
