@@ -98,24 +98,29 @@ public class ViewLibraryTests
         session.Document.SaveAs(Path.Combine(RevitSession.NewFolder("projects"), "Tower.rvt"));
         var services = AddInServices.Build();
         var file = JsonConvert.SerializeObject(new CacheJsonFile());
-        // Each save of CachedElements reads the library file, adds the view's container to it and writes it back.
-        CacheJsonFile Save(DetailViewModel view)
+        // Each save of CachedElements reads the library file, adds the view's container to it and writes it back;
+        // UpdateDetailEntity saves an edited view without carrying the saved tags, a rescan carries them.
+        CacheJsonFile Save(DetailViewModel view, bool edited)
         {
             var library = JsonConvert.DeserializeObject<CacheJsonFile>(file);
-            library.AddDocumentContainer(new DocumentContainer(session.Document.Title, session.Document.PathName, "") { DetailViewModels = { view } });
+            library.AddDocumentContainer(new DocumentContainer(session.Document.Title, session.Document.PathName, "") { DetailViewModels = { view } }, !edited);
             file = JsonConvert.SerializeObject(library);
             return library;
         }
+        Func<CacheJsonFile, IList<string>> savedTags = library => library.HashAndDocumentContainers.Values.Single().DetailViewModels.Single().Tags;
         var wall = Assert.Single(Collect(services, session.Document, session.Document.PathName));
 
         wall.Tags.Add("fire rated");
-        Save(wall);
+        Save(wall, edited: true);
         wall.Tags.Add("Parapet-2h");
-        Save(wall);
-        var rescanned = Save(Assert.Single(Collect(services, session.Document, session.Document.PathName)));
+        Save(wall, edited: true);
+        var rescanned = Save(Assert.Single(Collect(services, session.Document, session.Document.PathName)), edited: false);
+        wall.Tags.Clear();
+        var cleared = Save(wall, edited: true);
 
-        Assert.Equal(new[] { "fire rated", "Parapet-2h" }, wall.Tags);
-        Assert.Equal(new[] { "fire rated", "Parapet-2h" }, rescanned.HashAndDocumentContainers.Values.Single().DetailViewModels.Single().Tags);
+        Assert.Equal(new[] { "fire rated", "Parapet-2h" }, savedTags(rescanned));
+        Assert.Empty(savedTags(cleared));
+        Assert.Empty(savedTags(Save(Assert.Single(Collect(services, session.Document, session.Document.PathName)), edited: false)));
     }
 
     [Fact]

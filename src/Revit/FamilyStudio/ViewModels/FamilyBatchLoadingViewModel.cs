@@ -194,7 +194,7 @@ namespace Alreto.Revit.FamilyStudio.ViewModels
                 await RevitContextUtilities.DoInRevitContextAsync(() =>
                 {
                     // Document-changed listeners stay detached for the whole batch. They are
-                    // attached again after the summary, or at once if the transaction body throws.
+                    // attached again after the summary, also when the transaction body throws.
                     RevitCentral.Data.DeAttachDocumentChangedListeners();
                     return new GenericDoableOperationResult();
                 });
@@ -355,7 +355,6 @@ namespace Alreto.Revit.FamilyStudio.ViewModels
                     catch (Exception e)
                     {
                         _logger.Error(e.ToString() + "\nAt batch loading.");
-                        RevitCentral.Data.AttachDocumentChangedListeners();
                         return new GenericDoableOperationResult { OperationSucceeded = false };
                     }
                     finally

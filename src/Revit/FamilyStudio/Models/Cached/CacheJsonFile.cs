@@ -40,8 +40,8 @@ namespace Alreto.Revit.FamilyStudio.Models.Cached
         /// Adds a container with a revit document to the cache object
         /// </summary>
         /// <param name="documentContainer"> Service container</param>
-
-        public void AddDocumentContainer(DocumentContainer documentContainer)
+        /// <param name="carrySavedTags">false when the container's views were edited and carry their own tags</param>
+        public void AddDocumentContainer(DocumentContainer documentContainer, bool carrySavedTags = true)
         {
             // The key is recomputed from the container's current state rather than read from its
             // stored HashId.
@@ -54,11 +54,11 @@ namespace Alreto.Revit.FamilyStudio.Models.Cached
                 var viewNameAndDetailViewModels = documentContainerCach.DetailViewModels
                                         .Where(x => x.Tags.Count != 0)
                                         .ToDictionary(x => x.Name, y => y);
-                // Tags are carried over by view name from the old entry to incoming views that have
-                // none, so a rescan does not lose them while an edited view keeps its own.
+                // A rescan's views come from Revit without tags, so the saved tags are carried over
+                // by view name. Edited views keep their own, even none.
                 documentContainer.DetailViewModels.ForEach(x => 
                 {
-                    if (x.Tags.Count == 0 && viewNameAndDetailViewModels.TryGetValue(x.Name, out var detailViewModel))
+                    if (carrySavedTags && x.Tags.Count == 0 && viewNameAndDetailViewModels.TryGetValue(x.Name, out var detailViewModel))
                     {
                         x.Tags = detailViewModel.Tags;
                     }

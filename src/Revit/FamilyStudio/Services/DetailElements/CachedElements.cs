@@ -36,7 +36,8 @@ namespace Alreto.Revit.FamilyStudio.Services.DetailElements
         /// Save document container
         /// </summary>
         /// <param name="documentContainer">document container item</param>
-        public static async Task SaveDocumentContainer(DocumentContainer documentContainer)
+        /// <param name="carrySavedTags">false when the container's views were edited and carry their own tags</param>
+        public static async Task SaveDocumentContainer(DocumentContainer documentContainer, bool carrySavedTags = true)
         {
             try
             {
@@ -59,7 +60,7 @@ namespace Alreto.Revit.FamilyStudio.Services.DetailElements
                 }
 
                 var cacheJsonFile = selectedJsonBasedFile.Value;
-                cacheJsonFile.AddDocumentContainer(documentContainer);
+                cacheJsonFile.AddDocumentContainer(documentContainer, carrySavedTags);
                 cacheJsonFile.LastModifiedStamp = DateTime.Now.ToUniversalTime();
                 UpdateDetailElements(cacheJsonFile, new List<string> {selectedJsonBasedFile.Key});
                 Log.Information($"Success {nameof(SaveDocumentContainer)} {documentContainer.TitleName} with {documentContainer.DetailViewModels.Count}");
@@ -89,7 +90,7 @@ namespace Alreto.Revit.FamilyStudio.Services.DetailElements
                         var viewIndex = viewsDocumentContainer.DetailViewModels.IndexOf(detailViewModel1);
                         if (viewIndex != -1)
                             viewsDocumentContainer.DetailViewModels[viewIndex] = detailViewModel;
-                        await SaveDocumentContainer(viewsDocumentContainer);
+                        await SaveDocumentContainer(viewsDocumentContainer, false);
                         Serilog.Log.Information("Success UpdateDetailEntities");
                     }
                 }
@@ -117,7 +118,7 @@ namespace Alreto.Revit.FamilyStudio.Services.DetailElements
                     if (documentContainer != null)
                     {
                         documentContainer.DetailViewModels = detailEntities;
-                        await SaveDocumentContainer(documentContainer);
+                        await SaveDocumentContainer(documentContainer, false);
                         Log.Information("Success UpdateDetailEntities");
                     }
                 }

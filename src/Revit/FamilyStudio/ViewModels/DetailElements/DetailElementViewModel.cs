@@ -148,6 +148,7 @@ namespace Alreto.Revit.FamilyStudio.ViewModels.DetailElements
 
                 SetProperty(ref _selectedDetailItem, value);
                 OnPropertyChanged(nameof(CanLoadViews));
+                OnPropertyChanged(nameof(LoadViewsToolTipText));
             }
         }
 
@@ -203,6 +204,7 @@ namespace Alreto.Revit.FamilyStudio.ViewModels.DetailElements
                     IsDetailPaneShown = false;
                 IsShowMoreOptionsEnabled = value == false;
                 OnPropertyChanged(nameof(CanLoadViews));
+                OnPropertyChanged(nameof(LoadViewsToolTipText));
             }
         }
 
