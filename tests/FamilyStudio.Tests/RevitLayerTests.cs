@@ -280,11 +280,49 @@ public class RevitLayerTests
         var chair = LibraryChair(session, "Small");
         var families = AddInServices.Build().GetRequiredService<IFamilyManagementService>();
 
+        var saved = Path.Combine(RevitSession.NewFolder("thumbnails"), "Chair.jpg");
+
         var loaded = await families.GetThumbnail(Loaded(desk));
-        var library = await families.GetThumbnail(chair);
+        var library = await families.GetThumbnail(chair, saved);
 
         Assert.Equal(new System.Drawing.Size(128, 128), loaded.Return.Size);
         Assert.Equal(new System.Drawing.Size(128, 128), library.Return.Size);
+        Assert.True(File.Exists(saved), saved);
         Assert.Single(session.Application.Documents.Cast<Document>());
+    }
+
+    [Fact]
+    public void AnIconFileThatIsNoImageGivesNoCustomThumbnail()
+    {
+        var chair = LibraryChair(new RevitSession());
+        chair.IconPath = Path.Combine(RevitSession.NewFolder("icons"), "chair.png");
+        File.WriteAllText(chair.IconPath, "not an image");
+
+        var thumbnail = AddInServices.Build().GetRequiredService<IFamilyManagementService>().GetCustomThumbnail(chair);
+
+        Assert.False(thumbnail.OperationSucceeded);
+        Assert.Null(thumbnail.Return);
+    }
+
+    [Fact]
+    public async Task AProjectFamilysStoredTagsReachItsViewModel()
+    {
+        var session = new RevitSession("Library Hall");
+        var lectern = session.Document.AddFamily("Lectern", BuiltInCategory.OST_Furniture);
+        lectern.AddSymbol("Oak");
+        await Alreto.Common.RevitAPI.Extensions.XElement.AddSchemaArrayField(lectern, "Tags", new List<string> { "stage" });
+        var families = AddInServices.Build().GetRequiredService<IPropertyNotifyingService<ObservableCollection<FamilyViewModel>>>();
+
+        // As on a Revit document event, the list is built on Revit's thread, so the tags are read after it.
+        await Alreto.Common.RevitExtender.RevitContextUtilities.DoInRevitContextAsync(() =>
+        {
+            families.InitializeNotifiableObject();
+            return new Alreto.Common.RevitExtender.GenericDoableOperationResult { OperationSucceeded = true };
+        });
+        var family = families.NotifiableObject.Single();
+        for (var i = 0; i < 100 && family.Tags.Count == 0; i++)
+            await Task.Delay(50);
+
+        Assert.Equal(new[] { "stage" }, family.Tags);
     }
 }

@@ -144,7 +144,14 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer
             var thumbPath = PluginsInfo.PluginsInfo.GetAlretoFamilyPluginDocumentFolderPath();
             if (family.Type != RevitEntityType.Loaded)
             {
-                return Task.Run(() => XDocumentLoading.GetThumbnail(RevitCentral.Data.Doc, family.Path));
+                return Task.Run(() =>
+                {
+                    var thumbnail = XDocumentLoading.GetThumbnail(RevitCentral.Data.Doc, family.Path);
+                    // As for a loaded family, a given file path gets the image saved to it.
+                    if (!string.IsNullOrEmpty(filePath))
+                        thumbnail.Return?.Save(filePath);
+                    return thumbnail;
+                });
             }
             else
             {
@@ -328,14 +335,15 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer
                 else if (!string.IsNullOrWhiteSpace(family.IconPath) && File.Exists(family.IconPath))
                 {
                     // The decoded bitmap is disposed when the using block ends, so a copy is
-                    // returned; returning source itself would hand out a disposed image.
+                    // returned; returning source itself would hand out a disposed image. A file
+                    // that cannot be decoded gives a failed result with a null image.
                     using (var source = ConvertToBitmap(family.IconPath))
                     {
                         image = source;
                         return new GenericDoableOperationResult<Image>()
                         {
-                            OperationSucceeded = true,
-                            Return = new Bitmap(image)
+                            OperationSucceeded = image != null,
+                            Return = image != null ? new Bitmap(image) : null
                         };
                     }
                 }

@@ -74,7 +74,7 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.Collectors
                         // no file write time to compare against.
                         if (string.IsNullOrEmpty(requestedDocumentPath))
                         {
-                            using Autodesk.Revit.DB.Document currentDocument = activeDocumentPath;
+                            Autodesk.Revit.DB.Document currentDocument = activeDocumentPath;
                             requestedDocumentPath = "Never Saved Before";
 
                             var documentContainer = new DocumentContainer(currentDocument.Title, requestedDocumentPath, databaseLocation);
@@ -100,10 +100,9 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.Collectors
                         string localDocPath = activeDocumentPath.RetrieveLocalPath();
                         string currentDocName = activeDocumentPath.Title;
                         string requestedDocName = Path.GetFileNameWithoutExtension(requestedDocumentPath);
-                        // The open document is recognised by matching its title with the requested
-                        // file name. Two files with the same name in different folders both count
-                        // as the open one.
-                        bool isActualDoc = requestedDocName == currentDocName;
+                        // The open document is recognised by its path, so a file of the same name
+                        // in another folder is not taken for the open one.
+                        bool isActualDoc = rvCtx.IsActiveDocument(requestedDocumentPath);
                         // A cloud model can only be read through the open session. Any cloud model
                         // other than the open one ends here with a warning but still reports
                         // success, with an empty set.
@@ -224,14 +223,16 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.Collectors
                                     // The open document is reused rather than opened a second
                                     // time. Only documents opened here are closed further down.
                                     var targetDoc = (isActualDoc ? activeDocumentPath : rvCtx.App.OpenDocumentFile(documentModelPath, docOptions));
-                                    using Autodesk.Revit.DB.Document currentDocument = targetDoc;
+                                    // Only a document opened here is disposed; the open one is shared.
+                                    using Autodesk.Revit.DB.Document? openedDocument = isActualDoc ? null : targetDoc;
+                                    Autodesk.Revit.DB.Document currentDocument = targetDoc;
                                     var detailViews = DetailViews(currentDocument);
                                     detailViews.Wait();
                                     var detailViewModels = detailViews.Result.ToHashSet();
                                     var newDocumentContainer = new DocumentContainer(currentDocument.Title,
                                         requestedDocumentPath, databaseLocation);
                                     var newCachedContainer = UpdateModelsFromDocument(currentDocument,
-                                        detailViewModels, isDocumentUnchanged, newDocumentContainer);
+                                        detailViewModels, isUpdateImage, newDocumentContainer);
 
                                     collectedDetailElements.AddRange(newCachedContainer.DetailViewModels);
                                     container = newCachedContainer;
@@ -289,7 +290,9 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.Collectors
                             docOptions.IgnoreExtensibleStorageSchemaConflict = true;
 
                             var targetDoc = (isActualDoc ? activeDocumentPath : rvCtx.App.OpenDocumentFile(documentModelPath, docOptions));
-                            using Autodesk.Revit.DB.Document currentDocument = targetDoc;
+                            // Only a document opened here is disposed; the open one is shared.
+                            using Autodesk.Revit.DB.Document? openedDocument = isActualDoc ? null : targetDoc;
+                            Autodesk.Revit.DB.Document currentDocument = targetDoc;
                             var newDocumentContainer = new DocumentContainer(docName, requestedDocumentPath, databaseLocation);
 
                             var detailViews = DetailViews(currentDocument, newDocumentContainer);

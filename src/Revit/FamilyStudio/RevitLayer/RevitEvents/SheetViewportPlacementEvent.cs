@@ -303,10 +303,11 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.RevitEvents
                     transaction.Commit();
                     currentDocument.Application.DocumentChanged -= Application_DocumentChangedOnCopy;
                     // If the commit added no View, the copy is treated as failed and the library
-                    // document is closed.
+                    // document is closed, here and not again in the finally block.
                     if (_copiedView == null)
                     {
                         document?.Close(false);
+                        document = null;
                         return new GenericDoableOperationResult<View?>
                         {
                             OperationSucceeded = false,
@@ -329,10 +330,14 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.RevitEvents
                             {
                                 // Looks up the type that already existed in this model under the
                                 // original name. If no such type is found, the renamed elements
-                                // are left as they are.
-                                var oldNameType = elementTypes.FirstOrDefault(e => e.Name == conflictedOldNewName.Key);
+                                // are left as they are. A type removed for an earlier rename is
+                                // skipped.
+                                var oldNameType = elementTypes.FirstOrDefault(e => e.IsValidObject && e.Name == conflictedOldNewName.Key);
                                 if (oldNameType != null)
                                 {
+                                    // The types pasted under the new name, taken before the
+                                    // elements move to the original type.
+                                    var renamedTypeIds = elementsToType.Select(e => e.GetTypeId()).Distinct().ToArray();
                                     try
                                     {
                                         // The first transaction was already committed above. It is
@@ -366,9 +371,10 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.RevitEvents
                                             }
                                         }
 
-                                        // After any type changes, the matched elements are removed
-                                        // by id. This runs even when some type changes threw.
-                                        currentDocument.Delete(elementsToType.Select(e => e.Id).ToArray());
+                                        // After any type changes, the pasted duplicate types are
+                                        // removed, with any element a type change missed. This runs
+                                        // even when some type changes threw.
+                                        currentDocument.Delete(renamedTypeIds);
                                         if (transaction.HasStarted())
                                         {
                                             transaction.Commit();

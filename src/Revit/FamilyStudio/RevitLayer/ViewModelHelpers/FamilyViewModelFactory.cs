@@ -97,14 +97,17 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.ViewModelHelpers
             var FamilyObject = new FamilyObject(family, RevitEntityType.Loaded);
 
             // Tags are filled in on a background task that is not awaited, so the view model built
-            // below copies family.Tags before the lookup has finished; the tag search reads the
+            // below is handed them once the lookup has finished; the tag search reads the
             // family's own Tags, which the lookup sets.
-            Task.Run(async () =>
+            var tagsLookup = Task.Run(async () =>
             {
                 FamilyObject.Tags = (await _familyManagementService.GetTags(FamilyObject)).Return;
             });
 
-            return ToFamilyViewModel(FamilyObject);
+            var viewModel = ToFamilyViewModel(FamilyObject);
+            tagsLookup.ContinueWith(_ => viewModel.Tags = new ObservableCollection<string>(FamilyObject.Tags),
+                TaskContinuationOptions.OnlyOnRanToCompletion);
+            return viewModel;
         }
 
         public FamilySymbolViewModel ToFamilyTypeViewModel(IFamilySymbol familySymbol)

@@ -62,10 +62,9 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.ViewModelHelpers
             total.AddRange(addelm);
             total.AddRange(delelm);
             total.AddRange(modelelm);
-            // Deleted ids are looked up too, and an element that no longer resolves does not count
-            // as a material. A change that only removes materials may therefore trigger no
-            // refresh.
-            if (!total.Any(elm => RevitCentral.Data.Doc.GetElement(elm) is Material))
+            // Deleted ids no longer resolve, so they count as materials when the list shows them.
+            if (!total.Any(elm => RevitCentral.Data.Doc.GetElement(elm) is Material)
+                && !delelm.Any(elm => NotifiableObject.Any(m => m.ID == elm.IntegerValue)))
             {
                 return;
             }
