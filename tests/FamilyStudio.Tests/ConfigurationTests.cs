@@ -3,6 +3,8 @@ using Alreto.Revit.FamilyStudio.Models.Enum;
 using Alreto.Revit.FamilyStudio.Persistence;
 using Alreto.Revit.FamilyStudio.Persistence.AbstractDB;
 using Alreto.Revit.FamilyStudio.Persistence.DB;
+using Alreto.Revit.FamilyStudio.Services.DetailElements;
+using Alreto.Revit.FamilyStudio.Services.StorageManager;
 using Alreto.Revit.FamilyStudio.ViewModels;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
@@ -51,7 +53,7 @@ public class ConfigurationTests
     }
 
     [Fact]
-    public void ASharedLibraryJoinsTheLibraryReadOnlyAndLeavesIt()
+    public async Task ASharedLibraryJoinsTheLibraryReadOnlyAndLeavesIt()
     {
         var session = new RevitSession(version: "2034");
         var colleague = AddInServices.Build();
@@ -65,6 +67,9 @@ public class ConfigurationTests
         var updates = 0;
         database.DatabaseUpdatedEvent += (_, _) => updates++;
         var withShared = new Configuration { SharedDatabasePaths = { new SharedDatabaseItemModel { Path = catalogue, Type = ItemModeTypeEnum.Family } } };
+        // Before joining, DatabaseSharedViewModel looks for the catalogue among the Folders to Search, none saved yet.
+        services.GetRequiredService<DocumentScanner>();
+        Assert.Empty((await ValidateJsonStorage.CompareSharedPathToActivePathOnDuplicateFamilies(Path.GetFileName(catalogue))).Key);
 
         // What DatabaseSharedViewModel.Apply hands on after saving the configuration.
         database.UpdateFileDatabase(new Configuration(), withShared);

@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using Alreto.Common.Utilities.CommonServices;
 using Alreto.Common.WPFEssentials.EventAggregation;
 using Alreto.Revit.FamilyStudio.Abstract;
 using Alreto.Revit.FamilyStudio.AggregatedEvents;
@@ -99,6 +100,18 @@ public class FilterTests
         Assert.False(_filtration.IsAllFilteredItemsShown);
         Chip(FilterFamilyGuideEnum.TypeNameFilter).IsActive = true;
         Assert.Equal(4, Shown().Length);
+    }
+
+    [Fact]
+    public void ChipsCountEveryMatchOfALongList()
+    {
+        var desk = _filtration.FiltrationService.SourceCollection.First(f => f.Name == "Desk" && f.Element.Type == RevitEntityType.Loaded);
+        var service = new FiltrationServiceFamily(new CaseInsensitiveStringFilter())
+            { SourceCollection = Enumerable.Range(0, 10000).Select(_ => new FilterableFamilyViewModel(desk)).ToList() };
+
+        // The families are matched on several threads, each adding to the chips' counts.
+        service.FilterBy("*");
+        Assert.Equal(new[] { 10000, 10000, 10000, 10000, 10000, 0, 0, 10000, 0 }, service.Filters.Select(f => f.CountElements));
     }
 
     [Fact]

@@ -91,6 +91,19 @@ public class ViewLibraryTests
     }
 
     [Fact]
+    public async Task AViewOfAProjectNeverSavedCanBePlacedOnItsActiveSheet()
+    {
+        var session = new RevitSession("Draft");
+        session.Document.AddView(ViewType.DraftingView, "Wall Detail");
+        session.UiDoc.ActiveView = session.Document.AddSheet("A101", "Details");
+        var services = AddInServices.Build(configurationInMemory: true);
+        // The collector records a never-saved project's views under this marker path.
+        var own = Assert.Single(Collect(services, session.Document, "Never Saved Before"));
+
+        Assert.Equal(string.Empty, await services.GetRequiredService<DetailElementPlacement>().CanCreateNewDetailElement(own));
+    }
+
+    [Fact]
     public void AnEditedViewKeepsItsOwnTagsAndARescanKeepsTheSavedOnes()
     {
         var session = new RevitSession();

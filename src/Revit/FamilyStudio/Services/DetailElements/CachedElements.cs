@@ -304,13 +304,13 @@ namespace Alreto.Revit.FamilyStudio.Services.DetailElements
         {
             try
             {
-                using (var inputStream = new StreamReader(path))
+                // FileLock only orders access among threads of this process. It does nothing
+                // against other programs that hold the file.
+                lock (FileLock)
                 {
-                    var json = inputStream.ReadToEnd();
-                    // FileLock only orders access among threads of this process. It does nothing
-                    // against other programs that hold the file.
-                    lock (FileLock)
+                    using (var inputStream = new StreamReader(path))
                     {
+                        var json = inputStream.ReadToEnd();
                         CacheJsonFile deserializeElements = null;
                         if (string.IsNullOrEmpty(json))
                         {

@@ -49,6 +49,8 @@ namespace Alreto.Revit.FamilyStudio.Services.DetailElements
                 {
                     ElementId viewId = new(detailViewModel.Id);
                     string pathName = document.RetrieveLocalPath();
+                    // An unsaved project's views are recorded under this marker text, not its empty path.
+                    pathName = string.IsNullOrEmpty(pathName) ? "Never Saved Before" : pathName;
 
                     // The owner id is a hash of the document title plus its local path, so a view
                     // saved under another project, or under this project before a rename or a

@@ -105,7 +105,7 @@ public class DocumentScanner
     public static IEnumerable<DirectoryPath> GetPathFromConfigureFileByType(ItemModeTypeEnum itemModeType)
     {
         // Uses the directory config path set by the constructor; before any instance exists it is
-        // null.
+        // null, and then, as without a config file, the set is empty.
         return GetPathFromConfigureFile(_filePathForDirectories, itemModeType);
     }
 
@@ -119,8 +119,9 @@ public class DocumentScanner
     {
         // Lines are "directory$location$mode$hashes". Lines whose directory no longer exists are
         // skipped; only four-part lines are kept, and a non-numeric hash entry throws out of this
-        // method.
+        // method. No config file yet, as on a fresh install, gives an empty set.
         var paths = new HashSet<DirectoryPath>();
+        if (!File.Exists(configurationFilePath)) return paths;
 
         using StreamReader file = new StreamReader(configurationFilePath);
         string? curLine;

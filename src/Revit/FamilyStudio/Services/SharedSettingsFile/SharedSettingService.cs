@@ -83,11 +83,12 @@ namespace Alreto.Revit.FamilyStudio.Services.SharedSettingsFile
                 if (IsFileExist(filePath, "Settings File") == false) return;
                 List<string> lines = await ReadFileContentAsCollectionOfLines(filePath);
                 if (lines == null) throw new Exception("Shared folder lines are null.");
-                // An empty file only triggers a warning; execution continues and overwrites the
-                // shared settings file with nothing.
+                // A file without lines only triggers a warning; the shared settings file is left
+                // as it is.
                 if (lines.Any() == false)
                 {
                     await MessageBoxDisplay.ShowAsync("Can't find shared folders to save.", "Default", MessageBoxButton.OKCancel, MessageBoxImage.None, MessageBoxResult.None, MessageBoxOptions.DefaultDesktopOnly, MessageBoxType.Warning, AlretoMessageBoxOptions.Ok);
+                    return;
                 }
                 await WriteContentToPath(_staticTxtSharedFilePath, lines);
                 await MessageBoxDisplay.ShowAsync($"The settings file has been successfully uploaded.", "Load Settings", MessageBoxButton.OKCancel, MessageBoxImage.None, MessageBoxResult.None, MessageBoxOptions.DefaultDesktopOnly, MessageBoxType.Success, AlretoMessageBoxOptions.Ok);

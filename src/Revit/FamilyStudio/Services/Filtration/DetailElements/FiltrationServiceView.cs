@@ -103,7 +103,7 @@ public sealed class FiltrationServiceView : FiltrationServices<IDetailEntity, Fi
     {
         FiltersActivated = Filters.Where(x => x.IsActive)
             .ToDictionary(p => p.FilterType, p => p.IsActive);
-        var collection = fullFilteredCollection.AsParallel().Where(IsPassesFilter).ToList();
+        var collection = fullFilteredCollection.AsParallel().AsOrdered().Where(IsPassesFilter).ToList();
         // Passing a value through ViewFilter is enough: an entity stays if any flag it carries
         // belongs to an active criterion.
         return !collection.Any() ? new List<IDetailEntity>() : collection;
@@ -121,7 +121,7 @@ public sealed class FiltrationServiceView : FiltrationServices<IDetailEntity, Fi
             // On activation, entities that match now but are not shown are restored. Each one is
             // placed at its index in the full list when that index is inside the shown list,
             // otherwise it is appended.
-            var removedInstances = SourceCollectionWithRelatedFilters.AsParallel()
+            var removedInstances = SourceCollectionWithRelatedFilters.AsParallel().AsOrdered()
                 .Where(x => !FilteredCollection.Contains(x) && IsPassesFilter(x)).ToArray();
             var sourceCollectionCopy = SourceCollectionWithRelatedFilters.ToList();
             if (!removedInstances.Any())
