@@ -3,6 +3,7 @@ using Alreto.Common.WPFEssentials.EventAggregation;
 using Alreto.Common.WPFEssentials.Extendables;
 using Alreto.Common.WPFEssentials.Services;
 using Alreto.Revit.FamilyStudio.AggregatedEvents;
+using Alreto.Revit.FamilyStudio.Services;
 using Alreto.Revit.FamilyStudio.Services.Settings;
 using Alreto.Revit.FamilyStudio.ViewModels;
 using Microsoft.Extensions.DependencyInjection;
@@ -52,6 +53,20 @@ public class MainViewModelTests
 
         Assert.False(_main.ProgressVM.IsIndeterminate);
         Assert.Equal("1 of 4 families", _main.ProgressVM.StringValue);
+    }
+
+    [Fact]
+    public async Task FailedWorkReachesTheCallerWithItsProgressHidden()
+    {
+        var worker = _services.GetRequiredService<IRevitWorkerService>();
+        var progress = _locator.GetProgressService(typeof(MainViewModel));
+        Task Fail() => throw new InvalidOperationException("The work failed.");
+
+        await Assert.ThrowsAsync<InvalidOperationException>(() => worker.DoWorkInRevitContext(Fail, false, progress));
+        await Assert.ThrowsAsync<InvalidOperationException>(() => worker.DoWork(Fail, false, progress));
+        await Assert.ThrowsAsync<InvalidOperationException>(() => worker.DoWork<int>(() => throw new InvalidOperationException(), false, progress));
+
+        Assert.False(_main.ProgressVM.IsVisible);
     }
 
     [Fact]

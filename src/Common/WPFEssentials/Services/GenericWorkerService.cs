@@ -8,8 +8,8 @@ namespace Alreto.Common.WPFEssentials.Services;
 
 
 /// <summary>
-/// Runs async work with optional window minimizing and progress activation, swallowing every
-/// exception.
+/// Runs async work with optional window minimizing and progress activation; a failure restores
+/// both and is passed on to the caller.
 /// </summary>
 internal class GenericWorkerService : IWorkerService
 {
@@ -44,8 +44,8 @@ internal class GenericWorkerService : IWorkerService
                 }
             );
 
-            // If the function throws, the catch skips Deactivate and BringBack, leaving progress
-            // active and the window minimized.
+            // If the function throws, the catch deactivates the progress and brings the window
+            // back before passing the exception on.
             await function();
 
             notifiableProgress.All(
@@ -63,11 +63,26 @@ internal class GenericWorkerService : IWorkerService
         }
         catch (Exception)
         {
+            notifiableProgress.All(
+                p =>
+                {
+                    p.Deactivate();
+                    return true;
+                }
+            );
+
+            if (minimizableWork)
+            {
+                _windowService?.BringBack();
+            }
+
+            throw;
         }
     }
 
     /// <summary>
-    /// Returns default instead of a value when the function or any callback throws.
+    /// When the function or any callback throws, the exception is passed on after the progress and
+    /// window are restored.
     /// </summary>
     public virtual async Task<TReturn?> DoWork<TReturn>(Func<Task<TReturn>> function, bool minimizableWork = false, params IProgressService[] notifiableProgress)
     {
@@ -108,8 +123,20 @@ internal class GenericWorkerService : IWorkerService
         }
         catch (Exception)
         {
-        }
+            notifiableProgress.All(
+                p =>
+                {
+                    p.Deactivate();
+                    return true;
+                }
+            );
 
-        return default;
+            if (minimizableWork)
+            {
+                _windowService?.BringBack();
+            }
+
+            throw;
+        }
     }
 }

@@ -16,8 +16,8 @@ namespace Alreto.Revit.FamilyStudio.Services
         }
 
         /// <summary>
-        /// Runs work with progress shown and the main window optionally minimised; exceptions are
-        /// swallowed, so callers cannot tell failure from success.
+        /// Runs work with progress shown and the main window optionally minimised; an exception
+        /// is passed on to the caller once the progress and window are restored.
         /// </summary>
         public async Task DoWorkInRevitContext(Func<Task> function, bool minimizableWork = false, params IProgressService[] notifiableProgress)
         {
@@ -65,6 +65,8 @@ namespace Alreto.Revit.FamilyStudio.Services
                 // Brings the window back even when the work was not minimisable, so any failure
                 // restores it.
                 _windowService?.BringBack();
+
+                throw;
             }
         }
 
