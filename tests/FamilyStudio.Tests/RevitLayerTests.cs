@@ -1,4 +1,6 @@
 using System.Collections.ObjectModel;
+using Alreto.Common.RevitAPI.Extensions;
+using Alreto.Common.RevitExtender.Alreto.Common.RevitAPI.Extensions;
 using Alreto.Common.WPFEssentials.Dialogs.Services;
 using Alreto.Common.WPFEssentials.EventAggregation;
 using Alreto.Revit.FamilyStudio.Abstract;
@@ -324,5 +326,51 @@ public class RevitLayerTests
             await Task.Delay(50);
 
         Assert.Equal(new[] { "stage" }, family.Tags);
+    }
+
+    [Fact]
+    public async Task AThumbnailThatCannotBeMadeLeavesNoFamilyDocumentOpen()
+    {
+        var session = new RevitSession();
+        var desk = session.Document.AddFamily("Desk", BuiltInCategory.OST_Furniture);
+        desk.AddSymbol("120x60");
+
+        var thumbnail = await desk.GetThumbnail(Path.Combine(RevitSession.Root, "missing", "thumbnails"), false);
+
+        Assert.False(thumbnail.OperationSucceeded);
+        Assert.Single(session.Application.Documents.Cast<Document>());
+    }
+
+    [Fact]
+    public async Task CopiesOfTypesReportTheirFailuresAndCopiesRolledBackDoNotCount()
+    {
+        var session = new RevitSession();
+        var family = session.Document.AddFamily("Desk", BuiltInCategory.OST_Furniture);
+
+        var clash = await new ElementType[] { family.AddSymbol("Small"), family.AddSymbol("Small_Copy") }.Duplicate();
+        session.Application.FailuresProcessing += (_, e) => e.SetProcessingResult(FailureProcessingResult.ProceedWithRollBack);
+        var rolledBack = await new ElementType[] { family.AddSymbol("Large") }.Duplicate();
+
+        Assert.IsType<Autodesk.Revit.Exceptions.ArgumentException>(Assert.Single(clash.Exception.InnerExceptions));
+        Assert.False(rolledBack.AllDuplicated);
+    }
+
+    [Fact]
+    public void ZoomingToAnElementWithNothingInTheViewLeavesTheView()
+    {
+        var session = new RevitSession();
+        var view = session.Document.AddView(ViewType.DraftingView, "Detail");
+        session.UiApp.ActivateDocument(session.Document, view);
+        var oak = session.Document.AddMaterial("Oak");
+
+        Assert.Null(Record.Exception(() => oak.ZoomTo(view.Id, oak)));
+    }
+
+    [Fact]
+    public void AnEmptyFindLeavesTheSheetNumberAsItIs()
+    {
+        var naming = new SheetNamingProvider(new List<string>(), new List<string>()) { SheetNumberPrefix = 1, Find = "", Replace = "B" };
+
+        Assert.Equal("1A101", naming.GetSheetNumber("A101"));
     }
 }

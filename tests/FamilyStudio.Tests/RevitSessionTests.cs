@@ -1,5 +1,6 @@
 using Alreto.Common.RevitAPI;
 using Alreto.Common.RevitExtender;
+using Alreto.Common.RevitExtender.Discards;
 using Alreto.Revit.PluginsInfo;
 using Autodesk.Revit.DB;
 
@@ -60,5 +61,39 @@ public class RevitContextTests
         house.SaveAndClose();
 
         Assert.Equal(0, reached);
+    }
+
+    [Fact]
+    public void WorkAddedToThePipeReadBeforeARunIsRunByTheNextRun()
+    {
+        var session = new RevitSession();
+        var ran = false;
+
+        // A worker thread reads the pipe, then Revit runs the queued work before the worker adds to it.
+        var pipe = session.Handler.FunctionPipe;
+        session.ExternalEvent.Raise();
+        pipe.Add(() => ran = true);
+        session.ExternalEvent.Raise();
+
+        Assert.True(ran);
+    }
+
+    [Fact]
+    public void TheWarningCollectorTakesTheWarningsOfACommitAndLeavesItsErrorsToRevit()
+    {
+        var session = new RevitSession();
+        RevitWarningCollector.Instance.ClearCollector();
+        session.Application.FailuresProcessing += RevitWarningCollector.Instance.FailuresProcessing;
+
+        using (var transaction = new Transaction(session.Document, "Place"))
+        {
+            transaction.Start();
+            session.Document.PostFailure(new FailureMessage(new FailureDefinitionId(Guid.NewGuid()), "Elements overlap."));
+            session.Document.PostFailure(new FailureMessage(new FailureDefinitionId(Guid.NewGuid()), "A wall is broken.") { Severity = FailureSeverity.Error });
+            transaction.Commit();
+        }
+
+        Assert.Equal(new[] { "Elements overlap." }, RevitWarningCollector.Instance.GetAllWarnings().Select(w => w.Message));
+        RevitWarningCollector.Instance.ClearCollector();
     }
 }

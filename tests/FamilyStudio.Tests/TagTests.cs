@@ -29,6 +29,7 @@ public class TagTests
         session.Document.AddFamily("Chair", BuiltInCategory.OST_Furniture).AddSymbol("Armless");
         _kiosk = session.Document.AddFamily("Kiosk", BuiltInCategory.OST_GenericModel);
         _kiosk.AddSymbol("Small");
+        session.Document.AddFamily("2x4 Stud", BuiltInCategory.OST_GenericModel).AddSymbol("Stud");
         _services = AddInServices.Build();
         _services.GetRequiredService<IPropertyNotifyingService<ObservableCollection<FamilyViewModel>>>().InitializeNotifiableObject();
         _search = _services.GetRequiredService<MainViewModel>().SearchViewModel.FiltrationViewModel;
@@ -83,5 +84,19 @@ public class TagTests
             { CollectionChangedAction = CollectionChangedAction.Updated, FamilyViewModelsIds = new() { _kiosk.Id.IntegerValue } });
 
         Assert.Equal(new[] { "Kiosk" }, Search("snacks").Select(f => f.Name).ToArray());
+    }
+
+    [Fact]
+    public async Task TagsOfAFamilyWhoseNameBeginsWithADigitAreKeptInTheFamily()
+    {
+        var stud = Search("stud").Single();
+        stud.Tags.Add("timber");
+        stud.TagChangedCommand.Execute(null);
+
+        // Without the project's cache file the tags come from the family's extensible storage.
+        _services.GetRequiredService<ILoadableElementPropertiesCacher>().Delete();
+        stud.Tags = null;
+        await stud.ReadTags();
+        Assert.Equal(new[] { "timber" }, stud.Tags);
     }
 }

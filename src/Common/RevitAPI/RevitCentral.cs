@@ -70,9 +70,9 @@ namespace Alreto.Common.RevitAPI
                     return _doc = UiDoc.Document;
                 }
 
-                // Uses the cached UI document's title, which can belong to a document other than
-                // the active one.
-                var title = _uiDoc.Document.Title;
+                // Uses the active UI document's title; the cached one can belong to the closed
+                // document.
+                var title = UiDoc.Document.Title;
 
                 foreach (var d in docs)
                 {

@@ -44,11 +44,13 @@ namespace Alreto.Common.RevitAPI
                 Action[] actions = null;
                 lock (objLock)
                 {
-                    // The bag is swapped under the same lock the property uses, so actions added
-                    // during the run wait for the next event.
-                    actions = FunctionPipe.ToArray();
-
-                    FunctionPipe = new System.Collections.Concurrent.ConcurrentBag<Action>();
+                    // The actions are taken out of the one bag rather than the bag being swapped,
+                    // so an action added through a reference read earlier is never left in a
+                    // discarded bag; actions added during the run wait for the next event.
+                    var taken = new System.Collections.Generic.List<Action>();
+                    while (FunctionPipe.TryTake(out var action))
+                        taken.Add(action);
+                    actions = taken.ToArray();
                 }
 
                 foreach (var item in actions)
@@ -67,7 +69,7 @@ namespace Alreto.Common.RevitAPI
             }
             catch
             {
-                // Drops any queued work if the swap itself failed.
+                // Drops any queued work if taking it out failed.
                 if (FunctionPipe is not null)
                     FunctionPipe = new System.Collections.Concurrent.ConcurrentBag<Action>();
             }

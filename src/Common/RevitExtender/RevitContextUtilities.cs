@@ -63,8 +63,8 @@ namespace Alreto.Common.RevitExtender
         private static Task<T> Enqueue<T>(Func<T> work)
         {
             var completion = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
-            // Added under the lock the handler swaps its pipe under, so no work lands in a pipe
-            // that has already been taken.
+            // Added under the lock the handler takes its pipe's work under, so no work is added
+            // while a run is taking it.
             lock (RevitRequestHandler.objLock)
                 RevitCentral.Data.RequestHandler.FunctionPipe.Add(() => completion.TrySetResult(work()));
             RevitCentral.Data.ExternalEvent.Raise();

@@ -70,9 +70,9 @@ namespace Alreto.Common.RevitAPI.Extensions
             bool isEnd = location == SplitterLocation.End || location == SplitterLocation.Both;
             string startSplitter = isStart ? splitter : string.Empty;
             string endSplitter = isEnd ? splitter : string.Empty;
-            // Find and Replace apply only when both are set; view names never pass them, so only
-            // sheet numbers are rewritten.
-            string title = find != null && replace != null && originalTitle.Contains(find) ? originalTitle.Replace(find, replace) : originalTitle;
+            // Find and Replace apply only when both are set and Find is not empty; view names never
+            // pass them, so only sheet numbers are rewritten.
+            string title = !string.IsNullOrEmpty(find) && replace != null && originalTitle.Contains(find) ? originalTitle.Replace(find, replace) : originalTitle;
 
             string name = prefix + startSplitter + title + endSplitter + suffix;
 

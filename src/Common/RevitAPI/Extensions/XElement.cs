@@ -33,6 +33,12 @@ namespace Alreto.Common.RevitAPI.Extensions
 
             BoundingBoxXYZ boundingBoxXYZ = portingView.get_BoundingBox(RevitCentral.Data.Doc.GetElement(ownerView) as Autodesk.Revit.DB.View);
 
+            // An element with nothing visible in the view has no box to zoom to.
+            if (boundingBoxXYZ is null)
+            {
+                return;
+            }
+
             uIView.ZoomAndCenterRectangle(boundingBoxXYZ.Max, boundingBoxXYZ.Min);
         }
 
@@ -210,11 +216,14 @@ namespace Alreto.Common.RevitAPI.Extensions
 
         /// <summary>
         /// The schema name comes from the element name, so elements whose names reduce to the same
-        /// digits and letters share one schema, and a rename changes which schema is found.
+        /// digits and letters share one schema, and a rename changes which schema is found. A
+        /// schema name must begin with a letter, so one that would begin with a digit is led by the
+        /// prefix as well.
         /// </summary>
         public static string GetSchemaName(this Element element)
         {
-            return XString.ExtractDigitsAndLetters(element.Name) + schemaPrefix;
+            var schemaName = XString.ExtractDigitsAndLetters(element.Name) + schemaPrefix;
+            return char.IsDigit(schemaName[0]) ? schemaPrefix + schemaName : schemaName;
         }
 
         public static Schema? GetAlretoSchema(this Element element)
@@ -303,7 +312,7 @@ namespace Alreto.Common.RevitAPI.Extensions
             schemaBuilder.SetReadAccessLevel(AccessLevel.Public);
             schemaBuilder.SetWriteAccessLevel(AccessLevel.Public);
             schemaBuilder.SetVendorId(schemaVendorName);
-            schemaBuilder.SetSchemaName(XString.ExtractDigitsAndLetters(element.Name) + schemaPrefix);
+            schemaBuilder.SetSchemaName(element.GetSchemaName());
 
             return schemaBuilder;
         }
@@ -327,6 +336,7 @@ namespace Alreto.Common.RevitAPI.Extensions
                 };
 
                 List<Exception> exceptions = [];
+                bool committed = false;
                 try
                 {
                     using (Transaction trans = new(Data.Doc, $"Duplicate Groups {elementTypes.Count()}"))
@@ -357,15 +367,17 @@ namespace Alreto.Common.RevitAPI.Extensions
 
                         }
 
-                        trans.Commit();
+                        committed = trans.Commit() == TransactionStatus.Committed;
                     }
                 }
                 catch (Exception ex)
                 {
                     exceptions.Add(ex);
                 }
-                // AllDuplicated compares counts, which enumerates elementTypes again.
-                duplicationResult.AllDuplicated = duplicationResult.DuplicatedItems.Count == elementTypes.Count();
+                duplicationResult.Exception = new AggregateException(exceptions);
+                // AllDuplicated compares counts, which enumerates elementTypes again; copies that
+                // were rolled back with the transaction do not count.
+                duplicationResult.AllDuplicated = committed && duplicationResult.DuplicatedItems.Count == elementTypes.Count();
                 t.SetResult(duplicationResult);
             }
             Data.RequestHandler.FunctionPipe.Add(action);

@@ -65,8 +65,8 @@ namespace Alreto.Common.RevitExtender.Discards
         }
 
         /// <summary>
-        /// Records each failure message and then deletes it. This assumes every message is a
-        /// warning, since only warnings can be deleted this way.
+        /// Records each warning and then deletes it. Only warnings can be deleted this way, so
+        /// failures of any other severity are left to Revit's own failure processing.
         /// </summary>
         public void FailuresProcessing(object sender, FailuresProcessingEventArgs e)
         {
@@ -77,6 +77,9 @@ namespace Alreto.Common.RevitExtender.Discards
 
             foreach (FailureMessageAccessor failureMessage in failureMessages)
             {
+                if (failureMessage.GetSeverity() != FailureSeverity.Warning)
+                    continue;
+
                 FailureDefinitionId failureDefinitionId = failureMessage.GetFailureDefinitionId();
                 this.AddWarning(new RevitWarning(failureMessage.GetDescriptionText(), failureDefinitionId.Guid)
                 {

@@ -315,8 +315,8 @@ namespace Alreto.Common.RevitExtender.Operations
             View duplicatedViewInSheet)
         {
             // Renaming and template changes apply only to real duplicates. A legend that is reused
-            // when IncludeViews is off is left as it is.
-            if (options.IncludeViews)
+            // is left as it is, so the source legend is not changed.
+            if (options.IncludeViews && duplicatedViewInSheet.Id != originalView.Id)
             {
                 duplicatedViewInSheet.Name = options.NamingProvider.GetViewName(originalView.Name);
                 if (options.ApplyTemplate)

@@ -48,6 +48,7 @@ namespace Alreto.Common.RevitExtender.Alreto.Common.RevitAPI.Extensions
         {
             return RevitContextUtilities.DoInRevitContextAsync(delegate
             {
+                Document editFamily = null;
                 try
                 {
                     if (isHandleErrors)
@@ -66,8 +67,8 @@ namespace Alreto.Common.RevitExtender.Alreto.Common.RevitAPI.Extensions
 
 
                     // Opens a separate family document; its path is empty when the family was
-                    // loaded without a file behind it.
-                    var editFamily = RevitCentral.Data.Doc.EditFamily(family);
+                    // loaded without a file behind it. It is closed in finally on every way out.
+                    editFamily = RevitCentral.Data.Doc.EditFamily(family);
 
                     var isFamilyDoc = editFamily.IsFamilyDocument;
 
@@ -163,6 +164,12 @@ namespace Alreto.Common.RevitExtender.Alreto.Common.RevitAPI.Extensions
                                 RevitWarningCollector.Instance.ClearCollector();
                             }
                         }
+                    }
+
+                    // The family document is closed unless it was closed after its temporary save.
+                    if (editFamily is not null && editFamily.IsValidObject)
+                    {
+                        editFamily.Close(false);
                     }
                 }
 
