@@ -1,5 +1,5 @@
 using Autodesk.Revit.DB;
-using RevitCentral;
+using static Alreto.Common.RevitAPI.RevitCentral;
 using RevitSheetManager.Models;
 using System.Collections.Generic;
 using System.Linq;

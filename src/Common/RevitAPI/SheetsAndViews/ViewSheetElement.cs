@@ -1,9 +1,7 @@
 using Autodesk.Revit.DB;
 using Alreto.Common.RevitAPI.Extensions;
 using Alreto.Common.RevitAPI.Extensions.OperationsResults;
-using RevitCentral;
-using RevitCentral.Handlers.Actions;
-using RevitCentral.Handlers.Request;
+using static Alreto.Common.RevitAPI.RevitCentral;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -149,6 +147,9 @@ namespace Alreto.Common.RevitAPI.SheetsAndViews
                     }
                 }
             }
+            // The groups placed on this sheet are the ones it owns.
+            Groups.AddRange(new FilteredElementCollector(Data.Doc)
+                .OfClass(typeof(Group)).Cast<Group>().Where(g => g.OwnerViewId == Identifier));
             foreach (var item in groupItems)
             {
                 // Groups adds one ContainingViews entry per group instance of the type, so
@@ -156,6 +157,7 @@ namespace Alreto.Common.RevitAPI.SheetsAndViews
                 foreach (var gp in Groups.Where(gp => gp.GroupType.Id == item.Identifier))
                 {
                     ContainingViews.Add(item);
+                    item.IsPlaced = true;
                 }
             }
         }
@@ -175,6 +177,7 @@ namespace Alreto.Common.RevitAPI.SheetsAndViews
             var deletionResult = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
             void Vaction()
             {
+                bool deleted = false;
                 try
                 {
                     using (Transaction tr = new Transaction(Data.Doc, $"Deleting {element.Name} from {NativeSheet.Name}"))
@@ -190,14 +193,14 @@ namespace Alreto.Common.RevitAPI.SheetsAndViews
                             // Delete It !
                             Data.Doc.Delete(instance.Id);
                             element.SheetInstances.Remove(instance);
-                            deletionResult.SetResult(true);
+                            deleted = true;
                         }
 
                         else if ((vp = nativeSheet.GetAllViewports().Select(vid => Data.Doc.GetElement(vid)).Cast<Viewport>()
                             .FirstOrDefault(viewport => viewport.ViewId.Equals(element.Identifier))) != null)
                         {
                             NativeSheet.DeleteViewport(vp);
-                            deletionResult.SetResult(true);
+                            deleted = true;
 
                         }
                         else if (element.IsGroup())
@@ -206,18 +209,20 @@ namespace Alreto.Common.RevitAPI.SheetsAndViews
                             if (gp != null)
                             {
                                 Data.Doc.Delete(gp.Id);
-                                deletionResult.SetResult(true);
+                                deleted = true;
                             }
                             else
                             {
-                                deletionResult.SetResult(false);
+                                deleted = false;
                             }
                         }
                         else
                         {
-                            deletionResult.SetResult(false);
+                            deleted = false;
                         }
-                        tr.Commit();
+                        // The result is set only once the commit is known, so a deletion that is
+                        // not committed yields false.
+                        deletionResult.SetResult(tr.Commit() == TransactionStatus.Committed && deleted);
                     }
                 }
                 catch (Exception)

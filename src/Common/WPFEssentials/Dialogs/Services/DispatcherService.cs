@@ -23,10 +23,9 @@ namespace Alreto.Common.WPFEssentials.Dialogs.Services
 
         public DispatcherOperation BeginInvokeAsync(DispatcherPriority priority, Action action)
         {
-            // On the dispatcher's own thread, InvokeAsync queues at Normal priority and ignores
-            // the priority argument. From other threads the given priority applies.
+            // The given priority applies on the dispatcher's own thread as well as from others.
             return dispatcher.CheckAccess()
-                  ? dispatcher.InvokeAsync(action)
+                  ? dispatcher.InvokeAsync(action, priority)
                   : dispatcher.BeginInvoke(priority, action);
         }
 
