@@ -6,6 +6,7 @@ using Alreto.Revit.FamilyStudio.AggregatedEvents;
 using Alreto.Revit.FamilyStudio.Models.Enum;
 using Alreto.Revit.FamilyStudio.Models.Filtration;
 using Alreto.Revit.FamilyStudio.RevitLayer.ViewModelHelpers;
+using Alreto.Revit.FamilyStudio.Services.Filtration.Contractors;
 using Alreto.Revit.FamilyStudio.Services.Filtration.Families;
 using Alreto.Revit.FamilyStudio.ViewModels;
 using Alreto.Revit.FamilyStudio.ViewModels.CriteriaViewModels;
@@ -175,5 +176,32 @@ public class FilterTests
         var selected = _services.GetRequiredService<ISelectionService<FamilyViewModel>>().SelectedViewModel;
         Assert.Equal("Desk", selected.Name);
         Assert.Contains(_filtration.FilteredFamilyModels, f => ReferenceEquals(f, selected));
+    }
+
+    /// <summary>A family filtration whose result the test sets.</summary>
+    private sealed class ScriptedFiltration : FiltrationServices<FilterableFamilyViewModel, FilterFamilyGuideEnum>
+    {
+        public ScriptedFiltration() => Filters = new[] { new CriteriaFilter<FilterableFamilyViewModel, FilterFamilyGuideEnum>(FilterFamilyGuideEnum.FamilyNameFilter) };
+        protected override List<FilterableFamilyViewModel> FilterActiveCriteriaItems(IEnumerable<FilterableFamilyViewModel> items) => FilteredCollection;
+    }
+
+    [Fact]
+    public void TheShownListFollowsTheFiltrationsResult()
+    {
+        // A family is selected and the filtration yields no list: nothing stays selected.
+        var selection = _services.GetRequiredService<ISelectionService<FamilyViewModel>>();
+        Assert.NotNull(selection.SelectedViewModel);
+        var service = new ScriptedFiltration { FilteredCollection = null };
+        var filtration = new FiltrationViewModel(_services.GetRequiredService<IEventAggregator>(), service, selection,
+            _services.GetRequiredService<IPropertyNotifyingService<ObservableCollection<FamilyViewModel>>>());
+        Assert.Null(selection.SelectedViewModel);
+
+        // A chip change shows another family in place of the one shown.
+        var families = service.SourceCollection;
+        service.FilteredCollection = families.Take(1).ToList();
+        service.Filters[0].IsActive = false;
+        service.FilteredCollection = families.Skip(1).Take(1).ToList();
+        service.Filters[0].IsActive = true;
+        Assert.Same(families[1], filtration.FilteredFamilyModels.Single());
     }
 }

@@ -1,6 +1,7 @@
 using System.Collections.ObjectModel;
 using Alreto.Common.RevitAPI.Extensions;
 using Alreto.Common.RevitExtender.Alreto.Common.RevitAPI.Extensions;
+using System.Threading;
 using Alreto.Common.WPFEssentials.Dialogs.Services;
 using Alreto.Common.WPFEssentials.EventAggregation;
 using Alreto.Revit.FamilyStudio.Abstract;
@@ -162,6 +163,17 @@ public class RevitLayerTests
         services.GetRequiredService<MainViewModel>();
         var typeViewModel = services.GetRequiredService<IFamilyVMConverter>().ToFamilyTypeViewModel(marker.FamilyTypes[0]);
         typeViewModel.SelectFamilyInstancesInActiveViewCommand.Execute(null);
+        Assert.Equal(new[] { smallHere, largeHere }, session.UiDoc.Selection.GetElementIds());
+
+        // The family's "default type" command with no type flagged as the default selects nothing.
+        var familyViewModel = services.GetRequiredService<IFamilyVMConverter>().ToFamilyViewModel(marker);
+        familyViewModel.Property.FamilyTypes.Single(t => t.IsSelected).IsSelected = false;
+        // The command is async void: its exception is posted to the UI thread, which runs it after the command.
+        var uiThread = new QueuedContext();
+        SynchronizationContext.SetSynchronizationContext(uiThread);
+        familyViewModel.SelectInstancesOfDefaultTypeInProjectCommand.Execute(null);
+        SynchronizationContext.SetSynchronizationContext(null);
+        foreach (var (callback, state) in uiThread.Posts) callback(state);
         Assert.Equal(new[] { smallHere, largeHere }, session.UiDoc.Selection.GetElementIds());
     }
 
@@ -373,4 +385,10 @@ public class RevitLayerTests
 
         Assert.Equal("1A101", naming.GetSheetNumber("A101"));
     }
+}
+
+internal sealed class QueuedContext : SynchronizationContext
+{
+    public readonly List<(SendOrPostCallback, object)> Posts = new();
+    public override void Post(SendOrPostCallback callback, object state) => Posts.Add((callback, state));
 }

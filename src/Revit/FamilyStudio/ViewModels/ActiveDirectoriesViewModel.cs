@@ -252,7 +252,10 @@ internal class ActiveDirectoriesViewModel : SecondaryWindowViewModelBase
             {
                 // Rejects a new folder that sits anywhere below a folder already in the list. For
                 // example, C:\Lib\Doors is refused when C:\Lib is present. The match is exact
-                // string equality, so a trailing slash or different casing does not match.
+                // string equality, so a trailing slash or different casing does not match. A listed
+                // folder that cannot be found (e.g. on a disconnected drive) holds no new folder.
+                if (!Directory.Exists(viewModel.Directory))
+                    continue;
                 var childDirs = Directory.GetDirectories(viewModel.Directory, "*", SearchOption.AllDirectories);
                 var matchingDir = childDirs.Contains(directoryPath);
 
@@ -364,7 +367,8 @@ internal class ActiveDirectoriesViewModel : SecondaryWindowViewModelBase
             Location = PluginsInfo.PluginsInfo.GetAlretoFamilyAppDataFolderPath(RevitCentral.Data.RevitVersion)
         };
         // Validation may already have removed nested folders from DefinedPaths by the time it
-        // returns true.
+        // returns true; they are put back if the folder is refused below.
+        var definedPathsBeforeValidation = DefinedPaths.ToList();
         if (!IsDirectoryValid(dialog.SelectedPath, itemModeType))
             return;
 
@@ -395,6 +399,8 @@ internal class ActiveDirectoriesViewModel : SecondaryWindowViewModelBase
                     MessageBoxButton.OK, MessageBoxImage.None, MessageBoxResult.None, MessageBoxOptions.DefaultDesktopOnly,
                     MessageBoxType.Information, AlretoMessageBoxOptions.OkCancel, 700);
 
+                DefinedPaths.Clear();
+                definedPathsBeforeValidation.ForEach(DefinedPaths.Add);
                 return;
             }
         }
@@ -864,18 +870,21 @@ internal class ActiveDirectoriesViewModel : SecondaryWindowViewModelBase
 
     private async void Delete()
     {
-        // Kept because UpdateData needs the selected row's item mode, even after that row has left
+        // Kept so UpdateData can refresh the selected row's status, even after that row has left
         // the list.
         var tempSelectedDefinedPath = SelectedDefinedPath;
+        var deletedPaths = DefinedPaths.Where(dp => dp.IsSelected).ToList();
 
-        foreach (var directoryPath in DefinedPaths.Where(dp => dp.IsSelected).ToList())
+        foreach (var directoryPath in deletedPaths)
         {
             DefinedPaths.Remove(directoryPath);
         }
 
-        // The remaining rows are passed as paths, and the deleted row's mode picks the family or
-        // view branch.
-        await UpdateData(tempSelectedDefinedPath, DefinedPaths, tempSelectedDefinedPath.ItemModeType, false, true).ConfigureAwait(true);
+        // The remaining rows are passed as paths, and each mode among the deleted rows runs its
+        // family or view branch. Families go first: their branch compares the configuration
+        // saved by the first run with the one read before it.
+        foreach (var itemModeType in deletedPaths.Select(dp => dp.ItemModeType).Distinct().OrderBy(t => t))
+            await UpdateData(tempSelectedDefinedPath?.ItemModeType == itemModeType ? tempSelectedDefinedPath : null, DefinedPaths, itemModeType, false, true).ConfigureAwait(true);
     }
 
     /// <summary>

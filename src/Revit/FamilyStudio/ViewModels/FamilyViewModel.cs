@@ -284,9 +284,10 @@ namespace Alreto.Revit.FamilyStudio.ViewModels
             var progressService = GetMainWindowProgressService(); 
             progressService.CanCancel = false;
 
-            // The type flagged IsSelected is treated as the default type. FirstOrDefault gives
-            // null when no type is flagged.
+            // The type flagged IsSelected is treated as the default type. With no type flagged
+            // there is nothing to select.
             var defaultType = Property!.FamilyTypes!.FirstOrDefault(ft => ft.IsSelected);
+            if (defaultType is null) return;
             progressService!.GetReporter().Report(new UpdatableProgress { StatusMessage = string.Empty });
             var selectedInstanceIds = await RevitWorkerService.DoWorkInRevitContext(() => FamilySymbolManager.SelectInstancesOfType(defaultType.Element, true), false, progressService);
             
@@ -310,6 +311,7 @@ namespace Alreto.Revit.FamilyStudio.ViewModels
             progressService.CanCancel = false;
             
             var defaultType = Property!.FamilyTypes!.FirstOrDefault(ft => ft.IsSelected);
+            if (defaultType is null) return;
             progressService!.GetReporter().Report(new UpdatableProgress { StatusMessage = string.Empty });
             var selectedInstanceIds = await RevitWorkerService.DoWorkInRevitContext(() => FamilySymbolManager.SelectInstancesOfType(defaultType.Element, false), false, progressService);
 
@@ -384,7 +386,7 @@ namespace Alreto.Revit.FamilyStudio.ViewModels
                     {
                         // Only a family not already in the project is loaded. When it is already
                         // there, a message is shown and a successful result with no family is
-                        // returned, so tag and thumbnail assignment below receive a null family.
+                        // returned, which ends the load below with nothing to tag.
                         if (FamilyManager.RetrieveRevitFamily(Element) is null)
                         {
                             return await FamilyManager.LoadFamily(Element, loadOptions);
@@ -410,6 +412,7 @@ namespace Alreto.Revit.FamilyStudio.ViewModels
                     return null!;
                 }
                 var loadedFamily = loadFamilyResult.Return;
+                if (loadedFamily is null) return null;
                 // The loaded family receives this item's tags and custom icon path, so the project
                 // copy carries the same metadata as the library entry.
                 if (Tags is not null && Tags.Count > 0)

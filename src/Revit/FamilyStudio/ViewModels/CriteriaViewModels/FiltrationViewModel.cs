@@ -190,13 +190,14 @@ namespace Alreto.Revit.FamilyStudio.ViewModels.CriteriaViewModels
             {
                 // With nothing selected before, the first filtered family becomes selected, or
                 // nothing when the result is empty.
-                SelectionService.SelectedViewModel = _filterationService.FilteredCollection.FirstOrDefault();
+                SelectionService.SelectedViewModel = _filterationService.FilteredCollection?.FirstOrDefault();
                 return;
             }
 
             if (_filterationService.FilteredCollection == null || !_filterationService.FilteredCollection.Any())
             {
                 SelectionService.SelectedViewModel = null;
+                return;
             }
 
             if (previouslySelectedFamily != null &&
@@ -213,9 +214,8 @@ namespace Alreto.Revit.FamilyStudio.ViewModels.CriteriaViewModels
 
         private void FiltrationServiceFilterCriteriaChanged(object sender, FiltrationServiceChanged<FilterableFamilyViewModel, FilterFamilyGuideEnum> e)
         {
-            // When the count is unchanged the list is left untouched, so reordering or swapping
-            // items at the same count does not refresh the view.
-            if (_filterationService.FilteredCollection.Count == FilteredFamilyModels.Count) return;
+            // The list is left untouched only when it already shows the same families.
+            if (_filterationService.FilteredCollection.Count == FilteredFamilyModels.Count && !_filterationService.FilteredCollection.Except(FilteredFamilyModels).Any()) return;
 
             FilteredFamilyModels = new ObservableCollection<FamilyViewModel>(_filterationService.FilteredCollection);
 

@@ -559,13 +559,13 @@ namespace Alreto.Revit.FamilyStudio.ViewModels.DetailElements
 
                             break;
                         }
-                        // Here the index is looked up for the incoming instance itself. When that
-                        // instance is not in the list, IndexOf gives -1 and Insert throws; the
-                        // catch below logs it and the item is skipped.
+                        // An element with the same name and owner is replaced at its own index. An
+                        // element with no such match has no index (-1), so Insert throws; the catch
+                        // below logs it and the item is skipped.
                         case CollectionChangedAction.None:
                         default:
                         {
-                            var index = existingElements.IndexOf(detailViewModel);
+                            var index = existingElements.IndexOf(elem);
                             if (elem != null)
                             {
                                 _ = existingElements.Remove(elem);
@@ -1102,9 +1102,9 @@ namespace Alreto.Revit.FamilyStudio.ViewModels.DetailElements
             finally
             {
                 // Progress, window restore and selecting the first copy are queued on the
-                // dispatcher. _createViewState is cleared right away, before those queued actions
-                // run.
-                Dispatcher.CurrentDispatcher.BeginInvoke((Action)(() =>
+                // window's dispatcher, as this may run on a worker thread. _createViewState is
+                // cleared right away, before those queued actions run.
+                _dispatcherService.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
                     {
                         _progressServiceLocator.GetProgressService(typeof(MainViewModel)).Deactivate();
                         _windowService.BringBack();
@@ -1337,7 +1337,7 @@ namespace Alreto.Revit.FamilyStudio.ViewModels.DetailElements
                     updatableProgress.UpdatableName = fileName;
                     progress?.Report(updatableProgress);
 
-                    var detailElementResult = await _revitDetailElementCollector.GetDetailElements(isUpdateImage, pathsRfaAndRvtDocument, jsonLibraryPath?? Services.DetailElements.ImageStorageAccess.GetDefaultLibraryJsonFullName()).ConfigureAwait(false);
+                    var detailElementResult = await _revitDetailElementCollector.GetDetailElements(isUpdateImage, pathsRfaAndRvtDocument, jsonLibraryPath?? Services.DetailElements.ImageStorageAccess.GetDefaultLibraryJsonFullName()).ConfigureAwait(true);
                     var detailElementRvtDocument = detailElementResult.Return;
 
                     // Only elements owned by the scanned path are kept, so a collector result that

@@ -572,13 +572,13 @@ public sealed partial class DataGridItems
 
     private void UnSubscribeColumnCheckBox(CheckBox checkBox)
     {
-        checkBox.Unchecked -= Column_CheckBox_Checked;
+        checkBox.Unchecked -= Column_CheckBox_Unchecked;
         checkBox.Checked -= Column_CheckBox_Checked;
     }
 
     private void SubscribeColumnCheckBox(CheckBox checkBox)
     {
-        checkBox.Unchecked += Column_CheckBox_Checked;
+        checkBox.Unchecked += Column_CheckBox_Unchecked;
         checkBox.Checked += Column_CheckBox_Checked;
     }
 

@@ -18,7 +18,7 @@ namespace Alreto.Revit.FamilyStudio.Views.Controls
         /// </summary>
         public static readonly DependencyProperty TagsProperty = DependencyProperty.Register(nameof(Tags),
             typeof(ObservableCollection<string>), typeof(TagControl),
-            new PropertyMetadata(new ObservableCollection<string>(Enumerable.Empty<string>())));
+            new PropertyMetadata(default(ObservableCollection<string>)));
         public static readonly DependencyProperty TagChangedCommandProperty =
             DependencyProperty.Register(nameof(TagChangedCommand), 
                 typeof(ICommand), typeof(TagControl), new PropertyMetadata(default(ICommand)));
