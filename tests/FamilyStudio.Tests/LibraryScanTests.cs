@@ -1,5 +1,7 @@
 using System.Collections.ObjectModel;
 using Alreto.Common.RevitExtender;
+using Alreto.Common.WPFEssentials.Cancellation;
+using Alreto.Common.WPFEssentials.Services;
 using Alreto.Revit.FamilyStudio.Abstract;
 using Alreto.Revit.FamilyStudio.Models;
 using Alreto.Revit.FamilyStudio.Models.Enum;
@@ -19,7 +21,7 @@ public class LibraryScanTests
 {
     /// <summary>What "Folders to Search" does for a family folder: save the folder list, scan it, update the library.</summary>
     private static (GenericDoableMappedOperation<string> Scan, (List<IFamily> Added, List<IFamily> Removed, List<IFamily> Replaced) Changes,
-        DBChangedEventArgs Event) Update(IServiceProvider services, DirectoryPath library)
+        DBChangedEventArgs Event) Update(IServiceProvider services, DirectoryPath library, ICancellationService cancellation = null)
     {
         var configuration = services.GetRequiredService<IConfigurationManager>();
         var old = configuration.ReadFromCentralConfiguration();
@@ -28,9 +30,10 @@ public class LibraryScanTests
         // In the add-in the library families' notifying center listens here.
         services.GetRequiredService<Database>().DatabaseUpdatedEvent += (_, e) => updated = e;
         var scan = services.GetRequiredService<IFamilyScanner>().Scan(new[] { library.Directory });
-        var result = services.GetRequiredService<Database>().UpdateSearchDirectoryDatabase(old, configuration.ReadFromCentralConfiguration());
+        var result = ((FamilyDatabaseManager)services.GetRequiredService<Database>()).UpdateSearchDirectoryDatabase(old, configuration.ReadFromCentralConfiguration(),
+            cancellationService: cancellation);
         Assert.True(result.OperationSucceeded);
-        return (scan, result.Return, updated);
+        return (scan, (result.Return.addedFamilies, result.Return.removedFamilies, result.Return.editedFamilies), updated);
     }
 
     private static string[] Names(IEnumerable<IFamily> families) => families.Select(f => f.Name).OrderBy(n => n).ToArray();
@@ -91,6 +94,7 @@ public class LibraryScanTests
         Assert.Equal(new[] { "Chair" }, Names(changes.Replaced));
         Assert.Equal(new[] { "Desk" }, Names(changes.Removed));
         Assert.Equal(new[] { "Desk" }, Names(updated.RemovedFamilies));
+        Assert.Equal(new[] { "Chair" }, Names(updated.ModifiedFamilies));
         var catalogue = new JSONCollection(Path.Combine(library.Location, JSONContext.GetJsonFamilyCacheFileName(library.Directory)));
         Assert.True(catalogue.Load());
         Assert.Equal(new[] { "Chair", "Lamp" }, Names(catalogue.Families));
@@ -103,5 +107,68 @@ public class LibraryScanTests
         (_, changes, updated) = Update(services, library);
         Assert.Empty(changes.Added.Concat(changes.Replaced).Concat(changes.Removed));
         Assert.Null(updated);
+    }
+
+    [Fact]
+    public void CancellingWhileNewFilesLoadKeepsTheFamiliesStillToRemoveAndSaysSo()
+    {
+        var session = new RevitSession();
+        var library = new DirectoryPath(ItemModeTypeEnum.Family) { Directory = RevitSession.NewFolder("families"), Location = RevitSession.NewFolder("catalogues") };
+        var desk = AddInServices.SaveFamilyFile(session.Application, library.Directory, "Desk", "120x60");
+        var services = AddInServices.Build(configurationInMemory: true);
+        Update(services, library);
+        File.Delete(desk);
+        AddInServices.SaveFamilyFile(session.Application, library.Directory, "Lamp", "Floor");
+        // The user cancels while the new file is loaded.
+        var locator = services.GetRequiredService<IProgressServiceLocator>();
+        locator.CreateCancellationService(GetType());
+        var cancellation = locator.GetCancellationService(GetType())!;
+        cancellation.Cancel();
+
+        var (_, changes, updated) = Update(services, library, cancellation);
+
+        Assert.Equal(new[] { "Lamp" }, Names(updated.AddedFamilies));
+        Assert.Empty(updated.RemovedFamilies);
+        Assert.Empty(changes.Removed);
+        Assert.Equal(new[] { "Desk", "Lamp" }, Names(services.GetRequiredService<IRepository<IFamily, int>>().GetAll()));
+    }
+
+    [Fact]
+    public void AMissingFolderIsReportedByItsPathWhileTheOthersAreScanned()
+    {
+        var session = new RevitSession();
+        var families = RevitSession.NewFolder("families");
+        AddInServices.SaveFamilyFile(session.Application, families, "Chair", "Small");
+        var renamed = Path.Combine(families, "Renamed");
+        var scanner = AddInServices.Build().GetRequiredService<IFamilyScanner>();
+
+        var scan = scanner.Scan(new[] { renamed, families });
+
+        Assert.False(scan.OperationSucceeded);
+        Assert.Equal(renamed, scan.MappedException.GetMappedExceptions().Single().Key);
+        Assert.Equal("Chair", scanner.ScannedFamilies.Single().Name);
+    }
+
+    [Fact]
+    public void ACatalogueIsReadWithAFamilySavedWithoutTypesAndLeftAsItIsWhenItCannotBeRead()
+    {
+        new RevitSession();
+        var library = new DirectoryPath(ItemModeTypeEnum.Family) { Directory = RevitSession.NewFolder("families"), Location = RevitSession.NewFolder("catalogues") };
+        var file = Path.Combine(library.Location, JSONContext.GetJsonFamilyCacheFileName(library.Directory));
+        var catalogue = new JSONCollection(file);
+        catalogue.Create(new List<IFamily> { new FamilyObject { Name = "Stool", Version = "2024", FamilyTypes = null } });
+        Assert.True(catalogue.Load());
+        Assert.Empty(catalogue.Families.Single().FamilyTypes);
+
+        // A write cut short leaves the second family's line unfinished, so the start cannot read the catalogue.
+        File.AppendAllText(file, "{\"Name\":\"De");
+        var services = AddInServices.Build(configurationInMemory: true);
+        services.GetRequiredService<IConfigurationManager>().SaveToCentralConfiguration(new Configuration { DirectoryPaths = { library } });
+        var repository = services.GetRequiredService<IRepository<IFamily, int>>();
+        ((JSONContext)repository).InitializeCollection();
+        repository.Replace(new List<IFamily> { new FamilyObject { Name = "Stool", Version = "2024" } }, library);
+
+        Assert.Empty(repository.GetAll());
+        Assert.Contains("\"Stool\"", File.ReadAllText(file));
     }
 }

@@ -23,10 +23,11 @@ namespace Alreto.Revit.FamilyStudio.Persistence.DB
         {
             var collection = new TCollection();
 
-            // Items are read as TItem, so every array element must fit that concrete type.
+            // Items are read as TItem, so every array element must fit that concrete type. A
+            // null in the JSON reads as an empty collection.
             var collectionItems = serializer.Deserialize<IEnumerable<TItem>>(reader);
 
-            foreach (TItem item in collectionItems)
+            foreach (TItem item in collectionItems ?? Array.Empty<TItem>())
                 collection.Add(item);
 
             return collection;

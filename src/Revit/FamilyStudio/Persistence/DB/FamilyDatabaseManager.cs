@@ -16,10 +16,10 @@ namespace Alreto.Revit.FamilyStudio.Persistence.DB
 {
     /// <summary>
     /// Reconciles the stored family catalogue with folder configuration changes and the latest
-    /// scan; the tuple holds added, edited and removed families in that order.
+    /// scan; the tuple holds added, removed and edited families in that order.
     /// </summary>
     internal class FamilyDatabaseManager
-        : IDatabaseManager<(List<IFamily> addedFamilies, List<IFamily> editedFamilies, List<IFamily> removedFamilies), object>
+        : IDatabaseManager<(List<IFamily> addedFamilies, List<IFamily> removedFamilies, List<IFamily> editedFamilies), object>
     {
         private readonly ILogger _logger;
 
@@ -41,8 +41,8 @@ namespace Alreto.Revit.FamilyStudio.Persistence.DB
         public IFamilyFileLoader FamilyLoader { get; set; }
         public List<string> FamilyPaths { get; set; } = new List<string>();
 
-        public GenericDoableOperationResult<(List<IFamily> addedFamilies, List<IFamily> editedFamilies,
-            List<IFamily> removedFamilies)> UpdateSearchDirectoryDatabase(Configuration oldConfiguration,
+        public GenericDoableOperationResult<(List<IFamily> addedFamilies, List<IFamily> removedFamilies,
+            List<IFamily> editedFamilies)> UpdateSearchDirectoryDatabase(Configuration oldConfiguration,
                 Configuration newConfiguration,
                 IProgressReporter progressReporter = null,
                 ICancellationService cancellationService = null, string backupPath = "")
@@ -118,11 +118,9 @@ namespace Alreto.Revit.FamilyStudio.Persistence.DB
             // raised.
             if (addedPathsV2.Count + removedFamiliesV2.Count + editedFamiliesV2.Count
                 + removedPaths.Count + editPaths.Count == 0)
-                return new GenericDoableOperationResult<(List<IFamily> addedFamilies, List<IFamily> editedFamilies,
-                    List<IFamily> removedFamilies)>
+                return new GenericDoableOperationResult<(List<IFamily> addedFamilies, List<IFamily> removedFamilies,
+                    List<IFamily> editedFamilies)>
                 {
-                    // The tuple is filled as added, removed, edited, which does not follow the
-                    // names of the declared tuple elements; callers go by position.
                     Return = (addedFamilyObjects, removedFamilyObjects, editedFamilyObjects),
                     OperationSucceeded = true
                 };
@@ -132,8 +130,8 @@ namespace Alreto.Revit.FamilyStudio.Persistence.DB
             var successfulCounter = true;
             var exceptionList = new List<Exception>();
 
-            GenericDoableOperationResult<(List<IFamily> addedFamilies, List<IFamily> editedFamilies,
-                List<IFamily> removedFamilies)> retrunOfUpdateDatabase = null;
+            GenericDoableOperationResult<(List<IFamily> addedFamilies, List<IFamily> removedFamilies,
+                List<IFamily> editedFamilies)> retrunOfUpdateDatabase = null;
 
             //Process added families
             foreach (var addedFam in addedPathsV2.GroupBy(f => f.RootPath))
@@ -165,12 +163,12 @@ namespace Alreto.Revit.FamilyStudio.Persistence.DB
                 {
                     // Cancelling still raises the update event for what has been done so far, then
                     // returns without loading the edited families.
-                    retrunOfUpdateDatabase = UpdateDatabase(addedFamilyObjects, editedFamilyObjects, removedFamiliesV2,
+                    retrunOfUpdateDatabase = UpdateDatabase(addedFamilyObjects, editedFamilyObjects, removedFamilyObjects,
                         removedFamilyFromPaths,
                         editedFamilyFromPaths);
                     successfulCounter = successfulCounter && retrunOfUpdateDatabase.OperationSucceeded;
-                    return new GenericDoableOperationResult<(List<IFamily> addedFamilies, List<IFamily> editedFamilies,
-                        List<IFamily> removedFamilies)>
+                    return new GenericDoableOperationResult<(List<IFamily> addedFamilies, List<IFamily> removedFamilies,
+                        List<IFamily> editedFamilies)>
                     {
                         // Unlike the other cancel paths, this return leaves out families from
                         // moved and removed folders.
@@ -231,8 +229,8 @@ namespace Alreto.Revit.FamilyStudio.Persistence.DB
                 // so they are only reported here.
                 removedFamilyObjects.AddRange(removedFamilyFromPaths);
 
-                return new GenericDoableOperationResult<(List<IFamily> addedFamilies, List<IFamily> editedFamilies,
-                    List<IFamily> removedFamilies)>
+                return new GenericDoableOperationResult<(List<IFamily> addedFamilies, List<IFamily> removedFamilies,
+                    List<IFamily> editedFamilies)>
                 {
                     Return = (addedFamilyObjects, removedFamilyObjects, editedFamilyObjects),
                     Exception = new AggregateException(exceptionList),
@@ -252,8 +250,8 @@ namespace Alreto.Revit.FamilyStudio.Persistence.DB
             editedFamilyObjects.AddRange(editedFamilyFromPaths);
             removedFamilyObjects.AddRange(removedFamilyFromPaths);
 
-            return new GenericDoableOperationResult<(List<IFamily> addedFamilies, List<IFamily> editedFamilies,
-                List<IFamily> removedFamilies)>
+            return new GenericDoableOperationResult<(List<IFamily> addedFamilies, List<IFamily> removedFamilies,
+                List<IFamily> editedFamilies)>
             {
                 Return = (addedFamilyObjects, removedFamilyObjects, editedFamilyObjects),
                 Exception = new AggregateException(exceptionList),
@@ -265,8 +263,8 @@ namespace Alreto.Revit.FamilyStudio.Persistence.DB
         /// Raises the change event and builds a result that includes families from folder changes;
         /// the caller's lists are not changed.
         /// </summary>
-        private GenericDoableOperationResult<(List<IFamily> addedFamilies, List<IFamily> editedFamilies,
-            List<IFamily> removedFamilies)> UpdateDatabase(List<IFamily> addedFamilyObjects,
+        private GenericDoableOperationResult<(List<IFamily> addedFamilies, List<IFamily> removedFamilies,
+            List<IFamily> editedFamilies)> UpdateDatabase(List<IFamily> addedFamilyObjects,
                 List<IFamily> editedFamilyObjects,
                 List<IFamily> removedFamilyObjects, List<IFamily> removedFamilyFromPaths,
                 List<IFamily> editedFamilyFromPaths)
@@ -277,17 +275,17 @@ namespace Alreto.Revit.FamilyStudio.Persistence.DB
             var removedRF = new List<IFamily>(removedFamilyObjects);
             removedRF.AddRange(removedFamilyFromPaths);
 
-            // Throws when nothing has subscribed. Modified families are always sent empty, and
-            // families from removed folders are not included in the event.
+            // Throws when nothing has subscribed. Modified families include those of moved
+            // folders; families from removed folders are not included in the event.
             DatabaseUpdatedEvent.Invoke(this,
                 new DBChangedEventArgs
                 {
                     AddedFamilies = addedFamilyObjects, RemovedFamilies = removedFamilyObjects,
-                    ModifiedFamilies = new List<IFamily>()
+                    ModifiedFamilies = editedRF
                 });
 
-            return new GenericDoableOperationResult<(List<IFamily> addedFamilies, List<IFamily> editedFamilies,
-                List<IFamily> removedFamilies)>
+            return new GenericDoableOperationResult<(List<IFamily> addedFamilies, List<IFamily> removedFamilies,
+                List<IFamily> editedFamilies)>
             {
                 Return = (addedFamilyObjects, removedRF, editedRF),
                 OperationSucceeded = true

@@ -48,14 +48,21 @@ namespace Alreto.Revit.FamilyStudio.Persistence.DB
 
             var currentFamilies = Repository.GetAll();
 
-            // Lists every folder once just to get the progress total; a missing folder throws
-            // here, outside the per-file error handling.
-            var totalCount = familyPaths.Sum(fp => Directory.GetFiles(fp, "*.rfa", SearchOption.AllDirectories)
+            // A root folder that was deleted or renamed is recorded under its path like an
+            // unreadable file, and the other folders are still scanned.
+            foreach (var missing in familyPaths.Where(fp => !Directory.Exists(fp)))
+            {
+                genericDoableMappedOperation.MappedException.AddException(missing, new DirectoryNotFoundException($"Directory {missing} does not exist"));
+                genericDoableMappedOperation.OperationSucceeded = false;
+            }
+
+            // Lists every existing folder once just to get the progress total.
+            var totalCount = familyPaths.Where(Directory.Exists).Sum(fp => Directory.GetFiles(fp, "*.rfa", SearchOption.AllDirectories)
                 .Count());
             var progress = new UpdatableProgress
                 { UpdatableTotalCount = totalCount, StatusMessage = "Checking Family Versions.." };
 
-            foreach (var fam in familyPaths)
+            foreach (var fam in familyPaths.Where(Directory.Exists))
             foreach (var rfa in Directory.GetFiles(fam, "*.rfa", SearchOption.AllDirectories))
                 try
                 {

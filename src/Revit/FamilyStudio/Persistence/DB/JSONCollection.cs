@@ -183,9 +183,7 @@ namespace Alreto.Revit.FamilyStudio.Persistence.DB
 
             string jsonString = null;
 
-            // The first line is read from the stored path while the loop below reads filePath;
-            // both are the same only when callers pass the stored path.
-            using (var sr2 = new StreamReader(path))
+            using (var sr2 = new StreamReader(filePath))
 
                 jsonString = sr2.ReadLine();
             // An empty file gives a null first line, so this throws and Load reports failure.
@@ -214,7 +212,7 @@ namespace Alreto.Revit.FamilyStudio.Persistence.DB
             }
             else
             {
-                var json = File.ReadAllText(path);
+                var json = File.ReadAllText(filePath);
                 familyObjects = JsonConvert.DeserializeObject<List<FamilyObject>>(json).Cast<IFamily>().ToList();
             }
 

@@ -216,9 +216,10 @@ namespace Alreto.Revit.FamilyStudio.Persistence.DB
 
             var collection = new JSONCollection(JSONFilePath);
 
-            // A failed load still registers the collection, empty, so a later Insert will
-            // overwrite the unreadable file.
-            collection.Load();
+            // A failed load registers nothing, as for shared catalogues, so the unread file is
+            // never rewritten from an empty list.
+            if (!collection.Load())
+                return;
 
             // Add throws if the same directory is listed twice in the configuration.
             _collection.Add(familySearchDirectorypath.Directory, collection);
