@@ -37,6 +37,8 @@ public class ConfigurationTests
         // A folder the library has taken in keeps the hashes its row shows as up to date.
         var row = new DirectoryPathViewModel(new DirectoryPath(ItemModeTypeEnum.Family) { Directory = families, Location = "Office" }, Logger.None);
         row.DirectoryPath.FamilyNamesAndDateHashes = row.ActualFamilyNamesAndDateHashes;
+        // The settings folder, made when the add-in starts, has since been removed.
+        Directory.Delete(configuration.SettingFileDirectoryPath, true);
 
         configuration.SaveToCentralConfiguration(new Configuration
         {
@@ -50,6 +52,20 @@ public class ConfigurationTests
         var shared = Assert.Single(JArray.Parse(File.ReadAllText(configuration.FilePathDatabase)));
         Assert.Equal("Families_Shared.JSON", (string)shared["Path"]);
         Assert.Equal((int)ItemModeTypeEnum.Family, (int)shared["Type"]);
+    }
+
+    [Fact]
+    public void EqualFolderEntriesAreOneInASetAndAConfigurationOfManyIsHashed()
+    {
+        var folders = Enumerable.Range(0, 50).Select(i => new DirectoryPath(ItemModeTypeEnum.Family) { Directory = $"Lib{i}", Location = "Office" }).ToList();
+        // A view folder without a Location of its own keeps its catalogue in the default folder.
+        var views = new DirectoryPath(ItemModeTypeEnum.View) { Directory = "Views" };
+
+        Assert.Single(new HashSet<DirectoryPath> { folders[0], new DirectoryPath(ItemModeTypeEnum.Family) { Directory = "Lib0", Location = "Office" } });
+        Assert.Contains(new DirectoryPath(ItemModeTypeEnum.View) { Directory = "Views" }, new[] { views });
+        Assert.False(views.Equals(null));
+        var configuration = new Configuration { DirectoryPaths = folders };
+        Assert.Equal(configuration.GetHashCode(configuration), configuration.GetHashCode(new Configuration { DirectoryPaths = Enumerable.Reverse(folders).ToList() }));
     }
 
     [Fact]

@@ -2,12 +2,14 @@ using System.Collections.ObjectModel;
 using Alreto.Common.RevitAPI.Extensions;
 using Alreto.Common.RevitExtender.Alreto.Common.RevitAPI.Extensions;
 using System.Threading;
+using Alreto.Common.RevitExtender;
 using Alreto.Common.WPFEssentials.Dialogs.Services;
 using Alreto.Common.WPFEssentials.EventAggregation;
 using Alreto.Revit.FamilyStudio.Abstract;
 using Alreto.Revit.FamilyStudio.AggregatedEvents;
 using Alreto.Revit.FamilyStudio.Models;
 using Alreto.Revit.FamilyStudio.Models.Enum;
+using Alreto.Revit.FamilyStudio.Persistence.AbstractDB;
 using Alreto.Revit.FamilyStudio.RevitLayer.ViewModelHelpers;
 using Alreto.Revit.FamilyStudio.Services;
 using Alreto.Revit.FamilyStudio.ViewModels;
@@ -303,6 +305,36 @@ public class RevitLayerTests
         Assert.Equal(new System.Drawing.Size(128, 128), library.Return.Size);
         Assert.True(File.Exists(saved), saved);
         Assert.Single(session.Application.Documents.Cast<Document>());
+    }
+
+    [Fact]
+    public async Task CustomAndFileThumbnailsAreKeptPerFamilyInTheProjectsCache()
+    {
+        var session = new RevitSession("Studio", "2036");
+        var desk = session.Document.AddFamily("Desk", BuiltInCategory.OST_Furniture);
+        var chair = session.Document.AddFamily("Chair", BuiltInCategory.OST_Furniture);
+        var services = AddInServices.Build();
+        string Icon(int size)
+        {
+            var path = Path.Combine(RevitSession.NewFolder("icons"), "icon.png");
+            using (var image = new System.Drawing.Bitmap(size, size)) image.Save(path, System.Drawing.Imaging.ImageFormat.Png);
+            return path;
+        }
+        var families = services.GetRequiredService<IFamilyManagementService>();
+        var cacher = services.GetRequiredService<ILoadableElementPropertiesCacher>();
+
+        families.AssignCustomThumbnail(Loaded(desk), Icon(10));
+        families.AssignCustomThumbnail(Loaded(chair), Icon(20));
+        // The family list reads the thumbnails of many families at once.
+        await Task.WhenAll(Enumerable.Range(0, 100).Select(i => Task.Run(() => cacher.CreateThumbnail("Family " + i, path =>
+        {
+            using (var image = new System.Drawing.Bitmap(1, 1)) image.Save(path, System.Drawing.Imaging.ImageFormat.Png);
+            return Task.FromResult(new GenericDoableOperationResult<System.Drawing.Image> { OperationSucceeded = true, Return = new System.Drawing.Bitmap(path) });
+        }))));
+
+        var reread = new LoadableElementPropertiesCacher();
+        Assert.Equal((10, 20), (reread.GetCustomThumbnail("Desk").Width, reread.GetCustomThumbnail("Chair").Width));
+        Assert.All(Enumerable.Range(0, 100), i => Assert.NotNull(reread.GetThumbnail("Family " + i)));
     }
 
     [Fact]

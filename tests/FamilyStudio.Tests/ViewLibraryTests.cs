@@ -79,6 +79,10 @@ public class ViewLibraryTests
         var own = Assert.Single(Collect(services, session.Document, session.Document.PathName));
         var other = Assert.Single(Collect(services, library, library.PathName));
         var placement = services.GetRequiredService<DetailElementPlacement>();
+        // The open project's view is loaded, so its checkbox is enabled; the library view's is not.
+        Assert.Equal((true, false), (own.IsContentLoadedToProject, other.IsContentLoadedToProject));
+        own.IsChecked = other.IsChecked = true;
+        Assert.Equal((true, false), (own.IsChecked, other.IsChecked));
 
         Assert.Equal("Cannot create this view because of a wrong placement view", await placement.CanCreateNewDetailElement(own));
         session.UiDoc.ActiveView = sheet;

@@ -174,13 +174,14 @@ namespace Alreto.Revit.FamilyStudio.Models
             }
             var result = await RevitContextUtilities.DoInRevitContextWithTransactionAsync(() =>
             {
-                // The double is written through SetValueString, so Revit reads it as a display
-                // string in the document's units rather than as an internal value.
+                // The double is the number shown and typed in the grid, so it is written through
+                // SetValueString in the document's display units; the snapshot keeps the internal
+                // value Revit then holds, as GetValue reads it.
                 var isSet = parameter.SetValueString(value.ToString());
-                return new GenericDoableOperationResult<bool> { OperationSucceeded = isSet };
+                return new GenericDoableOperationResult<double> { OperationSucceeded = isSet, Return = parameter.AsDouble() };
             }, RevitCentral.Data.Doc, "paramSet");
             if (!result.OperationSucceeded) return;
-            Value.DoubleValue = value;
+            Value.DoubleValue = result.Return;
         }
 
         /// <summary>

@@ -48,12 +48,13 @@ public class Configuration : IEqualityComparer<Configuration>
     }
 
     /// <summary>
-    /// Summing item hashes keeps the result independent of list order, in line with Equals.
+    /// Summing item hashes keeps the result independent of list order, in line with Equals. The
+    /// sum is taken in long, which LINQ's checked Sum cannot overflow, and wraps back to int.
     /// </summary>
     public int GetHashCode(Configuration obj)
     {
-        return obj.DirectoryPaths.Select(p => p.GetHashCode()).Sum() +
-               obj.SharedDatabasePaths.Select(p => p.GetHashCode()).Sum();
+        return (int)(obj.DirectoryPaths.Select(p => (long)p.GetHashCode()).Sum() +
+                     obj.SharedDatabasePaths.Select(p => (long)p.GetHashCode()).Sum());
     }
 }
 

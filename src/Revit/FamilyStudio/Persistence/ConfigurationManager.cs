@@ -217,19 +217,19 @@ internal class ConfigurationManager : IConfigurationManager
     /// <param name="config"></param>
     public void SaveToCentralConfiguration(Configuration config)
     {
+        //create directory in case revit installed without Alreto FamilyStudio Installers
+        if (!Directory.Exists(SettingFileDirectoryPath))
+        {
+            // File.Create in ReadFromCentralConfiguration throws if this folder is missing.
+            Directory.CreateDirectory(SettingFileDirectoryPath);
+        }
+
         // Reads with isReadAll so that View entries take part in the comparison too. Otherwise
         // they would look removed.
         var oldConfig = ReadFromCentralConfiguration(true);
         if (oldConfig.Equals(config))
         {
             return;
-        }
-
-        //create directory in case revit installed without Alreto FamilyStudio Installers
-        if (!Directory.Exists(SettingFileDirectoryPath))
-        {
-            // File.Create in ReadFromCentralConfiguration throws if this folder is missing.
-            Directory.CreateDirectory(SettingFileDirectoryPath);
         }
 
         Save(config, FilePathForDirectories, FilePathDatabase);

@@ -24,14 +24,14 @@ public class DirectoryPath : IEquatable<DirectoryPath>
     /// </summary>
     public bool Equals(DirectoryPath other)
     {
-        return Directory.Equals(other.Directory) && Location.Equals(other.Location);
+        return other != null && Directory == other.Directory && Location == other.Location;
     }
 
     /// <summary>
     /// The hash is built from Directory and Location, the same fields Equals uses.
     /// </summary>
-    public int GetHashCode(DirectoryPath obj)
+    public override int GetHashCode()
     {
-        return (obj.Directory + obj.Location).GetHashCode();
+        return (Directory + Location).GetHashCode();
     }
 }

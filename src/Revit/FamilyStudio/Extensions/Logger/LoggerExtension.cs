@@ -41,10 +41,10 @@ namespace Alreto.Revit.FamilyStudio.Extensions.Logger
                 Directory.CreateDirectory(folder);
             }
 
-            // Debug is the global floor, so Verbose events from the trace listener are dropped
-            // even though the file sink accepts Verbose.
+            // Verbose is the global floor, so the trace listener's Verbose events reach the file
+            // sink, which accepts Verbose.
             Log.Logger = new LoggerConfiguration()
-                .MinimumLevel.Debug()
+                .MinimumLevel.Verbose()
                 .Enrich.With<LineNumberEnricher>()
                 .Enrich.FromLogContext()
                 .Enrich.WithThreadId()

@@ -338,9 +338,7 @@ namespace Alreto.Revit.FamilyStudio.Models.DetailElements
         public bool IsCheckboxEnabled
         {
             get => _isCheckboxEnabled;
-            // The setter stores the negation of the value it is given, so assigning true leaves
-            // the field false.
-            set => SetProperty(ref _isCheckboxEnabled, !value);
+            set => SetProperty(ref _isCheckboxEnabled, value);
         }
 
         [JsonProperty]

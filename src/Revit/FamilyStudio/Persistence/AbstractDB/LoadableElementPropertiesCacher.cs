@@ -52,20 +52,25 @@ namespace Alreto.Revit.FamilyStudio.Persistence.AbstractDB
 
         void Serialize()
         {
-            // PreserveReferencesHandling adds $id markers to the file; Read uses default settings,
-            // so those markers are not resolved on load.
-            var json = JsonConvert.SerializeObject(elementPropertiesDictionary, Formatting.Indented, new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Serialize, PreserveReferencesHandling = PreserveReferencesHandling.Objects });
-            // CreateText truncates the file, so every call rewrites the whole cache.
-            using (var sw = File.CreateText(filePath))
+            // Under objLock, so no update changes the dictionary while it is written out and no
+            // two calls write the file at once.
+            lock (objLock)
             {
-                sw.Write(json);
-                sw.Close();
+                // PreserveReferencesHandling adds $id markers to the file; Read uses default settings,
+                // so those markers are not resolved on load.
+                var json = JsonConvert.SerializeObject(elementPropertiesDictionary, Formatting.Indented, new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Serialize, PreserveReferencesHandling = PreserveReferencesHandling.Objects });
+                // CreateText truncates the file, so every call rewrites the whole cache.
+                using (var sw = File.CreateText(filePath))
+                {
+                    sw.Write(json);
+                    sw.Close();
+                }
             }
         }
 
         void AddThumbnail(string elementName, string path)
         {
-            // Only the dictionary update is locked; reads elsewhere and Serialize run outside
+            // The dictionary update and Serialize are locked; reads elsewhere run outside
             // objLock.
             lock (objLock)
             {
@@ -205,9 +210,10 @@ namespace Alreto.Revit.FamilyStudio.Persistence.AbstractDB
                 var path = imageRes.Return;
                 try
                 {
-                    // The chosen image is copied into the project folder under its own file name,
-                    // so two sources with the same name overwrite each other's copy.
-                    var copyPath = Path.Combine(PluginsInfo.PluginsInfo.GetAlretoFamilyAppDataProjectPath(RevitCentral.Data.RevitVersion, RevitCentral.Data.Doc.Title), Path.GetFileName(path));
+                    // The chosen image is copied into the project folder under the element's name
+                    // and its own file name, so images of one name chosen for two families keep
+                    // their own copies.
+                    var copyPath = Path.Combine(PluginsInfo.PluginsInfo.GetAlretoFamilyAppDataProjectPath(RevitCentral.Data.RevitVersion, RevitCentral.Data.Doc.Title), $"{elementName} - {Path.GetFileName(path)}");
 
                     File.Copy(path, copyPath, true);
 
