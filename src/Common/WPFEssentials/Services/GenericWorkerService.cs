@@ -44,24 +44,11 @@ internal class GenericWorkerService : IWorkerService
                 }
             );
 
-            // If the function throws, the catch deactivates the progress and brings the window
-            // back before passing the exception on.
+            // If the function throws, finally still deactivates the progress and brings the
+            // window back, and the exception passes on.
             await function();
-
-            notifiableProgress.All(
-                p =>
-                {
-                    p.Deactivate();
-                    return true;
-                }
-            );
-
-            if (minimizableWork)
-            {
-                _windowService?.BringBack();
-            }
         }
-        catch (Exception)
+        finally
         {
             notifiableProgress.All(
                 p =>
@@ -75,8 +62,6 @@ internal class GenericWorkerService : IWorkerService
             {
                 _windowService?.BringBack();
             }
-
-            throw;
         }
     }
 
@@ -106,22 +91,9 @@ internal class GenericWorkerService : IWorkerService
 
             returnValue = await function();
 
-            notifiableProgress.All(
-                p =>
-                {
-                    p.Deactivate();
-                    return true;
-                }
-            );
-
-            if (minimizableWork)
-            {
-                _windowService?.BringBack();
-            }
-
             return returnValue;
         }
-        catch (Exception)
+        finally
         {
             notifiableProgress.All(
                 p =>
@@ -135,8 +107,6 @@ internal class GenericWorkerService : IWorkerService
             {
                 _windowService?.BringBack();
             }
-
-            throw;
         }
     }
 }
