@@ -167,6 +167,7 @@ public class LibraryScanTests
         var repository = services.GetRequiredService<IRepository<IFamily, int>>();
         ((JSONContext)repository).InitializeCollection();
         repository.Replace(new List<IFamily> { new FamilyObject { Name = "Stool", Version = "2024" } }, library);
+        repository.Insert(new List<IFamily> { new FamilyObject { Name = "Desk", Version = "2024" } }, library);
 
         Assert.Empty(repository.GetAll());
         Assert.Contains("\"Stool\"", File.ReadAllText(file));

@@ -251,13 +251,10 @@ internal class ActiveDirectoriesViewModel : SecondaryWindowViewModelBase
             foreach (var viewModel in viewModels)
             {
                 // Rejects a new folder that sits anywhere below a folder already in the list. For
-                // example, C:\Lib\Doors is refused when C:\Lib is present. The match is exact
-                // string equality, so a trailing slash or different casing does not match. A listed
-                // folder that cannot be found (e.g. on a disconnected drive) holds no new folder.
-                if (!Directory.Exists(viewModel.Directory))
-                    continue;
-                var childDirs = Directory.GetDirectories(viewModel.Directory, "*", SearchOption.AllDirectories);
-                var matchingDir = childDirs.Contains(directoryPath);
+                // example, C:\Lib\Doors is refused when C:\Lib is present. The match is an exact
+                // string prefix, so different casing does not match. The listed folder is
+                // not read, so one that is missing or cannot be read does not refuse the new folder.
+                var matchingDir = directoryPath.StartsWith(viewModel.Directory.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.Ordinal);
 
                 if (matchingDir)
                 {

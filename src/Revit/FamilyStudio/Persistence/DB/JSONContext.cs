@@ -21,6 +21,8 @@ namespace Alreto.Revit.FamilyStudio.Persistence.DB
     {
         private readonly Dictionary<string, JSONCollection> _collection = new Dictionary<string, JSONCollection>();
         private readonly Dictionary<string, JSONCollection> _readOnlyCollection = new Dictionary<string, JSONCollection>();
+        // Search directories whose catalogue file exists but could not be read at the start.
+        private readonly HashSet<string> _unreadCollection = new HashSet<string>();
 
         private readonly IConfigurationManager _configurationManager;
         public const string FamiliesJsonLibraryPrefix = "Families_";
@@ -41,6 +43,7 @@ namespace Alreto.Revit.FamilyStudio.Persistence.DB
         public void Remove(DirectoryPath removedPath)
         {
             _collection.Remove(removedPath.Directory);
+            _unreadCollection.Remove(removedPath.Directory);
         }
 
         public void RemoveReadOnly(string removedPath)
@@ -131,7 +134,8 @@ namespace Alreto.Revit.FamilyStudio.Persistence.DB
 
         /// <summary>
         /// The first insert for a directory creates its file; later ones append to the existing
-        /// collection.
+        /// collection. A catalogue that could not be read is never created afresh, so its stored
+        /// families are not lost.
         /// </summary>
         public void Insert(IEnumerable<IFamily> item, DirectoryPath path)
         {
@@ -146,7 +150,7 @@ namespace Alreto.Revit.FamilyStudio.Persistence.DB
             {
                 jsonCollection.Insert(createItem);
             }
-            else
+            else if (!_unreadCollection.Contains(path.Directory))
             {
                 jsonCollection = new JSONCollection(GetJSONFilePath(path.Directory, path.Location));
                 jsonCollection.Create(createItem);
@@ -216,10 +220,13 @@ namespace Alreto.Revit.FamilyStudio.Persistence.DB
 
             var collection = new JSONCollection(JSONFilePath);
 
-            // A failed load registers nothing, as for shared catalogues, so the unread file is
-            // never rewritten from an empty list.
+            // A failed load registers nothing, as for shared catalogues, and is recorded so that
+            // Insert never rewrites the unread file from an empty list.
             if (!collection.Load())
+            {
+                _unreadCollection.Add(familySearchDirectorypath.Directory);
                 return;
+            }
 
             // Add throws if the same directory is listed twice in the configuration.
             _collection.Add(familySearchDirectorypath.Directory, collection);
