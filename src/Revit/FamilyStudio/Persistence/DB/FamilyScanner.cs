@@ -50,19 +50,20 @@ namespace Alreto.Revit.FamilyStudio.Persistence.DB
 
             // A root folder that was deleted or renamed is recorded under its path like an
             // unreadable file, and the other folders are still scanned.
-            foreach (var missing in familyPaths.Where(fp => !Directory.Exists(fp)))
+            var existingPaths = familyPaths.Where(Directory.Exists).ToList();
+            foreach (var missing in familyPaths.Where(fp => !existingPaths.Contains(fp)))
             {
                 genericDoableMappedOperation.MappedException.AddException(missing, new DirectoryNotFoundException($"Directory {missing} does not exist"));
                 genericDoableMappedOperation.OperationSucceeded = false;
             }
 
             // Lists every existing folder once just to get the progress total.
-            var totalCount = familyPaths.Where(Directory.Exists).Sum(fp => Directory.GetFiles(fp, "*.rfa", SearchOption.AllDirectories)
+            var totalCount = existingPaths.Sum(fp => Directory.GetFiles(fp, "*.rfa", SearchOption.AllDirectories)
                 .Count());
             var progress = new UpdatableProgress
                 { UpdatableTotalCount = totalCount, StatusMessage = "Checking Family Versions.." };
 
-            foreach (var fam in familyPaths.Where(Directory.Exists))
+            foreach (var fam in existingPaths)
             foreach (var rfa in Directory.GetFiles(fam, "*.rfa", SearchOption.AllDirectories))
                 try
                 {
