@@ -25,9 +25,9 @@ internal class GenericProgressServiceLocator : IProgressServiceLocator
     /// </summary>
     public bool CreateCancellationService(Type t)
     {
-        var s = _cancellationDictionary.TryGetValue(t, out ICancellationService? _);
+        var exists = _cancellationDictionary.TryGetValue(t, out ICancellationService? _);
 
-        if (s == true)
+        if (exists == true)
             return true;
         else
             return _cancellationDictionary.TryAdd(t, new CancellationService());
@@ -38,11 +38,11 @@ internal class GenericProgressServiceLocator : IProgressServiceLocator
     /// </summary>
     public bool CreateProgressSerivce(Type t, Action activateAction, Action deactivateAction, Action makeCancellable, Action<UpdatableProgress> reportAction)
     {
-        var s = _progressDictionary.TryGetValue(t, out IProgressService? _);
+        var exists = _progressDictionary.TryGetValue(t, out IProgressService? _);
 
         // Between the lookup and TryAdd another thread may add first, and then this returns false
         // although a service exists.
-        if (s == true)
+        if (exists == true)
             return true;
         else
             return _progressDictionary.TryAdd(t, new GenericProgressService(activateAction, deactivateAction, makeCancellable, reportAction));
