@@ -63,7 +63,7 @@ namespace Alreto.Common.WPFEssentials.Extendables
             _progressServiceLocator.CreateCancellationService(this.GetType());
             // Callbacks in order: show progress; hide it and clear IsCancellable so the next run
             // starts non-cancellable; allow cancelling; report progress.
-            _progressServiceLocator.CreateProgressSerivce
+            _progressServiceLocator.CreateProgressService
                                             (this.GetType(),
                                             () => ProgressVM.IsVisible = true,
                                             () => { ProgressVM.IsVisible = false; ProgressVM.IsCancellable = false; },

@@ -36,7 +36,7 @@ internal class GenericProgressServiceLocator : IProgressServiceLocator
     /// <summary>
     /// The callbacks are ignored when a service is already registered for the type.
     /// </summary>
-    public bool CreateProgressSerivce(Type t, Action activateAction, Action deactivateAction, Action makeCancellable, Action<UpdatableProgress> reportAction)
+    public bool CreateProgressService(Type t, Action activateAction, Action deactivateAction, Action makeCancellable, Action<UpdatableProgress> reportAction)
     {
         var exists = _progressDictionary.TryGetValue(t, out IProgressService? _);
 

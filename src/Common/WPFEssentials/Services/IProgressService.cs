@@ -51,7 +51,7 @@ namespace Alreto.Common.WPFEssentials.Services
         /// Each action backs the matching member of the created service. Returns false when no
         /// service is created.
         /// </summary>
-        bool CreateProgressSerivce(
+        bool CreateProgressService(
             Type t,
             Action activateAction,
             Action deactivateAction,
