@@ -43,9 +43,7 @@ namespace Alreto.Common.RevitAPI.Extensions
         /// </summary>
         public string GetSheetName(string originalName)
         {
-            string sheetName = SheetNamePrefix + originalName + SheetNameSuffix;
-
-            return sheetName;
+            return SheetNamePrefix + originalName + SheetNameSuffix;
         }
 
         public string GetSheetNumber(string originalNumber)

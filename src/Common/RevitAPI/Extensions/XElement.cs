@@ -133,7 +133,6 @@ namespace Alreto.Common.RevitAPI.Extensions
                     AllDeleted = true,
                     ResistingElements = []
                 };
-                AggregateException aggregationOfTell = null;
                 List<Exception> exceptions = [];
                 try
                 {
@@ -188,8 +187,7 @@ namespace Alreto.Common.RevitAPI.Extensions
                 {
                     // Exceptions is always set, and is an empty AggregateException when nothing
                     // failed.
-                    aggregationOfTell = new AggregateException(exceptions.ToArray());
-                    result.Exceptions = aggregationOfTell;
+                    result.Exceptions = new AggregateException(exceptions.ToArray());
                 }
 
                 tcr.SetResult(result);

@@ -18,10 +18,9 @@ namespace Alreto.Common.WPFEssentials.Converters
         { 
             // A Dictionary<Enum, string> parameter supplies the descriptions. Any other parameter
             // type arrives here as null.
-            var returnValue = parameter == null ?
+            return parameter == null ?
                VisualEnumHelper.GetAllValuesAndDescriptions(value.GetType()) :
                VisualEnumHelper.GetAllValuesAndDescriptions(value.GetType(), parameter as Dictionary<Enum, string>);
-            return returnValue;
         }
 
         /// <summary>

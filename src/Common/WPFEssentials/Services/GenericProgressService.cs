@@ -45,9 +45,7 @@ internal class GenericProgressService : IProgressService
     public IProgressReporter GetReporter()
     {
         // Each call returns a fresh reporter with no combined reporters.
-        IProgressReporter genericReporter = new GenericProgressReporter(_reportAction);
-
-        return genericReporter;
+        return new GenericProgressReporter(_reportAction);
     }
 
     public void MakeCancellable()

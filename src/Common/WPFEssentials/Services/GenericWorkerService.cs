@@ -71,8 +71,6 @@ internal class GenericWorkerService : IWorkerService
     /// </summary>
     public virtual async Task<TReturn?> DoWork<TReturn>(Func<Task<TReturn>> function, bool minimizableWork = false, params IProgressService[] notifiableProgress)
     {
-        TReturn? returnValue;
-
         try
         {
             if (minimizableWork)
@@ -89,9 +87,7 @@ internal class GenericWorkerService : IWorkerService
                }
             );
 
-            returnValue = await function();
-
-            return returnValue;
+            return await function();
         }
         finally
         {

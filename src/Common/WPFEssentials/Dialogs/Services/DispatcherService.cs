@@ -31,8 +31,7 @@ namespace Alreto.Common.WPFEssentials.Dialogs.Services
 
         public DispatcherOperation BeginInvoke(DispatcherPriority priority, Action action)
         {
-            var ret = dispatcher.BeginInvoke(priority, action);
-            return ret;
+            return dispatcher.BeginInvoke(priority, action);
         }
 
         public void Assign(Dispatcher dispatcher) => this.dispatcher = dispatcher;

@@ -113,13 +113,11 @@ namespace Alreto.Common.RevitExtender.Alreto.Common.RevitAPI.Extensions
 
 
 
-                    var doc = new GenericDoableOperationResult<Image>
+                    return new GenericDoableOperationResult<Image>
                     {
                         Return = thumbnailImage,
                         OperationSucceeded = true
                     };
-
-                    return doc;
 
 
                 }
