@@ -25,9 +25,9 @@ namespace Alreto.Common.Utilities.CommonServices
     /// <summary>
     /// True when any of the words passes the filter.
     /// </summary>
-    public Boolean PassesCollection( String[] word, String filter )
+    public Boolean PassesCollection( String[] words, String filter )
     {
-      return word.Any( w => Passes( w, filter ) );
+      return words.Any( w => Passes( w, filter ) );
     }
 
     /// <summary>

@@ -24,7 +24,7 @@ namespace Alreto.Common.Utilities.CommonServices
     /// Takes several words against one filter; how their results combine is left to the
     /// implementation.
     /// </summary>
-    Boolean PassesCollection( String[] word, String filter );
+    Boolean PassesCollection( String[] words, String filter );
     /// <summary>
     /// Checks word against a list of candidate strings; ignoreCase chooses case sensitivity.
     /// </summary>

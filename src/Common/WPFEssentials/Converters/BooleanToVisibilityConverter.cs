@@ -28,8 +28,8 @@ namespace Alreto.Common.WPFEssentials.Converters
             {
                 // Holds true only for a boxed true. null and values that are not bool give
                 // Collapsed, which frees the layout space, unlike Hidden.
-                var negate = value is bool aBool && aBool;
-                return (value is bool && negate)
+                var isTrue = value is bool aBool && aBool;
+                return (value is bool && isTrue)
                   ? Visibility.Visible
                   : Visibility.Collapsed;
             }

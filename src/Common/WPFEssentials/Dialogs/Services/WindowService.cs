@@ -93,11 +93,11 @@ namespace Alreto.Common.WPFEssentials.Dialogs.Services
 
                 // Wraps a fresh DispatcherService around the window's own dispatcher on every
                 // call.
-                var checker = new DispatcherService();
-                checker.Assign(_window.Dispatcher);
+                var dispatcherService = new DispatcherService();
+                dispatcherService.Assign(_window.Dispatcher);
 
                 // This is to address the intermittent crash that occurs during the shutdown of the app
-                return checker.BeginInvoke(priority, action);
+                return dispatcherService.BeginInvoke(priority, action);
             }
             catch
             {

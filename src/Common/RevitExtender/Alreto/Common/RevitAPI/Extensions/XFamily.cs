@@ -29,9 +29,9 @@ namespace Alreto.Common.RevitExtender.Alreto.Common.RevitAPI.Extensions
         {
             var symbolIds = family.GetFamilySymbolIds();
             List<FamilySymbol> result = [];
-            foreach (var familySymbol in symbolIds)
+            foreach (var symbolId in symbolIds)
             {
-                var el = RevitCentral.Data.Doc.GetElement(familySymbol);
+                var el = RevitCentral.Data.Doc.GetElement(symbolId);
                 result.Add(el as FamilySymbol);
             }
 
@@ -147,10 +147,10 @@ namespace Alreto.Common.RevitExtender.Alreto.Common.RevitAPI.Extensions
 
                             if (RevitWarningCollector.Instance.GetAllWarnings().Any())
                             {
-                                var messages = from revitWarnings in RevitWarningCollector.Instance.GetAllWarnings()
+                                var messages = from warning in RevitWarningCollector.Instance.GetAllWarnings()
                                                select "Revit warning occured in: " + Environment.NewLine
-                                                      + revitWarnings.ElementName + ":" + Environment.NewLine
-                                                      + revitWarnings.Message + Environment.NewLine + Environment.NewLine;
+                                                      + warning.ElementName + ":" + Environment.NewLine
+                                                      + warning.Message + Environment.NewLine + Environment.NewLine;
 
                                 var resultMessage = messages.Aggregate((a, b) => a + b);
 
