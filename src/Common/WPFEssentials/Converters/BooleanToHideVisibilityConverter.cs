@@ -39,7 +39,7 @@ namespace Alreto.Common.WPFEssentials.Converters
         {
             // Only Visible maps back to true. Hidden, Collapsed and values that are not Visibility
             // give false.
-            return value is Visibility ? (Visibility)value == Visibility.Visible : (object)false;
+            return value is Visibility ? (Visibility)value == Visibility.Visible : false;
         }
     }
 }

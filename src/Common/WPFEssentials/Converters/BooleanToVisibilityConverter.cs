@@ -45,7 +45,7 @@ namespace Alreto.Common.WPFEssentials.Converters
         /// Returns true only for System.Windows.Visibility.Visible.
         /// </summary>
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
-            => value is Visibility visibility ? visibility == Visibility.Visible : (object)false;
+            => value is Visibility visibility ? visibility == Visibility.Visible : false;
 
         #endregion
     }

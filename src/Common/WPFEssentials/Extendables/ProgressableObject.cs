@@ -119,9 +119,9 @@ namespace Alreto.Common.WPFEssentials.Extendables
                 this.ProgressVM.StringValue = string.Format("{0} of {1} {2}",
                     e.UpdatablesDone, e.UpdatableTotalCount, e.UpdatableName);
 
-                // The casts avoid integer division. For example, 3 done of 12 gives 25, where int
+                // The cast avoids integer division. For example, 3 done of 12 gives 25, where int
                 // division would give 0.
-                this.ProgressVM.ProgressValue = ((double)e.UpdatablesDone / (double)e.UpdatableTotalCount) * 100;
+                this.ProgressVM.ProgressValue = ((double)e.UpdatablesDone / e.UpdatableTotalCount) * 100;
             }
             else
             {
