@@ -16,9 +16,7 @@ namespace Alreto.Common.RevitExtender.Alreto.Common.RevitAPI.Extensions
     {
         public static string GetVersion(string familyPath)
         {
-            var ver = BasicFileInfo.Extract(familyPath);
-
-            return ver.Format;
+            return BasicFileInfo.Extract(familyPath).Format;
         }
 
         /// <summary>
@@ -69,8 +67,6 @@ namespace Alreto.Common.RevitExtender.Alreto.Common.RevitAPI.Extensions
                     // Opens a separate family document; its path is empty when the family was
                     // loaded without a file behind it. It is closed in finally on every way out.
                     editFamily = RevitCentral.Data.Doc.EditFamily(family);
-
-                    var isFamilyDoc = editFamily.IsFamilyDocument;
 
                     var path = editFamily.PathName;
 
