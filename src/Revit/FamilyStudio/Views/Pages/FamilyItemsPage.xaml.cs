@@ -19,9 +19,6 @@ using Serilog;
 namespace Alreto.Revit.FamilyStudio.Views.Pages
 {
     /// <summary>
-    /// Interaktionslogik für FamilyItemsPage.xaml
-    /// </summary>
-    /// <summary>
     /// Interaction logic for FamilyItemsPage.xaml
     /// </summary>
     public partial class FamilyItemsPage : Page
@@ -46,18 +43,18 @@ namespace Alreto.Revit.FamilyStudio.Views.Pages
         {
             // The step is 10% of the range, clamped to the maximum. With a range of 0 to 100, a
             // value of 95 becomes 100.
-            this.s.Value = Math.Min(this.s.Maximum, this.s.Value + (this.s.Maximum - this.s.Minimum) * 0.1);
+            this.ZoomSlider.Value = Math.Min(this.ZoomSlider.Maximum, this.ZoomSlider.Value + (this.ZoomSlider.Maximum - this.ZoomSlider.Minimum) * 0.1);
         }
 
         private void DecreaseZoom_Click(object sender, RoutedEventArgs e)
         {
             // This mirrors the increase step and is clamped to the minimum.
-            this.s.Value = Math.Max(this.s.Minimum, this.s.Value - (this.s.Maximum - this.s.Minimum) * 0.1);
+            this.ZoomSlider.Value = Math.Max(this.ZoomSlider.Minimum, this.ZoomSlider.Value - (this.ZoomSlider.Maximum - this.ZoomSlider.Minimum) * 0.1);
         }
 
-        private void Vic2_OnLoaded(object sender, RoutedEventArgs e)
+        private void FamilyItemGrid_OnLoaded(object sender, RoutedEventArgs e)
         {
-            vic2.RestoreColumnOrder(ApplicationSettings.Current.ColumnOrder);
+            FamilyItemGrid.RestoreColumnOrder(ApplicationSettings.Current.ColumnOrder);
         }
     }
 }
