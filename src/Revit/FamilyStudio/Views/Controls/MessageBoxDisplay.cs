@@ -33,7 +33,7 @@ namespace Alreto.Revit.FamilyStudio.Views.Controls
             AlretoMessageBoxOptions alretoMessageBoxOptions = AlretoMessageBoxOptions.OkCancel,
             int maxWindowHeight = 500)
         {
-            var resultTask = AlretoMessageBoxOptions.Ok;
+            var result = AlretoMessageBoxOptions.Ok;
 
             // The work is queued on the current thread's dispatcher and then waited on, and the
             // result is read only after that wait.
@@ -62,7 +62,7 @@ namespace Alreto.Revit.FamilyStudio.Views.Controls
                 // Safe to block here because ShowDialog inside ShowDialogAsync runs its own modal
                 // loop and the task is already complete when it returns.
                 task.Wait();
-                resultTask = task.Result;
+                result = task.Result;
                 task.Dispose();
             }));
 
@@ -71,7 +71,7 @@ namespace Alreto.Revit.FamilyStudio.Views.Controls
             _cancellationToken = CancellationToken.None;
             // Close and Empty map to None, matching a system message box dismissed without a
             // choice.
-            return MessageBoxOptionsToResultConverter(resultTask);
+            return MessageBoxOptionsToResultConverter(result);
         }
 
         /// <summary>
@@ -235,7 +235,7 @@ namespace Alreto.Revit.FamilyStudio.Views.Controls
                 return Brushes.Transparent;
             }
 
-            var activeRes = type switch
+            return type switch
             {
                 MessageBoxType.Information => "#3374ba",
                 MessageBoxType.Confirmation => "#3374ba",
@@ -244,8 +244,6 @@ namespace Alreto.Revit.FamilyStudio.Views.Controls
                 MessageBoxType.Error => "#FFF44336",
                 _ => null
             };
-
-            return activeRes;
         }
 
         /// <summary>
