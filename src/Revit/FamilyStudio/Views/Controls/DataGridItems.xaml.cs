@@ -266,10 +266,10 @@ public sealed partial class DataGridItems
     private static void OnSelectionChanged(DependencyObject d,
         DependencyPropertyChangedEventArgs e)
     {
-        var obj = (DataGridItems)d;
+        var control = (DataGridItems)d;
         var newSelectionChangedEventArgs = new SelectionChangedEventArgs(Selector.SelectionChangedEvent,
             (IList)e.OldValue, (IList)e.NewValue);
-        obj.OnSelectionChanged(newSelectionChangedEventArgs);
+        control.OnSelectionChanged(newSelectionChangedEventArgs);
     }
 
     private void OnSelectionChanged(SelectionChangedEventArgs e)
@@ -297,15 +297,12 @@ public sealed partial class DataGridItems
             return;
         }
 
-        ObservableCollection<DataGridColumn>
-            columnElements =
-                ColumnElements; // used for bindings to keep the DisplayIndex updated through the View Model.
         ToggleSelectionColumnVisibility(DataGridSelectionMode == DataGridSelectionMode.Extended);
 
         // Columns are added in ascending DisplayIndex order, so a saved order of 2,0,1 is restored
         // as 0,1,2 after the fixed checkbox column. The copy means the loop does not enumerate the
         // bound collection while adding.
-        foreach (DataGridColumn c in new ObservableCollection<DataGridColumn>(columnElements.OrderBy(x => x.DisplayIndex)))
+        foreach (DataGridColumn c in new ObservableCollection<DataGridColumn>(ColumnElements.OrderBy(x => x.DisplayIndex)))
         {
             DataGridItemContent.Columns.Add(c);
         }
@@ -374,13 +371,7 @@ public sealed partial class DataGridItems
             return null;
         }
 
-        CheckBox? cb = cell.FindChildOfType<CheckBox>();
-        if (cb is null)
-        {
-            return null;
-        }
-
-        return cb;
+        return cell.FindChildOfType<CheckBox>();
     }
 
     private DataGridCell? GetCell(DataGridRow row, int column)
