@@ -26,10 +26,10 @@ namespace Alreto.Revit.FamilyStudio.Converters
                     if (value.GetType() != typeof(DetailsViewModes))
                         throw new InvalidOperationException("The target must be a visibility mode");
 
-                    var TargetSelectionMode = (DetailsViewModes)value;
+                    var detailsViewMode = (DetailsViewModes)value;
 
                     // Every mode other than Closed is visible.
-                    return TargetSelectionMode == DetailsViewModes.Closed
+                    return detailsViewMode == DetailsViewModes.Closed
                         ? Visibility.Collapsed
                         : Visibility.Visible;
                 }

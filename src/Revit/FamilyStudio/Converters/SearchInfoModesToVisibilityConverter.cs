@@ -26,10 +26,10 @@ namespace Alreto.Revit.FamilyStudio.Converters
             if (searchModeInquired.GetType() != typeof(FilterationInfoModes))
                 throw new InvalidOperationException("The target must be a visibility mode");
 
-            var TargetSelectionMode = (FilterationInfoModes)searchModeInquired;
+            var searchMode = (FilterationInfoModes)searchModeInquired;
 
             // Only an exact match is visible; every other mode collapses the element.
-            if (TargetSelectionMode == visibleSearchMode)
+            if (searchMode == visibleSearchMode)
                 return Visibility.Visible;
 
             return Visibility.Collapsed;
