@@ -82,7 +82,7 @@ namespace Alreto.Revit.FamilyStudio
 
 		public object FilterContent
 		{
-			get { return (object)GetValue(FilterContentProperty); }
+			get { return GetValue(FilterContentProperty); }
 			set { SetValue(FilterContentProperty, value); }
 		}
 

@@ -128,9 +128,8 @@ namespace Alreto.Revit.FamilyStudio.Views
                 GC.Collect();
                 _logger.Information("Success closed main window");
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string message = ex.Message;
             }
         }
 
