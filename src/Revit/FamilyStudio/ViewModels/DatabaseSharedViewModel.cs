@@ -120,11 +120,11 @@ namespace Alreto.Revit.FamilyStudio.ViewModels
 
         private void InitializePaths()
         {
-            var initializePaths = _configurationManager.ReadFromCentralConfiguration(sharedPathsHandled: true).SharedDatabasePaths;
+            var sharedDatabasePaths = _configurationManager.ReadFromCentralConfiguration(sharedPathsHandled: true).SharedDatabasePaths;
 
             // Distinct here relies on how SharedDatabaseItemModel defines equality; the Path and
             // Type check below is what stops entries already in the list from being added again.
-            foreach (var path in initializePaths.Distinct())
+            foreach (var path in sharedDatabasePaths.Distinct())
             {
                 if (DefinedPaths.Any(x => x.Path == path.Path && x.Type == path.Type))
                     continue;
@@ -212,14 +212,14 @@ namespace Alreto.Revit.FamilyStudio.ViewModels
                     fs.Seek(start, SeekOrigin.Begin);
                     StringBuilder buffer = new StringBuilder();
                     char[] bufferChars = new char[4096];
-                    int bytesRead;
+                    int charsRead;
 
                     // The loop tests the stream position, and StreamReader reads ahead in blocks,
                     // so a chunk may read past end, which overlaps the next chunk rather than
                     // leaving gaps.
-                    while (fs.Position < end && (bytesRead = sr.Read(bufferChars, 0, bufferChars.Length)) > 0)
+                    while (fs.Position < end && (charsRead = sr.Read(bufferChars, 0, bufferChars.Length)) > 0)
                     {
-                        buffer.Append(bufferChars, 0, bytesRead);
+                        buffer.Append(bufferChars, 0, charsRead);
 
                         if (buffer.ToString().Contains(keyword))
                         {
@@ -246,7 +246,7 @@ namespace Alreto.Revit.FamilyStudio.ViewModels
 
         private void NotifyAboutInability(string message, string title)
         {
-            var displayOnce = MessageBoxDisplay.ShowSync(message, title, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.DefaultDesktopOnly, MessageBoxType.Information, AlretoMessageBoxOptions.OkCancel, 500);
+            MessageBoxDisplay.ShowSync(message, title, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.DefaultDesktopOnly, MessageBoxType.Information, AlretoMessageBoxOptions.OkCancel, 500);
         }
 
         /// <summary>
@@ -405,14 +405,14 @@ namespace Alreto.Revit.FamilyStudio.ViewModels
         {
             try
             {
-                DetailElementsPage DetailElementsPage = Host.Instance.GetService<DetailElementsPage>();
+                DetailElementsPage detailElementsPage = Host.Instance.GetService<DetailElementsPage>();
 
-                DetailElementViewModel detailViewModel = DetailElementsPage.ViewModel;
+                DetailElementViewModel detailViewModel = detailElementsPage.ViewModel;
                 detailViewModel.UpdatePath(false);
                 await detailViewModel.RefreshModels(true, default, null, true, default).ConfigureAwait(true);
                 // The UI-side filter and hint message run through the page dispatcher because
                 // UpdateDetails runs on a worker thread.
-                DetailElementsPage.Dispatcher.BeginInvoke(new Action(() =>
+                detailElementsPage.Dispatcher.BeginInvoke(new Action(() =>
                 {
                     detailViewModel.FilterByName().ConfigureAwait(true);
                     detailViewModel.SetHintMessage();
