@@ -254,9 +254,9 @@ namespace Alreto.Revit.FamilyStudio.ViewModels
 		}
 
 
-		private async void PlaceInModelFromCommand(bool wait)
+		private async void PlaceInModelFromCommand(bool minimizeDisplay)
 		{
-			await PlaceInModel(wait);
+			await PlaceInModel(minimizeDisplay);
 		}
 
 
@@ -354,11 +354,11 @@ namespace Alreto.Revit.FamilyStudio.ViewModels
 		/// </summary>
 		private async void WarnAboutNoInstance(string title, bool typeInstance = false, bool inActiveView = false)
 		{
-			string view = typeInstance ? "Family Type Instance Not Found" : "Family Instance Not Found";
+			string caption = typeInstance ? "Family Type Instance Not Found" : "Family Instance Not Found";
 			string scope = inActiveView ? "current view" : "current project";
 
 			await MessageBoxDisplay.ShowAsync($"There are no instances of “{title}” in the {scope}.",
-											  view, MessageBoxButton.OK, MessageBoxImage.Hand, MessageBoxResult.OK,
+											  caption, MessageBoxButton.OK, MessageBoxImage.Hand, MessageBoxResult.OK,
 											  MessageBoxOptions.DefaultDesktopOnly, MessageBoxType.Information,
 											  AlretoMessageBoxOptions.OkCancel);
 		}
