@@ -355,9 +355,9 @@ namespace Alreto.Revit.FamilyStudio.ViewModels
         /// </summary>
         private async void WarnAboutNoInstance(string title, bool typeInstance = false, bool inActiveView = false)
         {
-            string standardType = typeInstance ? "Family Type Instance Not Found" : "Family Instance Not Found";
+            string caption = typeInstance ? "Family Type Instance Not Found" : "Family Instance Not Found";
             string spaceToLookForIt = inActiveView ? "current view" : "current project";
-            await MessageBoxDisplay.ShowAsync($"There are no instances of “" + title + $"” in the {spaceToLookForIt}.", $"{standardType}", 
+            await MessageBoxDisplay.ShowAsync($"There are no instances of “" + title + $"” in the {spaceToLookForIt}.", $"{caption}", 
                 System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand, System.Windows.MessageBoxResult.OK, 
                 System.Windows.MessageBoxOptions.DefaultDesktopOnly, MessageBoxType.Information, AlretoMessageBoxOptions.OkCancel);
         }
@@ -501,26 +501,26 @@ namespace Alreto.Revit.FamilyStudio.ViewModels
             this.ThumbnailBlocked = isBlocked;
             if (isBlocked) return;
             
-            GenericDoableOperationResult<Image> family;
+            GenericDoableOperationResult<Image> thumbnailResult;
             // Loaded families go through the cacher, which is keyed by Name and given a callback
             // that writes the image to a file path. Other types are fetched directly with no path.
             if (Element.Type == RevitEntityType.Loaded)
             {
-                family = await ThumbnailCacher.CreateThumbnail(this.Name, (string filePath) => FamilyManager.GetThumbnail(Element, filePath), false);
+                thumbnailResult = await ThumbnailCacher.CreateThumbnail(this.Name, (string filePath) => FamilyManager.GetThumbnail(Element, filePath), false);
                 
             }
             else
             {
-                family = await FamilyManager.GetThumbnail(Element, null);
+                thumbnailResult = await FamilyManager.GetThumbnail(Element, null);
             }
             
             // On failure only ThumbnailFailed is set. ThumbnailVisible stays false and
             // RevitNativeThumbnailImage stays null, so the caller ends up assigning null to
             // PreviewImage.
-            if (family.OperationSucceeded)
+            if (thumbnailResult.OperationSucceeded)
             {
                 ThumbnailVisible = true;
-                this.RevitNativeThumbnailImage = (Bitmap)family.Return!; 
+                this.RevitNativeThumbnailImage = (Bitmap)thumbnailResult.Return!; 
                 
             }
             else
@@ -692,10 +692,10 @@ namespace Alreto.Revit.FamilyStudio.ViewModels
             var existsTargetSymbolsInCollection = Property!.FamilyTypes!
                 .Where(ft => targetSymbols.Contains(Convert.ToInt64(ft.Identifier))).ToList();
                 
-            foreach (var familySymbolId in existsTargetSymbolsInCollection)
+            foreach (var familySymbol in existsTargetSymbolsInCollection)
             {
-                familySymbolId.UnSubscribeFromEventSystem();
-                Property.FamilyTypes!.Remove(familySymbolId);
+                familySymbol.UnSubscribeFromEventSystem();
+                Property.FamilyTypes!.Remove(familySymbol);
             }
 
             // After a removal the first remaining type becomes both the selected symbol and the
@@ -731,9 +731,8 @@ namespace Alreto.Revit.FamilyStudio.ViewModels
                         Property!.FamilyTypes.Add(familySymbolViewModel);
                     }
                 }
-                catch (Exception exp)
+                catch (Exception)
                 {
-                    string msg = exp.Message;
                 }
             }
         }
