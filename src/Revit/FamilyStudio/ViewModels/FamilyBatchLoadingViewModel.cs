@@ -231,18 +231,18 @@ namespace Alreto.Revit.FamilyStudio.ViewModels
                                 updatableProgress.UpdatableName = metaVM.Name;
 
                                 // Conditional loading for when all or not all symbols are to be loaded from a family 
-                                bool currSucc = true;
+                                bool familySucceeded = true;
                                 // A fully ticked family is loaded in one LoadFamily call.
                                 // Otherwise each ticked type is loaded on its own with
                                 // LoadFamilySymbol from the same path.
                                 if (metaVM.IsAllChecked)
                                 {
                                     reporter.Report(updatableProgress);
-                                    bool r = RevitCentral.Data.Doc.LoadFamily(metaVM.Path, loadingOption, out _);
+                                    bool familyLoaded = RevitCentral.Data.Doc.LoadFamily(metaVM.Path, loadingOption, out _);
                                     // The &= means a family counts as loaded only if every call
                                     // for it returned true. With 3 ticked types and one false
                                     // result, the whole family is listed as failed.
-                                    currSucc &= r;
+                                    familySucceeded &= familyLoaded;
 
                                     // Cancellation is checked after each load call, not before it.
                                     // The current family or type is therefore always finished
@@ -262,10 +262,10 @@ namespace Alreto.Revit.FamilyStudio.ViewModels
                                     // the type and family named in the status.
                                     foreach (NonLoadedFamilySymbolMetaDataVM symbol in metaVM.FamilySymbols.Where(f => f.IsChecked))
                                     {
-                                        bool rr = RevitCentral.Data.Doc.LoadFamilySymbol(metaVM.Path, symbol.Name, loadingOption, out _);
+                                        bool typeLoaded = RevitCentral.Data.Doc.LoadFamilySymbol(metaVM.Path, symbol.Name, loadingOption, out _);
                                         updatableProgress.UpdatableName = "Type: " + symbol.Name + " in Family \"" + metaVM.Name + "\"";
                                         reporter.Report(updatableProgress);
-                                        currSucc &= rr;
+                                        familySucceeded &= typeLoaded;
                                         if (cancellationService.IsCancellationRequested())
                                         {
                                             logInfo.AppendLine("Batch loading process was interrupted..");
@@ -278,7 +278,7 @@ namespace Alreto.Revit.FamilyStudio.ViewModels
                                 // The recorded type names are the ticked ones. When IsAllChecked
                                 // is set, the third tuple item tells the summary to print "All
                                 // types included" instead of the list.
-                                if (currSucc)
+                                if (familySucceeded)
                                 {
                                     loadedFamilies.Add((metaVM.Name, metaVM.FamilySymbols.Where(f => f.IsChecked).Select(f => f.Name).ToList(), metaVM.IsAllChecked));
                                 }
