@@ -165,13 +165,13 @@ internal class ActiveDirectoriesViewModel : SecondaryWindowViewModelBase
 
         // Gives one line per updated row, each with a blank line before it. All these lines show
         // the same new location, because every selected row got the same folder.
-        var res = updatableDefinedPaths.Aggregate(new StringBuilder(), (sb, dp) => sb.AppendLine("\n" + dp.Location), sb => sb.ToString());
+        var changedLocations = updatableDefinedPaths.Aggregate(new StringBuilder(), (sb, dp) => sb.AppendLine("\n" + dp.Location), sb => sb.ToString());
 
         // isPathTranslated makes the family branch skip its summary box and the view branch only
         // move view data. The success message below covers the change.
         await UpdateData(SelectedDefinedPath, isPathTranslated: true).ConfigureAwait(true);
 
-        MessageBoxDisplay.ShowSync("Location of library successfully changed to\n" + res, "Success",
+        MessageBoxDisplay.ShowSync("Location of library successfully changed to\n" + changedLocations, "Success",
             MessageBoxButton.OK, MessageBoxImage.None, MessageBoxResult.None, MessageBoxOptions.DefaultDesktopOnly,
             MessageBoxType.Success, AlretoMessageBoxOptions.OkCancel, 500);
     }
@@ -754,11 +754,11 @@ internal class ActiveDirectoriesViewModel : SecondaryWindowViewModelBase
                         // Counts distinct file names, so one family with several warnings counts
                         // once.
                         var familiesCount = warnings.Select(w => Path.GetFileName(w.ElementName)).Distinct().ToList().Count;
-                        var fOrf = familiesCount == 1 ? "family" : "families";
+                        var familyOrFamilies = familiesCount == 1 ? "family" : "families";
                         var warningsCount = warnings.Count;
                         var warningOrWarnings = warningsCount == 1 ? "warning" : "warnings";
 
-                        messages.AppendLine().Append($"Please see Revit {warningOrWarnings} for the following {fOrf}:");
+                        messages.AppendLine().Append($"Please see Revit {warningOrWarnings} for the following {familyOrFamilies}:");
 
                         foreach (var message in warnings.Select(w => Path.GetFileName(w.ElementName) + " -- " + w.Message).Distinct().ToList())
                         {
@@ -968,7 +968,7 @@ internal class ActiveDirectoriesViewModel : SecondaryWindowViewModelBase
     {
         try
         {
-            //1. Get new view paths
+            //Get new view paths
             var viewDirectoryPathsFromUi = pathViewModels.Where(x => x.ItemModeType == ItemModeTypeEnum.View).ToArray();
 
             if (!viewDirectoryPathsFromUi.Any())
@@ -986,7 +986,7 @@ internal class ActiveDirectoriesViewModel : SecondaryWindowViewModelBase
             {
                 try
                 {
-                    string title = ImageStorageAccess.GetNamedLibraryJsonFullName(viewPath.Directory, viewPath.Location);
+                    string newViewJson = ImageStorageAccess.GetNamedLibraryJsonFullName(viewPath.Directory, viewPath.Location);
 
                     //Okay fine, make sure that the folder already exists
                     if (!Directory.Exists(viewPath.Location))
@@ -1015,13 +1015,13 @@ internal class ActiveDirectoriesViewModel : SecondaryWindowViewModelBase
 
                     // Nothing to move when the JSON file is already at the target name in the
                     // default library folder.
-                    if (previousViewJson == title &&
+                    if (previousViewJson == newViewJson &&
                         viewPath.Location == ImageStorageAccess.GetDefaultLibraryPath())
                         continue;
 
                     // Writes the matching containers and their images into the JSON at the new
                     // location. A failure here is logged and the loop goes on to the next folder.
-                    CachedElements.SaveDocumentContainerWithImagesInNewJson(matchingDocContainers, new List<string>(1) { previousViewJson }, new List<string>(1) { title });
+                    CachedElements.SaveDocumentContainerWithImagesInNewJson(matchingDocContainers, new List<string>(1) { previousViewJson }, new List<string>(1) { newViewJson });
                 }
                 catch (Exception ex)
                 {
