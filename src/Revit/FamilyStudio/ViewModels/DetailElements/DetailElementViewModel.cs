@@ -580,9 +580,9 @@ namespace Alreto.Revit.FamilyStudio.ViewModels.DetailElements
                         }
                     }
                 }
-                catch (Exception es)
+                catch (Exception ex)
                 {
-                    _logger.Error(es, "Error on DetailElementViewModel");
+                    _logger.Error(ex, "Error on DetailElementViewModel");
                 }
             });
             // Reassigning the property pushes the merged list into the filtration service and
@@ -1415,13 +1415,13 @@ namespace Alreto.Revit.FamilyStudio.ViewModels.DetailElements
                 if (_sharedViews.Any())
                     list.AddRange(_sharedViews);
 
-                var result1 = from x in list
+                var groupedWithSharedViews = from x in list
                               group x by x.HashId into y
                               select y.First();
 
-                var list1 = result1.OrderByDescending(e => e.IsContentLoadedToProject).ToList();
+                var allElements = groupedWithSharedViews.OrderByDescending(e => e.IsContentLoadedToProject).ToList();
 
-                UnfilteredDetailElements = new ObservableCollection<IDetailEntity>(list1);
+                UnfilteredDetailElements = new ObservableCollection<IDetailEntity>(allElements);
 
                 if (isFilterElements)
                 {
@@ -1478,14 +1478,14 @@ namespace Alreto.Revit.FamilyStudio.ViewModels.DetailElements
             {
                 var time = Stopwatch.StartNew();
 
-                var collection = SearchClause;
+                var searchClause = SearchClause;
 
                 if (!IsLoaded || !UnfilteredDetailElements.Any())
                 {
                     return Task.CompletedTask;
                 }
 
-                if (string.IsNullOrEmpty(collection))
+                if (string.IsNullOrEmpty(searchClause))
                 {
                     return Task.CompletedTask;
                 }
@@ -1509,7 +1509,7 @@ namespace Alreto.Revit.FamilyStudio.ViewModels.DetailElements
                 {
                     // With no matches, everything is shown and the typed clause is kept.
                     IsElementsFound = false;
-                    ShowAllItems(collection);
+                    ShowAllItems(searchClause);
                 }
 
                 time.Stop();
