@@ -178,7 +178,7 @@ internal static class AddInServices
         public string SettingFileDirectoryPath { get => _files.SettingFileDirectoryPath; set { } }
         public string FilePathForDirectories { get => _files.FilePathForDirectories; set { } }
         public string FilePathDatabase { get => _files.FilePathDatabase; set { } }
-        public Configuration ReadFromCentralConfiguration(bool sharedPathsHandled = false) => Saved;
+        public Configuration ReadFromCentralConfiguration(bool isReadAll = false) => Saved;
         public void SaveToCentralConfiguration(Configuration config) => Saved = config;
         public (List<SharedDatabaseItemModel> Deleted, List<SharedDatabaseItemModel> Added) CompareSharedPaths(Configuration oldConfig, Configuration newConfig) =>
             _files.CompareSharedPaths(oldConfig, newConfig);

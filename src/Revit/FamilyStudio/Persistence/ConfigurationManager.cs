@@ -235,7 +235,7 @@ internal class ConfigurationManager : IConfigurationManager
         Save(config, FilePathForDirectories, FilePathDatabase);
     }
 
-    public Configuration ReadFromCentralConfiguration(bool sharedPathsHandled = false)
+    public Configuration ReadFromCentralConfiguration(bool isReadAll = false)
     {
         bool isDeleted = false;
         // Both files missing is treated as a fresh start. The files are created empty and an empty
@@ -265,7 +265,7 @@ internal class ConfigurationManager : IConfigurationManager
         {
             return new Configuration();
         }
-        return Read(FilePathForDirectories, FilePathDatabase, sharedPathsHandled);
+        return Read(FilePathForDirectories, FilePathDatabase, isReadAll);
 
     }
 

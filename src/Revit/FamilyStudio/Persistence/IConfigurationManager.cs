@@ -26,13 +26,13 @@ public interface IConfigurationManager
     /// <summary>
     /// A method to read from the configuration container into the memory
     /// </summary>
-    /// <param name="sharedPathsHandled">
+    /// <param name="isReadAll">
     /// Defines whether all possible configurations should be read
     /// </param>
     /// <returns>
     /// A reperesentation of <see cref="Configuration"/> from file
     /// </returns>
-    Configuration ReadFromCentralConfiguration(bool sharedPathsHandled = false);
+    Configuration ReadFromCentralConfiguration(bool isReadAll = false);
     /// <summary>
     /// Writes the configuration back to the central store. Read and save work in pairs.
     /// </summary>

@@ -120,7 +120,7 @@ namespace Alreto.Revit.FamilyStudio.ViewModels
 
         private void InitializePaths()
         {
-            var sharedDatabasePaths = _configurationManager.ReadFromCentralConfiguration(sharedPathsHandled: true).SharedDatabasePaths;
+            var sharedDatabasePaths = _configurationManager.ReadFromCentralConfiguration(isReadAll: true).SharedDatabasePaths;
 
             // Distinct here relies on how SharedDatabaseItemModel defines equality; the Path and
             // Type check below is what stops entries already in the list from being added again.
@@ -387,7 +387,7 @@ namespace Alreto.Revit.FamilyStudio.ViewModels
         {
             // The old configuration is read before saving so UpdateFileDatabase can compare old
             // and new sets; directory paths are copied over unchanged.
-            var oldConfiguration = _configurationManager.ReadFromCentralConfiguration(sharedPathsHandled: true);
+            var oldConfiguration = _configurationManager.ReadFromCentralConfiguration(isReadAll: true);
             var newConfiguration = new Configuration()
             {
                 DirectoryPaths = oldConfiguration.DirectoryPaths,
