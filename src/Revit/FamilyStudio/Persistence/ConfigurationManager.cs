@@ -56,7 +56,7 @@ internal class ConfigurationManager : IConfigurationManager
     {
         try
         {
-            using (var w = new StreamWriter(fileForDirectoryPath))
+            using (var directoriesWriter = new StreamWriter(fileForDirectoryPath))
             {
                 foreach (var dPath in config.DirectoryPaths)
                 {
@@ -66,10 +66,10 @@ internal class ConfigurationManager : IConfigurationManager
                     var line = string.Format("{0}${1}${2}${3}",
                                              dPath.Directory, dPath.Location, dPath.ItemModeType,
                                              string.Join(",", dPath.FamilyNamesAndDateHashes));
-                    w.WriteLine(line);
+                    directoriesWriter.WriteLine(line);
                 }
 
-                w.Close();
+                directoriesWriter.Close();
             }
 
             //json data - shared libraries
@@ -82,10 +82,10 @@ internal class ConfigurationManager : IConfigurationManager
 
             // Empties the file first so that no text from a longer earlier write is left behind.
             File.WriteAllText(fileForDBPath, string.Empty);
-            using var w2 = new StreamWriter(fileForDBPath);
-            w2.Write(serializedDataForJson);
-            w2.Flush();
-            w2.Close();
+            using var databaseWriter = new StreamWriter(fileForDBPath);
+            databaseWriter.Write(serializedDataForJson);
+            databaseWriter.Flush();
+            databaseWriter.Close();
         }
         catch (Exception ex)
         {
@@ -102,9 +102,9 @@ internal class ConfigurationManager : IConfigurationManager
     {
         var config = new Configuration();
 
-        using (var r = new StreamReader(pathForDirectory))
+        using (var directoriesReader = new StreamReader(pathForDirectory))
         {
-            while (r.ReadLine() is { } line)
+            while (directoriesReader.ReadLine() is { } line)
             {
                 var pathValues = line.Split('$');
 
@@ -139,12 +139,12 @@ internal class ConfigurationManager : IConfigurationManager
                 });
             }
 
-            r.Close();
+            directoriesReader.Close();
         }
         //json data - shared libraries
-        using (var r2 = new StreamReader(pathForDB))
+        using (var databaseReader = new StreamReader(pathForDB))
         {
-            var jsonData = r2.ReadToEnd();
+            var jsonData = databaseReader.ReadToEnd();
             try
             {
                 // An empty file deserializes to null, which adds no shared entries.
@@ -179,9 +179,9 @@ internal class ConfigurationManager : IConfigurationManager
                     Log.Information(ex, $"Detect old path {jsonData} for family only");
                     try
                     {
-                        using (var r3 = new StreamReader(pathForDB))
+                        using (var oldFormatReader = new StreamReader(pathForDB))
                         {
-                            while (r3.ReadLine() is { } line)
+                            while (oldFormatReader.ReadLine() is { } line)
                             {
                                 if (File.Exists(line))
                                 {
@@ -190,8 +190,8 @@ internal class ConfigurationManager : IConfigurationManager
                                 }
                             }
 
-                            r3.Close();
-                            r3.Dispose();
+                            oldFormatReader.Close();
+                            oldFormatReader.Dispose();
                         }
                     }
                     catch (Exception e)
@@ -205,7 +205,7 @@ internal class ConfigurationManager : IConfigurationManager
                 }
             }
 
-            r2.Close();
+            databaseReader.Close();
         }
 
         return config;
@@ -250,15 +250,15 @@ internal class ConfigurationManager : IConfigurationManager
         if (!File.Exists(FilePathForDirectories))
         {
             //https://stackoverflow.com/a/38278977
-            var fs = File.Create(FilePathForDirectories);
+            var directoriesFile = File.Create(FilePathForDirectories);
             //https://stackoverflow.com/a/31399867
-            fs.Close();
+            directoriesFile.Close();
         }
 
         if (!File.Exists(FilePathDatabase))
         {
-            var fs2 = File.Create(FilePathDatabase);
-            fs2.Close();
+            var databaseFile = File.Create(FilePathDatabase);
+            databaseFile.Close();
         }
         //config deleted
         if (isDeleted)
