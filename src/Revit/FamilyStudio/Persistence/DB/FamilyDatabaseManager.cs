@@ -78,16 +78,16 @@ namespace Alreto.Revit.FamilyStudio.Persistence.DB
 
             // Only files of the running version count; AlreadyExists means name, version and full
             // path all matched a stored family.
-            var addedPathsV2 = FamilyScanner.ScannedFamilies.Where(f => !f.AlreadyExists && f.ToBeIncluded).ToList();
+            var addedScannedFamilies = FamilyScanner.ScannedFamilies.Where(f => !f.AlreadyExists && f.ToBeIncluded).ToList();
 
-            var editedFamiliesV2 = FamilyScanner.ScannedFamilies
+            var editedScannedFamilies = FamilyScanner.ScannedFamilies
                 .Where(f => f.AlreadyExists && f.Modified && f.ToBeIncluded)
                 .ToList();
 
             // A stored family is removed only when its folder was scanned and no scanned file has
             // the same name and path; shared read-only sources and families without a directory or
             // path are kept.
-            var removedFamiliesV2 =
+            var removedStoredFamilies =
                 refreshedCurrentFamilies.Where(currentFam =>
                     currentFam.DirectoryPath != null
                     && (FamilyScanner.Paths?.Contains(currentFam.DirectoryPath) ?? false) &&
@@ -96,9 +96,9 @@ namespace Alreto.Revit.FamilyStudio.Persistence.DB
                     && !FamilyScanner.ScannedFamilies.Any(scannedFam =>
                         scannedFam.Name == currentFam.Name && scannedFam.FamilyPath == currentFam.Path)).ToList();
 
-            _logger.Information($"Added paths: {addedPathsV2.Count}");
-            _logger.Information($"Edited paths: {editedFamiliesV2.Count}");
-            _logger.Information($"Removed paths: {removedFamiliesV2.Count}");
+            _logger.Information($"Added paths: {addedScannedFamilies.Count}");
+            _logger.Information($"Edited paths: {editedScannedFamilies.Count}");
+            _logger.Information($"Removed paths: {removedStoredFamilies.Count}");
 
             var addedFamilyObjects = new List<IFamily>();
             var editedFamilyObjects = new List<IFamily>();
@@ -116,7 +116,7 @@ namespace Alreto.Revit.FamilyStudio.Persistence.DB
 
             // With nothing to do, return at once: no loading happens and no update event is
             // raised.
-            if (addedPathsV2.Count + removedFamiliesV2.Count + editedFamiliesV2.Count
+            if (addedScannedFamilies.Count + removedStoredFamilies.Count + editedScannedFamilies.Count
                 + removedPaths.Count + editPaths.Count == 0)
                 return new GenericDoableOperationResult<(List<IFamily> addedFamilies, List<IFamily> removedFamilies,
                     List<IFamily> editedFamilies)>
@@ -127,20 +127,20 @@ namespace Alreto.Revit.FamilyStudio.Persistence.DB
 
             // Stays true only while every load and the final update succeed; any single failure
             // leaves it false.
-            var successfulCounter = true;
+            var allSucceeded = true;
             var exceptionList = new List<Exception>();
 
             GenericDoableOperationResult<(List<IFamily> addedFamilies, List<IFamily> removedFamilies,
-                List<IFamily> editedFamilies)> retrunOfUpdateDatabase = null;
+                List<IFamily> editedFamilies)> updateDatabaseResult = null;
 
             //Process added families
-            foreach (var addedFam in addedPathsV2.GroupBy(f => f.RootPath))
+            foreach (var addedFam in addedScannedFamilies.GroupBy(f => f.RootPath))
             {
                 // Families are loaded one root folder at a time, so a failure or cancellation
                 // affects only the groups not yet processed.
                 var returnOfAddedFamilies = FamilyLoader.GetFamilies(addedFam.ToList(),
                     progressReporter, cancellationService, backupPath);
-                successfulCounter = successfulCounter && returnOfAddedFamilies.OperationSucceeded;
+                allSucceeded = allSucceeded && returnOfAddedFamilies.OperationSucceeded;
 
                 if (returnOfAddedFamilies.OperationSucceeded)
                 {
@@ -163,10 +163,10 @@ namespace Alreto.Revit.FamilyStudio.Persistence.DB
                 {
                     // Cancelling still raises the update event for what has been done so far, then
                     // returns without loading the edited families.
-                    retrunOfUpdateDatabase = UpdateDatabase(addedFamilyObjects, editedFamilyObjects, removedFamilyObjects,
+                    updateDatabaseResult = UpdateDatabase(addedFamilyObjects, editedFamilyObjects, removedFamilyObjects,
                         removedFamilyFromPaths,
                         editedFamilyFromPaths);
-                    successfulCounter = successfulCounter && retrunOfUpdateDatabase.OperationSucceeded;
+                    allSucceeded = allSucceeded && updateDatabaseResult.OperationSucceeded;
                     return new GenericDoableOperationResult<(List<IFamily> addedFamilies, List<IFamily> removedFamilies,
                         List<IFamily> editedFamilies)>
                     {
@@ -174,13 +174,13 @@ namespace Alreto.Revit.FamilyStudio.Persistence.DB
                         // moved and removed folders.
                         Return = (addedFamilyObjects, removedFamilyObjects, editedFamilyObjects),
                         Exception = new AggregateException(exceptionList),
-                        OperationSucceeded = successfulCounter
+                        OperationSucceeded = allSucceeded
                     };
                 }
             }
 
             //Proces deleted files
-            foreach (var removedFam in removedFamiliesV2)
+            foreach (var removedFam in removedStoredFamilies)
             {
                 // Each family is removed with a directory record made from its own folder.
                 Repository.Remove(new[] { removedFam }.ToList(), new DirectoryPath(ItemModeTypeEnum.Family)
@@ -191,18 +191,18 @@ namespace Alreto.Revit.FamilyStudio.Persistence.DB
                 // Families from removed folders are added to the result only when cancelling here;
                 // UpdateDatabase's own result is returned instead.
                 removedFamilyObjects.AddRange(removedFamilyFromPaths);
-                return UpdateDatabase(addedFamilyObjects, editedFamilyObjects, removedFamiliesV2,
+                return UpdateDatabase(addedFamilyObjects, editedFamilyObjects, removedStoredFamilies,
                     removedFamilyFromPaths,
                     editedFamilyFromPaths);
             }
 
             //proccess edited families
-            foreach (var editedFam in editedFamiliesV2.GroupBy(f => f.RootPath))
+            foreach (var editedFam in editedScannedFamilies.GroupBy(f => f.RootPath))
             {
                 var returnOfEditedFamilies = FamilyLoader.GetFamilies(editedFam.ToList(),
                     progressReporter, cancellationService, backupPath);
 
-                successfulCounter = successfulCounter && returnOfEditedFamilies.OperationSucceeded;
+                allSucceeded = allSucceeded && returnOfEditedFamilies.OperationSucceeded;
 
                 if (returnOfEditedFamilies.OperationSucceeded)
                 {
@@ -218,10 +218,10 @@ namespace Alreto.Revit.FamilyStudio.Persistence.DB
                 }
 
                 if (!(cancellationService?.IsCancellationRequested() ?? false)) continue;
-                retrunOfUpdateDatabase = UpdateDatabase(addedFamilyObjects, editedFamilyObjects, removedFamiliesV2,
+                updateDatabaseResult = UpdateDatabase(addedFamilyObjects, editedFamilyObjects, removedStoredFamilies,
                     removedFamilyFromPaths,
                     editedFamilyFromPaths);
-                successfulCounter = successfulCounter && retrunOfUpdateDatabase.OperationSucceeded;
+                allSucceeded = allSucceeded && updateDatabaseResult.OperationSucceeded;
 
                 //Since it is cancelled we are including removedFamilyFromPaths and editedFamilyFromPaths without updating these informations in db
                 editedFamilyObjects.AddRange(editedFamilyFromPaths);
@@ -234,16 +234,16 @@ namespace Alreto.Revit.FamilyStudio.Persistence.DB
                 {
                     Return = (addedFamilyObjects, removedFamilyObjects, editedFamilyObjects),
                     Exception = new AggregateException(exceptionList),
-                    OperationSucceeded = successfulCounter
+                    OperationSucceeded = allSucceeded
                 };
             }
 
 
             // Raises the update event once for the whole run; its own returned tuple is not used.
-            retrunOfUpdateDatabase = UpdateDatabase(addedFamilyObjects, editedFamilyObjects, removedFamiliesV2,
+            updateDatabaseResult = UpdateDatabase(addedFamilyObjects, editedFamilyObjects, removedStoredFamilies,
                 removedFamilyFromPaths,
                 editedFamilyFromPaths);
-            successfulCounter = successfulCounter && retrunOfUpdateDatabase.OperationSucceeded;
+            allSucceeded = allSucceeded && updateDatabaseResult.OperationSucceeded;
 
             // Edited and removed results include whole-folder changes in addition to file-level
             // ones.
@@ -255,7 +255,7 @@ namespace Alreto.Revit.FamilyStudio.Persistence.DB
             {
                 Return = (addedFamilyObjects, removedFamilyObjects, editedFamilyObjects),
                 Exception = new AggregateException(exceptionList),
-                OperationSucceeded = successfulCounter
+                OperationSucceeded = allSucceeded
             };
         }
 
