@@ -63,8 +63,8 @@ namespace Alreto.Revit.FamilyStudio.Persistence.DB
             var progress = new UpdatableProgress
                 { UpdatableTotalCount = totalCount, StatusMessage = "Checking Family Versions.." };
 
-            foreach (var fam in existingPaths)
-            foreach (var rfa in Directory.GetFiles(fam, "*.rfa", SearchOption.AllDirectories))
+            foreach (var rootPath in existingPaths)
+            foreach (var rfa in Directory.GetFiles(rootPath, "*.rfa", SearchOption.AllDirectories))
                 try
                 {
                     // Takes the file name without its extension by dropping every ".rfa" from the
@@ -79,7 +79,7 @@ namespace Alreto.Revit.FamilyStudio.Persistence.DB
                     {
                         Version = version, Name = famName, BackupPath = backupPath,
                         ToBeIncluded = version == RevitCentral.Data.RevitVersion,
-                        RootPath = fam,
+                        RootPath = rootPath,
                         FamilyPath = rfa,
                         AlreadyExists = currentFam != null,
                         Modified = currentFam != null
