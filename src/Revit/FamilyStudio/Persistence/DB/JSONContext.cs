@@ -200,25 +200,25 @@ namespace Alreto.Revit.FamilyStudio.Persistence.DB
                 AddCollectionToDictionary(path, reportProgress);
             }
 
-            foreach (var directory in config.SharedDatabasePaths)
+            foreach (var sharedDatabase in config.SharedDatabasePaths)
             {
-                AddReadOnlyCollectionToDictionary(directory.Path, reportProgress);
+                AddReadOnlyCollectionToDictionary(sharedDatabase.Path, reportProgress);
             }
         }
 
-        public void AddReadOnly(string directory)
+        public void AddReadOnly(string path)
         {
-            AddReadOnlyCollectionToDictionary(directory);
+            AddReadOnlyCollectionToDictionary(path);
         }
 
         private void AddCollectionToDictionary(DirectoryPath familySearchDirectorypath, IProgressReporter reportProgress = null)
         {
-            var JSONFilePath = GetJSONFilePath(familySearchDirectorypath.Directory, familySearchDirectorypath.Location);
+            var jsonFilePath = GetJSONFilePath(familySearchDirectorypath.Directory, familySearchDirectorypath.Location);
 
-            if (!File.Exists(JSONFilePath))
+            if (!File.Exists(jsonFilePath))
                 return;
 
-            var collection = new JSONCollection(JSONFilePath);
+            var collection = new JSONCollection(jsonFilePath);
 
             // A failed load registers nothing, as for shared catalogues, and is recorded so that
             // Insert never rewrites the unread file from an empty list.
@@ -235,11 +235,11 @@ namespace Alreto.Revit.FamilyStudio.Persistence.DB
         /// <summary>
         /// Here the argument is the catalogue file path itself, not a search directory.
         /// </summary>
-        private void AddReadOnlyCollectionToDictionary(string directory, IProgressReporter reportProgress = null)
+        private void AddReadOnlyCollectionToDictionary(string filePath, IProgressReporter reportProgress = null)
         {
-            var collection = new JSONCollection(directory);
+            var collection = new JSONCollection(filePath);
 
-            if (!File.Exists(directory))
+            if (!File.Exists(filePath))
                 return;
 
             if (!collection.Load())
@@ -252,8 +252,8 @@ namespace Alreto.Revit.FamilyStudio.Persistence.DB
                 family.SharedSource = true;
             }
 
-            if (!_readOnlyCollection.ContainsKey(directory))
-                _readOnlyCollection.Add(directory, collection);
+            if (!_readOnlyCollection.ContainsKey(filePath))
+                _readOnlyCollection.Add(filePath, collection);
         }
 
         private string GetJSONFilePath(string familySearchDirectorypath, string jsonPath)
