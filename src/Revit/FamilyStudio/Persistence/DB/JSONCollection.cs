@@ -183,9 +183,9 @@ namespace Alreto.Revit.FamilyStudio.Persistence.DB
 
             string jsonString = null;
 
-            using (var sr2 = new StreamReader(filePath))
+            using (var reader = new StreamReader(filePath))
 
-                jsonString = sr2.ReadLine();
+                jsonString = reader.ReadLine();
             // An empty file gives a null first line, so this throws and Load reports failure.
             if (jsonString.StartsWith("{") && jsonString.EndsWith("}"))
             {
