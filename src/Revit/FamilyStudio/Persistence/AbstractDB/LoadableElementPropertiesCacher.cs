@@ -46,8 +46,7 @@ namespace Alreto.Revit.FamilyStudio.Persistence.AbstractDB
 
         private string GetFilePath()
         {
-            var path = Path.Combine(PluginsInfo.PluginsInfo.GetAlretoFamilyAppDataProjectPath(RevitCentral.Data.RevitVersion, RevitCentral.Data.Doc.Title), $"{RevitCentral.Data.Doc.Title}.JSON");
-            return path;
+            return Path.Combine(PluginsInfo.PluginsInfo.GetAlretoFamilyAppDataProjectPath(RevitCentral.Data.RevitVersion, RevitCentral.Data.Doc.Title), $"{RevitCentral.Data.Doc.Title}.JSON");
         }
 
         void Serialize()
@@ -185,7 +184,6 @@ namespace Alreto.Revit.FamilyStudio.Persistence.AbstractDB
 
         public GenericDoableOperationResult<Image> CreateCustomThumbnail(string elementName, Func<GenericDoableOperationResult<string>> loadCustomThumbnailFunc, bool replace = false)
         {
-            var succeded = true;
             // Same cache rule as CreateThumbnail: a stored path is reused only while its file
             // exists, unless replace forces a reload.
             if (!replace && elementPropertiesDictionary.TryGetValue(elementName, out var result) && !string.IsNullOrEmpty(result.CustomThumbnailPath) && File.Exists(result.CustomThumbnailPath))
@@ -235,7 +233,7 @@ namespace Alreto.Revit.FamilyStudio.Persistence.AbstractDB
                         }
                     }
                     Serialize();
-                    return new GenericDoableOperationResult<Image> { OperationSucceeded = succeded, Return = src };
+                    return new GenericDoableOperationResult<Image> { OperationSucceeded = true, Return = src };
                 }
                 catch (Exception ex)
                 {
