@@ -68,7 +68,7 @@ namespace Alreto.Revit.FamilyStudio.Extensions.Logger
             Trace.Listeners.Add(new SerilogTraceListener(Log.Logger));
 
             // Registered as a singleton so every consumer shares the one global logger.
-            services.AddSingleton((ILogger)Log.Logger);
+            services.AddSingleton(Log.Logger);
             Log.Write(LogEventLevel.Debug, "Success logger detected");
             return services;
         }
