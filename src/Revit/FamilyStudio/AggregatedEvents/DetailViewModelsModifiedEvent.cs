@@ -11,6 +11,6 @@ namespace Alreto.Revit.FamilyStudio.AggregatedEvents
         /// <summary>
         /// Unlike the deleted event, this carries whole DetailViewModel objects.
         /// </summary>
-        public IEnumerable<DetailViewModel> DetailViewModelsIds { get; set; }
+        public IEnumerable<DetailViewModel> DetailViewModels { get; set; }
     }
 }
