@@ -33,13 +33,13 @@ namespace Alreto.Revit.FamilyStudio.Models.Documents
 
             // Lookup uses the owner hash; the path stored on the element is used only when that
             // hash is not in the cache.
-            if (databaseContainer.HashAndDocumentContainers.TryGetValue(hashCode, out var document))
+            if (databaseContainer.HashAndDocumentContainers.TryGetValue(hashCode, out var documentContainer))
             {
                 try
                 {
                     // The active document is reused instead of opened a second time; any other
                     // path is opened through the application.
-                    return RevitCentral.Data.IsActiveDocument(document.Path) ? RevitCentral.Data.UiApp.ActiveUIDocument.Document : RevitCentral.Data.App.OpenDocumentFile(document.Path);
+                    return RevitCentral.Data.IsActiveDocument(documentContainer.Path) ? RevitCentral.Data.UiApp.ActiveUIDocument.Document : RevitCentral.Data.App.OpenDocumentFile(documentContainer.Path);
                 }
                 catch (Exception exception)
                 {
@@ -48,7 +48,7 @@ namespace Alreto.Revit.FamilyStudio.Models.Documents
                     // fails, the method falls through and returns null.
                     try
                     {
-                        return RevitCentral.Data.IsActiveDocument(document.Path) ? RevitCentral.Data.UiApp.ActiveUIDocument.Document : RevitCentral.Data.App.OpenDocumentFile(document.Path);
+                        return RevitCentral.Data.IsActiveDocument(documentContainer.Path) ? RevitCentral.Data.UiApp.ActiveUIDocument.Document : RevitCentral.Data.App.OpenDocumentFile(documentContainer.Path);
                     }
                     catch (Exception ex)
                     {
