@@ -48,10 +48,10 @@ namespace Alreto.Revit.FamilyStudio.Models.Cached
             int code = HashGenerator.FromString(documentContainer.TitleName + documentContainer.Path);
             if (HashAndDocumentContainers.ContainsKey(code))
             {
-                var documentContainerCach = HashAndDocumentContainers[code];
+                var cachedDocumentContainer = HashAndDocumentContainers[code];
                 // Only views that have tags are kept. ToDictionary throws if two of those views
                 // share a name.
-                var viewNameAndDetailViewModels = documentContainerCach.DetailViewModels
+                var viewNameAndDetailViewModels = cachedDocumentContainer.DetailViewModels
                                         .Where(x => x.Tags.Count != 0)
                                         .ToDictionary(x => x.Name, y => y);
                 // A rescan's views come from Revit without tags, so the saved tags are carried over
