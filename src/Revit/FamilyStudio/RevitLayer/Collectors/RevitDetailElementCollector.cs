@@ -67,14 +67,14 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.Collectors
                         }
 
                         var rvCtx = RevitCentral.Data;
-                        var activeDocumentPath = rvCtx.Doc;
+                        var activeDocument = rvCtx.Doc;
 
                         // An empty path means the open document has never been saved. It gets a
                         // placeholder path and is never looked up in the cache, because there is
                         // no file write time to compare against.
                         if (string.IsNullOrEmpty(requestedDocumentPath))
                         {
-                            Autodesk.Revit.DB.Document currentDocument = activeDocumentPath;
+                            Autodesk.Revit.DB.Document currentDocument = activeDocument;
                             requestedDocumentPath = "Never Saved Before";
 
                             var documentContainer = new DocumentContainer(currentDocument.Title, requestedDocumentPath, databaseLocation);
@@ -97,8 +97,8 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.Collectors
                         }
 
                         var documentModelPath = ModelPathUtils.ConvertUserVisiblePathToModelPath(requestedDocumentPath);
-                        string localDocPath = activeDocumentPath.RetrieveLocalPath();
-                        string currentDocName = activeDocumentPath.Title;
+                        string localDocPath = activeDocument.RetrieveLocalPath();
+                        string currentDocName = activeDocument.Title;
                         string requestedDocName = Path.GetFileNameWithoutExtension(requestedDocumentPath);
                         // The open document is recognised by its path, so a file of the same name
                         // in another folder is not taken for the open one.
@@ -137,18 +137,18 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.Collectors
                             ? ModelPathUtils.ConvertUserVisiblePathToModelPath(localDocPath)
                             : documentModelPath;
 
-                        var cachedCacheJson =
+                        var cacheJsonTask =
                             CachedElements.ExtractAllDetailElements();
-                        cachedCacheJson.Wait();
+                        cacheJsonTask.Wait();
                         // The cache key mixes name and path, so the same file name in two folders
                         // gets two entries. For a cloud model both parts have already been
                         // switched to the local copy above.
                         int docHashCode = HashGenerator.FromString(docName + requestedDocumentPath);
                         var docContains =
-                            cachedCacheJson.Result.HashAndDocumentContainers.TryGetValue(docHashCode,
+                            cacheJsonTask.Result.HashAndDocumentContainers.TryGetValue(docHashCode,
                                 out var container);
-                        var activeDocView = activeDocumentPath.ActiveView;
-                        var uiDoc = rvCtx.UiApp;
+                        var activeDocView = activeDocument.ActiveView;
+                        var uiApp = rvCtx.UiApp;
 
                         if (docContains)
                         {
@@ -170,9 +170,8 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.Collectors
                             // that already exist are kept.
                             if (isActualDoc && !isUpdateImage)
                             {
-                                var doc = activeDocumentPath;
                                 var detailViews =
-                                    DetailViews(doc);
+                                    DetailViews(activeDocument);
                                 detailViews.Wait();
                                 var detailViewModels = detailViews.Result.ToArray();
 
@@ -206,8 +205,8 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.Collectors
                                 // Views whose image file is missing force a re-export even when
                                 // the document is unchanged. This also covers caches built without
                                 // images.
-                                var isContainsMissedImage = container.DetailViewModels.Where(e => !File.Exists(e.Image));
-                                if (!isDocumentUnchanged || isContainsMissedImage.Any() || isActualDoc)
+                                var viewsWithMissingImage = container.DetailViewModels.Where(e => !File.Exists(e.Image));
+                                if (!isDocumentUnchanged || viewsWithMissingImage.Any() || isActualDoc)
                                 {
                                     // The file is opened without detaching from central. Audit is
                                     // skipped to keep the open quick, and extensible storage
@@ -222,7 +221,7 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.Collectors
 
                                     // The open document is reused rather than opened a second
                                     // time. Only documents opened here are closed further down.
-                                    var targetDoc = (isActualDoc ? activeDocumentPath : rvCtx.App.OpenDocumentFile(documentModelPath, docOptions));
+                                    var targetDoc = (isActualDoc ? activeDocument : rvCtx.App.OpenDocumentFile(documentModelPath, docOptions));
                                     // Only a document opened here is disposed; the open one is shared.
                                     using Autodesk.Revit.DB.Document? openedDocument = isActualDoc ? null : targetDoc;
                                     Autodesk.Revit.DB.Document currentDocument = targetDoc;
@@ -248,7 +247,7 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.Collectors
                                         if (_activeDocumentChanged)
                                         {
                                             _activeDocumentChanged = false;
-                                            var targetUiDoc = uiDoc.OpenAndActivateDocument(localDocPath);
+                                            var targetUiDoc = uiApp.OpenAndActivateDocument(localDocPath);
                                             AttemptToChangeView(activeDocView, targetUiDoc);
                                         }
 
@@ -289,7 +288,7 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.Collectors
                             docOptions.Audit = false;
                             docOptions.IgnoreExtensibleStorageSchemaConflict = true;
 
-                            var targetDoc = (isActualDoc ? activeDocumentPath : rvCtx.App.OpenDocumentFile(documentModelPath, docOptions));
+                            var targetDoc = (isActualDoc ? activeDocument : rvCtx.App.OpenDocumentFile(documentModelPath, docOptions));
                             // Only a document opened here is disposed; the open one is shared.
                             using Autodesk.Revit.DB.Document? openedDocument = isActualDoc ? null : targetDoc;
                             Autodesk.Revit.DB.Document currentDocument = targetDoc;
@@ -319,7 +318,7 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.Collectors
                                 if (_activeDocumentChanged)
                                 {
                                     _activeDocumentChanged = false;
-                                    var targetUiDoc = uiDoc.OpenAndActivateDocument(localDocPath);
+                                    var targetUiDoc = uiApp.OpenAndActivateDocument(localDocPath);
                                     AttemptToChangeView(activeDocView, targetUiDoc);
                                 }
 
