@@ -155,10 +155,8 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer
             }
             else
             {
-                var globalTask = family.GetLoadedFamily().GetThumbnail(
+                return family.GetLoadedFamily().GetThumbnail(
                     thumbPath, ApplicationSettings.Current.IsErrorHandle, filePath);
-
-                return globalTask;
             }
         }
 
@@ -190,12 +188,12 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer
             // Reached only when the cache holds no tags. Virtual families keep tags in memory,
             // loaded families in the "Tags" schema field; a missing field yields an empty list,
             // never null.
-            var retvalue = family.Type == RevitEntityType.Virtual
+            var storedTags = family.Type == RevitEntityType.Virtual
                 ? family.Tags
                 : (await family.GetLoadedElement<Family>().GetSchemaArrayValue<IList<string>>("Tags"))
                 .Return?.ToList() ?? new List<string>();
 
-            return new GenericDoableOperationResult<List<string>>() { OperationSucceeded = true, Return = retvalue };
+            return new GenericDoableOperationResult<List<string>>() { OperationSucceeded = true, Return = storedTags };
         }
 
         /// <summary>
@@ -274,7 +272,7 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer
             var activeDoc = RevitCentral.Data.Doc;
             // Selection and regeneration run inside a Revit transaction named after the family,
             // because the Revit API may only be called from its own context.
-            var tsk = RevitContextUtilities.DoInRevitContextWithTransactionAsync(() =>
+            return RevitContextUtilities.DoInRevitContextWithTransactionAsync(() =>
              {
                  var collectedEle = inActiveViewOnly
                      ? family.GetElementsInCurrentView()
@@ -287,21 +285,19 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer
                      { OperationSucceeded = false, Return = new List<ElementId>() };
                  }
 
-                 var filteredElem = collectedEle.Return.Select(elem => elem.Id)
+                 var elementIds = collectedEle.Return.Select(elem => elem.Id)
                      .ToList();
 
                  // The selection is set only when instances exist, so an empty result leaves the
                  // user's current selection untouched.
-                 if (filteredElem.Count != 0)
+                 if (elementIds.Count != 0)
                  {
-                     RevitCentral.Data.UiApp.ActiveUIDocument.Selection.SetElementIds(filteredElem);
+                     RevitCentral.Data.UiApp.ActiveUIDocument.Selection.SetElementIds(elementIds);
                      RevitCentral.Data.Doc.Regenerate();
                  }
                  return new GenericDoableOperationResult<List<ElementId>>()
-                 { OperationSucceeded = true, Return = filteredElem };
+                 { OperationSucceeded = true, Return = elementIds };
              }, activeDoc, "Select " + family.Name);
-
-            return tsk;
         }
 
         /// <summary>
@@ -447,9 +443,9 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer
                 // ".rfa" is open, which is when the family is being edited.
                 if (family.Type == RevitEntityType.Loaded)
                 {
-                    foreach (var fam in RevitCentral.Data.App.Documents)
+                    foreach (var openDocument in RevitCentral.Data.App.Documents)
                     {
-                        if (((Document)fam).Title == family.Name + ".rfa")
+                        if (((Document)openDocument).Title == family.Name + ".rfa")
                         {
                             isBlocked = true;
                         }

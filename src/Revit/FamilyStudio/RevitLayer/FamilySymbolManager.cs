@@ -159,8 +159,8 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer
                     // The new type is looked up again by exact name; if none matches, the wrapper
                     // holds a null symbol while success still follows whether Duplicate returned a
                     // type.
-                    var duplicatedFamily = symbol.Family.GetFamilySymbols().FirstOrDefault(fs => fs.Name.Equals(name));
-                    var fSymbol = new FamilySymbolObject(familySymbol.Family, duplicatedFamily, RevitEntityType.Loaded);
+                    var duplicatedSymbol = symbol.Family.GetFamilySymbols().FirstOrDefault(fs => fs.Name.Equals(name));
+                    var fSymbol = new FamilySymbolObject(familySymbol.Family, duplicatedSymbol, RevitEntityType.Loaded);
                     return new GenericDoableOperationResult<IFamilySymbol> { OperationSucceeded = familyType is not null, Return = fSymbol };
                 },
                 RevitCentral.Data.Doc, $"Duplicate {familySymbol.Name}");
