@@ -64,9 +64,9 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.ViewModelHelpers
         {
             // Both the family and the type are wrapped as Loaded, which marks the resulting view
             // model's content as loaded.
-            FamilySymbolObject s = new(new FamilyObject(familySymbol.Family, RevitEntityType.Loaded), familySymbol,
+            FamilySymbolObject familySymbolObject = new(new FamilyObject(familySymbol.Family, RevitEntityType.Loaded), familySymbol,
                 RevitEntityType.Loaded);
-            return ToFamilyTypeViewModel(s);
+            return ToFamilyTypeViewModel(familySymbolObject);
         }
 
         /// <summary>
@@ -94,18 +94,18 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.ViewModelHelpers
 
         public FamilyViewModel ToFamilyViewModel(Family family)
         {
-            var FamilyObject = new FamilyObject(family, RevitEntityType.Loaded);
+            var familyObject = new FamilyObject(family, RevitEntityType.Loaded);
 
             // Tags are filled in on a background task that is not awaited, so the view model built
             // below is handed them once the lookup has finished; the tag search reads the
             // family's own Tags, which the lookup sets.
             var tagsLookup = Task.Run(async () =>
             {
-                FamilyObject.Tags = (await _familyManagementService.GetTags(FamilyObject)).Return;
+                familyObject.Tags = (await _familyManagementService.GetTags(familyObject)).Return;
             });
 
-            var viewModel = ToFamilyViewModel(FamilyObject);
-            tagsLookup.ContinueWith(_ => viewModel.Tags = new ObservableCollection<string>(FamilyObject.Tags),
+            var viewModel = ToFamilyViewModel(familyObject);
+            tagsLookup.ContinueWith(_ => viewModel.Tags = new ObservableCollection<string>(familyObject.Tags),
                 TaskContinuationOptions.OnlyOnRanToCompletion);
             return viewModel;
         }

@@ -80,25 +80,25 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.ViewModelHelpers
         private void OnElementsChanged(object sender, DocumentChangedEventArgs e)
         {
             List<ElementId> modifiedElementIds = e.GetModifiedElementIds().ToList();
-            List<ElementId> addedElemendIds = e.GetAddedElementIds().ToList();
-            List<ElementId> deletedElemendIds = e.GetDeletedElementIds().ToList();
+            List<ElementId> addedElementIds = e.GetAddedElementIds().ToList();
+            List<ElementId> deletedElementIds = e.GetDeletedElementIds().ToList();
 
 
             // Removals run first, then additions, then updates. Deleted ids can no longer be
             // resolved to elements, so the removal handlers match them against identifiers already
             // held in NotifiableObject.
-            HandleIfFamilyChanged(CollectionChangedAction.Removed, deletedElemendIds);
-            HandleIfFamilySymbolChanged(CollectionChangedAction.Removed, deletedElemendIds);
+            HandleIfFamilyChanged(CollectionChangedAction.Removed, deletedElementIds);
+            HandleIfFamilySymbolChanged(CollectionChangedAction.Removed, deletedElementIds);
 
-            HandleIfFamilyChanged(CollectionChangedAction.Added, addedElemendIds);
-            HandleIfFamilySymbolChanged(CollectionChangedAction.Added, addedElemendIds);
+            HandleIfFamilyChanged(CollectionChangedAction.Added, addedElementIds);
+            HandleIfFamilySymbolChanged(CollectionChangedAction.Added, addedElementIds);
 
             HandleIfFamilyChanged(CollectionChangedAction.Updated, modifiedElementIds);
             HandleIfFamilySymbolChanged(CollectionChangedAction.Updated, modifiedElementIds);
 
             // Listeners are notified if any element changed at all, including elements that are
             // neither families nor types.
-            if ((modifiedElementIds.Count + deletedElemendIds.Count + addedElemendIds.Count) > 0)
+            if ((modifiedElementIds.Count + deletedElementIds.Count + addedElementIds.Count) > 0)
             {
                 NotifiableObjectChanged?.Invoke(this, NotifiableObject);
             }
@@ -129,7 +129,7 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.ViewModelHelpers
             // and 12 of family 5 give {5: [11, 12]}.
             var familyIdToFamilySymbols = familySymbols
               .GroupBy(fs => Convert.ToInt64(fs.Family.Id.IntegerValue))
-              .ToDictionary(g => Convert.ToInt64(g.Key), g => g.Select(fs => Convert.ToInt64(fs.Id.IntegerValue)).ToList());
+              .ToDictionary(g => g.Key, g => g.Select(fs => Convert.ToInt64(fs.Id.IntegerValue)).ToList());
             RaiseEventInUiThread(new FamilySymbolModifiedEvent
             {
                 FamilyIdToFamilySymbolsId = familyIdToFamilySymbols,
@@ -142,10 +142,10 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.ViewModelHelpers
             var familyIdToFamilySymbol = new Dictionary<long, List<long>>();
             // Deleted ids are compared as long against the stored FamilyTypes identifiers. This
             // works even though the document can no longer return the deleted symbols.
-            var integers = elementIds.Select(id => Convert.ToInt64(id.IntegerValue));
+            var deletedIds = elementIds.Select(id => Convert.ToInt64(id.IntegerValue));
             foreach (var family in NotifiableObject)
             {
-                var ids = family.Property.FamilyTypes.Where(familySymbol => integers.Contains(familySymbol.Identifier)).Select(familySymbol => familySymbol.Identifier).ToList();
+                var ids = family.Property.FamilyTypes.Where(familySymbol => deletedIds.Contains(familySymbol.Identifier)).Select(familySymbol => familySymbol.Identifier).ToList();
                 if (ids.Any())
                     familyIdToFamilySymbol.Add(family.Identifier, ids);
             }
@@ -263,9 +263,9 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.ViewModelHelpers
         #endregion
 
 
-        private List<FamilyViewModel> GetAddedFamilyViewModelsOnUpdate(List<Family> family)
+        private List<FamilyViewModel> GetAddedFamilyViewModelsOnUpdate(List<Family> families)
         {
-            return family.Select(f => _familyVMFactory.ToFamilyViewModel(f)).Where(fvm => fvm != null)
+            return families.Select(f => _familyVMFactory.ToFamilyViewModel(f)).Where(fvm => fvm != null)
                 .Distinct().ToList();
 
         }
@@ -282,8 +282,7 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.ViewModelHelpers
         /// </summary>
         public override void Pause()
         { 
-          RevitCentral.Data.ElementsChanged -= 
-            new EventHandler<DocumentChangedEventArgs>(OnElementsChanged);
+          RevitCentral.Data.ElementsChanged -= OnElementsChanged;
           RevitCentral.Data.DocumentChanged -= Data_DocumentChanged;
           RevitCentral.Data.ViewChanged -= Data_ViewChanged;
         }

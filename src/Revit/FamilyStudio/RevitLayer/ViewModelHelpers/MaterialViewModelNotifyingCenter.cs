@@ -55,16 +55,16 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.ViewModelHelpers
         }
         private async void OnElementsChanged(object sender, DocumentChangedEventArgs e)
         {
-            var addelm = e.GetAddedElementIds();
-            var delelm = e.GetDeletedElementIds();
-            var modelelm = e.GetModifiedElementIds();
-            var total = new List<ElementId>();
-            total.AddRange(addelm);
-            total.AddRange(delelm);
-            total.AddRange(modelelm);
+            var addedIds = e.GetAddedElementIds();
+            var deletedIds = e.GetDeletedElementIds();
+            var modifiedIds = e.GetModifiedElementIds();
+            var changedIds = new List<ElementId>();
+            changedIds.AddRange(addedIds);
+            changedIds.AddRange(deletedIds);
+            changedIds.AddRange(modifiedIds);
             // Deleted ids no longer resolve, so they count as materials when the list shows them.
-            if (!total.Any(elm => RevitCentral.Data.Doc.GetElement(elm) is Material)
-                && !delelm.Any(elm => NotifiableObject.Any(m => m.ID == elm.IntegerValue)))
+            if (!changedIds.Any(elm => RevitCentral.Data.Doc.GetElement(elm) is Material)
+                && !deletedIds.Any(elm => NotifiableObject.Any(m => m.ID == elm.IntegerValue)))
             {
                 return;
             }
@@ -79,11 +79,11 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.ViewModelHelpers
         }
         private async Task<ObservableCollection<MaterialViewModel>> GetMaterialViewModels()
         {
-            var mat = await _materialCollector.GetMaterial();
+            var materials = await _materialCollector.GetMaterial();
             var materialObjects = new ObservableCollection<MaterialViewModel>();
             // The whole collection is replaced, not patched, so bindings see a new instance on
             // every refresh.
-            foreach (var material in mat.Return)
+            foreach (var material in materials.Return)
             {
                 materialObjects.Add(new MaterialViewModel()
                 {

@@ -38,14 +38,14 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.ViewModelHelpers
                         IsChecked = true
                     }).ToList();
 
-                    var familyList = new NonLoadedFamilyMetaDataVM(_eventAggregator)
+                    var nonLoadedFamily = new NonLoadedFamilyMetaDataVM(_eventAggregator)
                     {
                         Name = family.Name,
                         Path = family.Element.Path,
                         FamilySymbols = new ObservableCollection<NonLoadedFamilySymbolMetaDataVM>(familysymbols),
                         IsAllChecked = true,
                     };
-                    nonLoadedFamilies.Add(familyList);
+                    nonLoadedFamilies.Add(nonLoadedFamily);
                 }
             }
             return nonLoadedFamilies;
