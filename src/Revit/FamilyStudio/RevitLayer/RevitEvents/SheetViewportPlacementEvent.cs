@@ -194,15 +194,13 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.RevitEvents
                     {
                         // The identity transform keeps the view where it was. An
                         // InvalidOperationException leads to one more try with a zero translation.
-                        var defaultTransform = Transform.Identity;
-                        ids = ElementTransformUtils.CopyElements(document, elementIds, currentDocument, defaultTransform, copyOptions);
+                        ids = ElementTransformUtils.CopyElements(document, elementIds, currentDocument, Transform.Identity, copyOptions);
                     }
                     catch (System.InvalidOperationException ioe)
                     {
                         try
                         {
-                            var transformForAnalog = Transform.CreateTranslation(new XYZ(0, 0, 0));
-                            ids = ElementTransformUtils.CopyElements(document, elementIds, currentDocument, transformForAnalog, copyOptions);
+                            ids = ElementTransformUtils.CopyElements(document, elementIds, currentDocument, Transform.CreateTranslation(new XYZ(0, 0, 0)), copyOptions);
                         }
                         catch (System.InvalidOperationException ioe2)
                         {
@@ -237,7 +235,7 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.RevitEvents
 
                     // Captured straight after the view copy, before annotations are copied or
                     // types are changed, so it can be restored at the end.
-                    var renameViaViewCopiedElement = copiedView.Name;
+                    var copiedViewName = copiedView.Name;
                     if (viewElementsId.Any())
                     {
                         // Maps coordinates from the source view into the copied view, so
@@ -396,7 +394,7 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.RevitEvents
                     // transaction is needed because the earlier ones are already committed.
                     transaction.SetName("Set name to copied view");
                     transaction.Start();
-                    _copiedView.Name = renameViaViewCopiedElement;
+                    _copiedView.Name = copiedViewName;
                     transaction.Commit();
                     _logger.Information("Element Renamed copied " + _copiedView.Name);
 
@@ -538,12 +536,12 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.RevitEvents
 
         private void App_FailuresProcessing(object sender, FailuresProcessingEventArgs e)
         {
-            var fa = e.GetFailuresAccessor();
+            var failuresAccessor = e.GetFailuresAccessor();
             // Called by Revit while a transaction is being committed. The dictionary is rebuilt on
             // every pass, so it only ever holds the renames reported by the most recent commit.
             _conflictedOldNewName = new Dictionary<string, string>();
-            IList<FailureMessageAccessor> fails = fa.GetFailureMessages();
-            if (!fails.Any())
+            IList<FailureMessageAccessor> failures = failuresAccessor.GetFailureMessages();
+            if (!failures.Any())
             {
                 return;
             }
@@ -551,16 +549,16 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.RevitEvents
             // Captures the text between each pair of double quotes in a failure description. A
             // rename warning is expected to quote exactly two names.
             string pattern = "\"([^\"]*)\"";
-            foreach (var f in fails)
+            foreach (var failure in failures)
             {
-                FailureDefinitionId id = f.GetFailureDefinitionId();
-                var text = f.GetDescriptionText();
+                FailureDefinitionId id = failure.GetFailureDefinitionId();
+                var text = failure.GetDescriptionText();
                 // Every failure is recorded for the warning collector, not just rename warnings,
                 // and this happens before any warning is deleted.
                 RevitWarningCollector.Instance.AddWarning(new RevitWarning(text, id.Guid));
                 if (id.Equals(BuiltInFailures.CopyPasteFailures.ElementRenamedOnPaste))
                 {
-                    if (f.GetFailingElementIds().FirstOrDefault() != null)
+                    if (failure.GetFailingElementIds().FirstOrDefault() != null)
                     {
                         var matches = Regex.Matches(text, pattern);
                         var values = matches.Cast<Match>().Select(match => match.Groups[1].Value).ToList();
@@ -573,7 +571,7 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.RevitEvents
                         }
                         // Deleting the rename warning keeps it from reaching the user. The renamed
                         // types are handled after the commit instead.
-                        fa.DeleteWarning(f);
+                        failuresAccessor.DeleteWarning(failure);
                     }
                 }
             }
@@ -659,7 +657,7 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.RevitEvents
 
                         // Only legend, drafting, section and detail views produce a model. Any
                         // other view type gives a successful result with a null Return.
-                        var newConnector = view.ViewType switch
+                        var newDetailViewModel = view.ViewType switch
                         {
                             ViewType.Legend => new DetailViewModel(
                                 view.ViewType.ToString(),
@@ -695,7 +693,7 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.RevitEvents
                         return new GenericDoableOperationResult<DetailViewModel>
                         {
                             OperationSucceeded = true,
-                            Return = newConnector
+                            Return = newDetailViewModel
                         };
                     }
 
@@ -811,7 +809,7 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.RevitEvents
                 return null;
             }
 
-            var duplicatedConnector = viewElement.ViewType switch
+            var duplicatedDetailViewModel = viewElement.ViewType switch
             {
                 ViewType.Legend => new DetailViewModel(
                     viewElement.ViewType.ToString(),
@@ -843,14 +841,14 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.RevitEvents
                     DetailElementType.DetailView),
                 _ => null
             };
-            if (duplicatedConnector is null)
+            if (duplicatedDetailViewModel is null)
             {
                 return null;
             }
 
             // The image path is keyed on the source view's name, not on the duplicate's name.
-            duplicatedConnector.SetPathForImage(viewName);
-            return duplicatedConnector;
+            duplicatedDetailViewModel.SetPathForImage(viewName);
+            return duplicatedDetailViewModel;
         }
 
         /// <summary>
@@ -934,13 +932,13 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer.RevitEvents
                     transaction.Start();
                     var activeView = currentDocument.ActiveView;
                     var duplicateOption = ViewDuplicateOption.WithDetailing;
-                    var converter = currentDocument
+                    var duplicatedView = currentDocument
                         .GetElement(view.Duplicate(duplicateOption)) as View;
-                    converter.Name = view.Name + RandomString.Get();
+                    duplicatedView.Name = view.Name + RandomString.Get();
 
                     // Placed at the origin. Only whether Viewport.Create succeeds matters here,
                     // since nothing is kept.
-                    Viewport.Create(currentDocument, activeView.Id, converter.Id, new XYZ());
+                    Viewport.Create(currentDocument, activeView.Id, duplicatedView.Id, new XYZ());
                     transaction.RollBack();
                     return new GenericDoableOperationResult<string>
                     {
