@@ -55,7 +55,7 @@ namespace Alreto.Revit.FamilyStudio.Services
             // reads an outcome that should already be set.
             window.ShowDialog();
 
-            var x = await window.CompletedResult;
+            var dialogResult = await window.CompletedResult;
 
             // The main window stays disabled until the dialog's result completes; if the await
             // never ends, it stays disabled.
@@ -64,7 +64,7 @@ namespace Alreto.Revit.FamilyStudio.Services
             // Detaching the owner after closing keeps the main window from holding on to the
             // dialog.
             window.Owner = null;
-            return x;
+            return dialogResult;
         }
     }
 }

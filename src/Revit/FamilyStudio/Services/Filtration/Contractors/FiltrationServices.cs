@@ -119,9 +119,7 @@ public abstract class FiltrationServices<TItemModel, TTypeEnum> : ObservableObje
 
     protected virtual void FilterIsActiveChanged(object sender, ActivateFilterEventArgs e)
     {
-        var filterViewGuide = sender as CriteriaFilter<TItemModel, TTypeEnum>;
-
-        TriggerFilterCriteriaChanged(filterViewGuide);
+        TriggerFilterCriteriaChanged(sender as CriteriaFilter<TItemModel, TTypeEnum>);
     }
 
     protected IEnumerable<CriteriaFilter<TItemModel, TTypeEnum>> SetFiltersToInitial()

@@ -143,7 +143,7 @@ public sealed class FiltrationServiceFamily: FiltrationServices<FilterableFamily
 			new CriteriaFilter<FilterableFamilyViewModel, FilterFamilyGuideEnum>(
 				predicateItemStringFilter: fam =>
 					fam.Element.Type != RevitEntityType.Loaded &&
-					SourceCollection.Select(x => x as FamilyViewModel).Any(f =>  f.Element.Type == RevitEntityType.Loaded && f.Name == fam.Name),
+					SourceCollection.Any(f =>  f.Element.Type == RevitEntityType.Loaded && f.Name == fam.Name),
 				filterType: FilterFamilyGuideEnum.DuplicatesVisibilityFilter,
 				isVisibilityFilter: true),			
 			new CriteriaFilter<FilterableFamilyViewModel, FilterFamilyGuideEnum>(
