@@ -52,11 +52,10 @@ namespace Alreto.Revit.FamilyStudio.Services.DetailElements
                 // this hash yet.
                 if (selectedJsonBasedFile.Value == null || selectedJsonBasedFile.Key == null)
                 {
-                    var key = databaseLocation;
                     // Loading the target file by itself keeps containers from other libraries from
                     // being copied into it.
                     var selectedValue = await ExtractFromPaths(new List<string>(1) {databaseLocation});
-                    selectedJsonBasedFile = new KeyValuePair<string, CacheJsonFile>(key, selectedValue);
+                    selectedJsonBasedFile = new KeyValuePair<string, CacheJsonFile>(databaseLocation, selectedValue);
                 }
 
                 var cacheJsonFile = selectedJsonBasedFile.Value;
@@ -85,9 +84,9 @@ namespace Alreto.Revit.FamilyStudio.Services.DetailElements
                     var viewsDocumentContainer = await GetDocumentContainer(detailViewModel.DocumentOwnerId);
                     if (viewsDocumentContainer != null)
                     {
-                        var detailViewModel1 = viewsDocumentContainer.DetailViewModels.FirstOrDefault(x =>
+                        var cachedViewModel = viewsDocumentContainer.DetailViewModels.FirstOrDefault(x =>
                             x.HashId == detailViewModel.HashId);
-                        var viewIndex = viewsDocumentContainer.DetailViewModels.IndexOf(detailViewModel1);
+                        var viewIndex = viewsDocumentContainer.DetailViewModels.IndexOf(cachedViewModel);
                         if (viewIndex != -1)
                             viewsDocumentContainer.DetailViewModels[viewIndex] = detailViewModel;
                         await SaveDocumentContainer(viewsDocumentContainer, false);
@@ -285,13 +284,13 @@ namespace Alreto.Revit.FamilyStudio.Services.DetailElements
             // Removal is by hash key from the default library only, and the result is written back
             // to that file.
             var baseJsonPath = new List<string> {ImageStorageAccess.GetDefaultLibraryJsonFullName()};
-            var extractFromPaths = await ExtractFromPaths(baseJsonPath);
+            var baseJsonFile = await ExtractFromPaths(baseJsonPath);
             foreach (var pair in containersRelatesToFolder)
             {
-                extractFromPaths.HashAndDocumentContainers.Remove(pair.Key);
+                baseJsonFile.HashAndDocumentContainers.Remove(pair.Key);
             }
 
-            UpdateDetailElements(extractFromPaths, baseJsonPath);
+            UpdateDetailElements(baseJsonFile, baseJsonPath);
         }
 
         /// <summary>
@@ -363,10 +362,10 @@ namespace Alreto.Revit.FamilyStudio.Services.DetailElements
                         {
                             // Keys already present are kept, so when two libraries hold the same
                             // hash, the path earlier in the list wins.
-                            var equallyDocumentContainers = deserializeElements.HashAndDocumentContainers
+                            var newDocumentContainers = deserializeElements.HashAndDocumentContainers
                                 .Where(c => !cacheJsonFile.HashAndDocumentContainers.ContainsKey(c.Key));
                             cacheJsonFile.HashAndDocumentContainers = cacheJsonFile.HashAndDocumentContainers
-                                .Concat(equallyDocumentContainers).ToDictionary(x => x.Key, x => x.Value);
+                                .Concat(newDocumentContainers).ToDictionary(x => x.Key, x => x.Value);
                         }
                     }
                 }
@@ -668,7 +667,6 @@ namespace Alreto.Revit.FamilyStudio.Services.DetailElements
         /// </summary>
         public static async Task<CacheJsonFile> ExtractAllDetailElements(Configuration configuration = null)
         {
-            CacheJsonFile deserializeElements;
             try
             {
                 var jsonCacheDetailsPaths = GetProperJsonPaths(configuration);
@@ -677,30 +675,27 @@ namespace Alreto.Revit.FamilyStudio.Services.DetailElements
                 if (cacheJsonFile == null)
                 {
                     Log.Information("Failed to extract CacheJsonFile");
-                    deserializeElements = new CacheJsonFile()
+                    return new CacheJsonFile()
                     {
                         DatabaseVersion = ActiveDatabaseVersion,
                         LastModifiedStamp = DateTime.Now.ToUniversalTime(),
                         HashAndDocumentContainers = new Dictionary<int, DocumentContainer>()
                     };
-                    return deserializeElements;
                 }
                 Log.Information(cacheJsonFile.HashAndDocumentContainers.Any()? $"Fetch {cacheJsonFile?.HashAndDocumentContainers.Select(x=>x.Value.TitleName).Aggregate((x,y)=>x+","+y)} : {cacheJsonFile?.HashAndDocumentContainers.Count}" : "No elements Fetches");
-                deserializeElements = cacheJsonFile;
-                return deserializeElements;
+                return cacheJsonFile;
             }
             catch (Exception e)
             {
                 Log.Error(e, "Failed with error to extract CacheJsonFile");
             }
 
-            deserializeElements = new CacheJsonFile()
+            return new CacheJsonFile()
             {
                 DatabaseVersion = ActiveDatabaseVersion,
                 LastModifiedStamp = DateTime.Now.ToUniversalTime(),
                 HashAndDocumentContainers = new Dictionary<int, DocumentContainer>()
             };
-            return deserializeElements;
         }
 
         /// <summary>

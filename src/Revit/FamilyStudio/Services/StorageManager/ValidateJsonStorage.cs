@@ -27,13 +27,13 @@ namespace Alreto.Revit.FamilyStudio.Services.StorageManager
 
             // Shared names missing the "Views_" prefix get it added first, so "A.json" and
             // "Views_A.json" count as the same file.
-            var values = (await DocumentScanner.GetSharedPathFromConfigureFile(ItemModeTypeEnum.View)).FirstOrDefault(x => GetJsonSharedValidFileName(x, true) == validFileName );
+            var sharedPath = (await DocumentScanner.GetSharedPathFromConfigureFile(ItemModeTypeEnum.View)).FirstOrDefault(x => GetJsonSharedValidFileName(x, true) == validFileName );
 
-            if (values is not null)
+            if (sharedPath is not null)
             {
                 // Key is the local directory, value the clashing shared path; only the first match
                 // is reported.
-                duplicatedRootPath= new KeyValuePair<string, string>(directoryPathViewModel.Directory, values);
+                duplicatedRootPath= new KeyValuePair<string, string>(directoryPathViewModel.Directory, sharedPath);
             }
             return duplicatedRootPath;
         }
@@ -46,15 +46,15 @@ namespace Alreto.Revit.FamilyStudio.Services.StorageManager
         {
             KeyValuePair<string, string> duplicatedRootPath = new KeyValuePair<string, string>(string.Empty, string.Empty);
             // The pattern test only fails on a null sequence; an empty list just finds no match.
-            if (DocumentScanner.GetPathFromConfigureFileByType(ItemModeTypeEnum.View).Select(x => x.Directory) is IEnumerable<string> directoryPath)
+            if (DocumentScanner.GetPathFromConfigureFileByType(ItemModeTypeEnum.View).Select(x => x.Directory) is IEnumerable<string> directories)
             {
                 // The comparison is exact and case-sensitive, so the shared name must already be
                 // in the same form GetFullValidName produces.
-                var values = directoryPath.FirstOrDefault(x => ImageStorageAccess.GetFullValidName(x) == sharedJsonFileNameWithExtension);
+                var matchingDirectory = directories.FirstOrDefault(x => ImageStorageAccess.GetFullValidName(x) == sharedJsonFileNameWithExtension);
 
-                if (values is not null)
+                if (matchingDirectory is not null)
                 {
-                    duplicatedRootPath= new KeyValuePair<string, string>(sharedJsonFileNameWithExtension, values);
+                    duplicatedRootPath= new KeyValuePair<string, string>(sharedJsonFileNameWithExtension, matchingDirectory);
                 }
             }
             return duplicatedRootPath;
@@ -67,18 +67,18 @@ namespace Alreto.Revit.FamilyStudio.Services.StorageManager
         internal static async Task<KeyValuePair<string, string>> CompareSharedPathToActivePathOnDuplicateFamilies(string sharedJsonFileNameWithExtension)
         {
             KeyValuePair<string, string> duplicatedRootPath = new KeyValuePair<string, string>(string.Empty, string.Empty);
-            if (DocumentScanner.GetPathFromConfigureFileByType(ItemModeTypeEnum.Family).ToList() is List<DirectoryPath> directoryPath)
+            if (DocumentScanner.GetPathFromConfigureFileByType(ItemModeTypeEnum.Family).ToList() is List<DirectoryPath> directoryPaths)
             {
 
                 // Family catalogues are matched through the family cache file name rather than the
                 // image storage name used for views.
-                var values = directoryPath.FirstOrDefault(x => JSONContext.GetJsonFamilyCacheFileName(x.Directory) == sharedJsonFileNameWithExtension);
+                var matchingDirectoryPath = directoryPaths.FirstOrDefault(x => JSONContext.GetJsonFamilyCacheFileName(x.Directory) == sharedJsonFileNameWithExtension);
 
-                if (values is not null)
+                if (matchingDirectoryPath is not null)
                 {
                     // Key is the shared file name, value the local directory that would produce
                     // the same file.
-                    duplicatedRootPath = new KeyValuePair<string, string>(sharedJsonFileNameWithExtension, values.Directory);
+                    duplicatedRootPath = new KeyValuePair<string, string>(sharedJsonFileNameWithExtension, matchingDirectoryPath.Directory);
                 }
             }
             return duplicatedRootPath;
@@ -95,11 +95,11 @@ namespace Alreto.Revit.FamilyStudio.Services.StorageManager
             // directory, the prefixed name for each shared path.
             var validFileName = JSONContext.GetJsonFamilyCacheFileName(directoryPathViewModel.Directory);
 
-            var values = (await DocumentScanner.GetSharedPathFromConfigureFile(ItemModeTypeEnum.Family)).FirstOrDefault(x => GetJsonSharedValidFileName(x, false) == validFileName);
+            var sharedPath = (await DocumentScanner.GetSharedPathFromConfigureFile(ItemModeTypeEnum.Family)).FirstOrDefault(x => GetJsonSharedValidFileName(x, false) == validFileName);
 
-            if (values is not null)
+            if (sharedPath is not null)
             {
-                duplicatedRootPath = new KeyValuePair<string, string>(directoryPathViewModel.Directory, values);
+                duplicatedRootPath = new KeyValuePair<string, string>(directoryPathViewModel.Directory, sharedPath);
             }
 
             return duplicatedRootPath;
