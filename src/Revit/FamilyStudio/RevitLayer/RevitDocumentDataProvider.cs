@@ -14,18 +14,18 @@ namespace Alreto.Revit.FamilyStudio.RevitLayer
             // The last open document with an active view wins; with none, the result is Project.
             return RevitContextUtilities.DoInRevitContextAsync(() =>
             {
-                Document findSourceDoc = null;
+                Document sourceDocument = null;
                 foreach (var document in RevitCentral.Data.App.Documents.OfType<Document>())
                 {
                     if (document.ActiveView is not null)
                     {
-                        findSourceDoc = document;
+                        sourceDocument = document;
                     }
                 }
                 
                 // Only family documents have no ProjectInformation, which is what tells the two
                 // kinds apart.
-                var type = findSourceDoc is { ProjectInformation: null} ? RevitDocumentType.Family : RevitDocumentType.Project;
+                var type = sourceDocument is { ProjectInformation: null} ? RevitDocumentType.Family : RevitDocumentType.Project;
                 return new GenericDoableOperationResult<RevitDocumentType>() { OperationSucceeded = true, Return = type };
             });
         }

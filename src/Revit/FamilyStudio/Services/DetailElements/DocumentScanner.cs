@@ -128,22 +128,22 @@ public class DocumentScanner
 
         while ((curLine = file.ReadLine()) != null)
         {
-            string[] path = curLine.Split('$');
-            if (!Directory.Exists(path[0])) continue;
+            string[] parts = curLine.Split('$');
+            if (!Directory.Exists(parts[0])) continue;
             // Lines with another number of parts count as family mode and so never produce an
             // entry.
-            ItemModeTypeEnum modeType = path.Length == 4 ? path[2].ToEnum<ItemModeTypeEnum>() : ItemModeTypeEnum.Family;
+            ItemModeTypeEnum modeType = parts.Length == 4 ? parts[2].ToEnum<ItemModeTypeEnum>() : ItemModeTypeEnum.Family;
 
             if (modeType == itemModeType)
             {
-                if (path.Length == 4)
+                if (parts.Length == 4)
                 {
                     paths.Add(new DirectoryPath(modeType)
                     {
-                        Directory = path[0],
-                        Location = path[1],
-                        FamilyNamesAndDateHashes = path.Length == 4 
-                            ? path[3].Split(',').Where(x => !string.IsNullOrEmpty(x)).Select(int.Parse).ToArray()
+                        Directory = parts[0],
+                        Location = parts[1],
+                        FamilyNamesAndDateHashes = parts.Length == 4 
+                            ? parts[3].Split(',').Where(x => !string.IsNullOrEmpty(x)).Select(int.Parse).ToArray()
                             : Array.Empty<int>()
                     });
                 }
