@@ -301,7 +301,8 @@ public sealed partial class DataGridItems
 
         // Columns are added in ascending DisplayIndex order, so a saved order of 2,0,1 is restored
         // as 0,1,2 after the fixed checkbox column. The copy means the loop does not enumerate the
-        // bound collection while adding.
+        // bound collection while adding. ColumnElements is used for bindings to keep the
+        // DisplayIndex updated through the View Model.
         foreach (DataGridColumn c in new ObservableCollection<DataGridColumn>(ColumnElements.OrderBy(x => x.DisplayIndex)))
         {
             DataGridItemContent.Columns.Add(c);
